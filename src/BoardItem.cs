@@ -58,7 +58,7 @@ public class BoardItem : NorvitiaMonoBehaviour{
 			if( BoardData.IsDailyExclusive ){
 				SceneMain.Instance.TheDailyScreenBehaviour.Activate();
 			}else{
-				SceneMain.Instance.TheBoardList.SelectedBoard( BoardData );
+				SceneMain.Instance.TheBoardList.SelectedBoard( BoardData, true, false, false );
 			}
 		}
 		didClickThisFrame = true;

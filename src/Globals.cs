@@ -850,7 +850,7 @@ public static class Globals
     /// <param name="str">String to parse</param>
     /// <param name="defaultValue">Default value if parsing fails</param>
     /// <returns>Integer</returns>
-    public static int TryParseInt(string str, int defaultValue)
+    public static int TryParseInt(string str, int defaultValue = 0)
     {
         try
         {

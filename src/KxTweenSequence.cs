@@ -19,7 +19,7 @@ public class KxTweenSequence{
 	
 	public int index=0;
 	
-	public KxTweenSequence( GameObject theTarget, System.Action onCompleteHandler){
+	public KxTweenSequence( GameObject theTarget, System.Action onCompleteHandler = null){
 		
 		target = theTarget;
 		onComplete = onCompleteHandler;

@@ -47,7 +47,7 @@ using KxTween;
 	/// <summary>
 	/// Sets IsActive at once, even when the item just waits in the queue behind the current one.
 	/// </summary>
-	public void Show( MSGBOX_TYPE theType, string message, string buttonOKConfirm, string buttonCancel, string textInput, System.Action<MSGBOX_RESULT> doOnComplete){
+	public void Show( MSGBOX_TYPE theType, string message, string buttonOKConfirm, string buttonCancel = "", string textInput = "", System.Action<MSGBOX_RESULT> doOnComplete = null){
 		IsActive = true;
 		
 		MessageBoxItem item = new MessageBoxItem();

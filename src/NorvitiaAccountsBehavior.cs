@@ -369,10 +369,15 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 
 	public void ServerResetProgress()
 	{
+		if (hasAccount)
+		{
+			SendRequest("", NorvitiaCommon.RequestType.ResetProgress);
+		}
 	}
 
 	void ResetProgress()
 	{
+		ServerResetProgress();
 	}
 
 	/// <summary>
@@ -540,7 +545,7 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 		{
 			// All is OK, send a login server call
 			email = saneEmail.Trim().ToLower().Replace(" ", "");
-			ServerLoginWithPwd(saneEmail, sanePwd);
+			ServerLoginWithPwd(email, sanePwd);
 			FadeInWaiting();
 		}
 	}

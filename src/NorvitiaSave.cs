@@ -47,7 +47,7 @@ public class NorvitiaSave
 		Globals.saveManager.AddSavegameItem(key, value, SaveType.Local);
 	}
 	
-	public static int GetInt(string key, int defaultValue, SaveType saveType, OverwriteWith overwriteWith)
+	public static int GetInt(string key, int defaultValue = 0, SaveType saveType = SaveType.Local, OverwriteWith overwriteWith = OverwriteWith.CurrentSavetype)
 	{
 		SavegameItem item = null;
 		int newValue = defaultValue;
@@ -189,7 +189,7 @@ public class NorvitiaSave
 	}
 	
 	
-	public static string GetString(string key, string defaultValue, SaveType saveType, System.Func<string, string, string> SpecialMergeFunction = null)
+	public static string GetString(string key, string defaultValue = "", SaveType saveType = SaveType.Local, System.Func<string, string, string> SpecialMergeFunction = null)
 	{
 		SavegameItem item = null;
 		string newValue = defaultValue;
@@ -248,7 +248,7 @@ public class NorvitiaSave
 	
 	
 	
-	public static bool GetBool(string key, bool defaultValue, SaveType saveType, OverwriteWith overwriteWith)
+	public static bool GetBool(string key, bool defaultValue = false, SaveType saveType = SaveType.Local, OverwriteWith overwriteWith = OverwriteWith.CurrentSavetype)
 	{
 		SavegameItem item = null;
 		bool newValue = defaultValue;

@@ -644,7 +644,7 @@ public class OptionsBehaviour : NorvitiaPanel
 
                 // With no board in progress, the startup panel and menu buttons are brought up
                 // instead.
-                if (SceneMain.Instance.TheBoard.BoardState == Board.BOARD_STATE.INACTIVE)
+                if (SceneMain.Instance.TheBoard.BoardState == Board.BOARD_STATE.NONE)
                 {
                     SceneMain.Instance.TheStartupBehaviour.Setup();
                     SceneMain.Instance.TransformPanelRightStartup.gameObject.SetActive(true);

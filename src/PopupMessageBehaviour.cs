@@ -29,7 +29,7 @@ public class PopupMessageBehaviour : NorvitiaMonoBehaviour
 			CheckWaitNextMessage();
 	}
 
-	public void Show(string message, string spriteIcon, bool rotateIcon, bool waitUntilNextMessage, Goal goal)
+	public void Show(string message, string spriteIcon, bool rotateIcon, bool waitUntilNextMessage = false, Goal goal = null)
 	{
 		// Show panel
 		SceneMain.Instance.TransformPanelPopupMessage.gameObject.SetActive(true);

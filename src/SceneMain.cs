@@ -453,6 +453,7 @@ public class SceneMain : MonoBehaviour
 
     public void OnPinch(PinchGesture gesture)
     {
+        TheBoard.OnPinch(gesture);
     }
 
     public void MessageBoxAdsConsent(MessageBoxBehaviour.MSGBOX_RESULT result)
@@ -1105,7 +1106,7 @@ public class SceneMain : MonoBehaviour
         SpriteOverlayBlackBackground.gameObject.SetActive(false);
     }
 
-    public void ShowUndoList(float delay)
+    public void ShowUndoList(float delay = 0)
     {
         // The running undo-list tween is stopped first, so a show and a hide never fight over the
         // position.
@@ -1258,7 +1259,7 @@ public class SceneMain : MonoBehaviour
     /// Waits according to theType, then runs the action if it is not null. In Seconds mode with the
     /// default 0, the action runs on the next frame.
     /// </summary>
-    public IEnumerator DelayedCoroutine(System.Action theAction, DelayedActionType theType, float seconds = 0.0f)
+    public IEnumerator DelayedCoroutine(System.Action theAction, DelayedActionType theType = DelayedActionType.Seconds, float seconds = 0.0f)
     {
         switch (theType)
         {

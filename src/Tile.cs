@@ -211,7 +211,7 @@ public class Tile : NorvitiaMonoBehaviour
 	/// <summary>
 	/// Quick press: 0.95 scale, then back to 1, 0.2 s in all.
 	/// </summary>
-	public KxTweenSequence CreateSelectedZoom(Action onComplete)
+	public KxTweenSequence CreateSelectedZoom(Action onComplete = null)
 	{
 		KxTweenSequence retKts = new KxTweenSequence(SpriteTile.gameObject, onComplete);
 		retKts.Add(0.1f, KxTweenItem.KXTWEENITEM_TYPE.SCALE,							new Vector3(	0.95f,		0.95f,		0.95f		),	Color.white,			0.0f, Quintic.EaseOut,		null);

@@ -1,0 +1,727 @@
+// Stand-in for the Unity engine's input, camera, physics (ray casts against box colliders),
+// audio, texture, material/renderer/mesh and particle components (UnityEngine), written from
+// the game's calls and the host contract. Input is set by the host; sound is silent (a source
+// plays for its clip's length of game time); textures are blank placeholders.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Delete = 127,
+        KeypadEnter = 271,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, RightCommand, LeftCommand,
+        Menu = 319,
+        Mouse0 = 323, Mouse1, Mouse2,
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId;
+        public Vector2 position;
+        public Vector2 deltaPosition;
+        public TouchPhase phase;
+    }
+
+    // Set by the host: mouse position and buttons, keys. Down/up flags last one frame.
+    public static class Input
+    {
+        static readonly bool[] mouseHeld = new bool[3];
+        static readonly bool[] mouseDown = new bool[3];
+        static readonly bool[] mouseUp = new bool[3];
+        static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> keysToRelease = new HashSet<KeyCode>();
+
+        public static Vector3 mousePosition { get; private set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+        public static int touchCount => 0;
+        public static bool touchSupported => false;
+        public static bool multiTouchEnabled { get; set; }
+        public static bool mousePresent => true;
+        public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index), "no touches"); }
+
+        public static bool anyKey => keysHeld.Count > 0 || mouseHeld[0] || mouseHeld[1] || mouseHeld[2];
+        public static bool anyKeyDown => keysDown.Count > 0 || mouseDown[0] || mouseDown[1] || mouseDown[2];
+
+        public static bool GetMouseButton(int button) => button >= 0 && button < 3 && mouseHeld[button];
+        public static bool GetMouseButtonDown(int button) => button >= 0 && button < 3 && mouseDown[button];
+        public static bool GetMouseButtonUp(int button) => button >= 0 && button < 3 && mouseUp[button];
+        public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
+
+        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? mouseScrollDelta.y * 0.1f : 0f;
+
+        // Host side.
+        public static void SetMousePosition(Vector3 p) { mousePosition = p; }
+
+        public static void SetMouseButton(int b, bool held)
+        {
+            if (held && !mouseHeld[b]) mouseDown[b] = true;
+            if (!held && mouseHeld[b]) mouseUp[b] = true;
+            mouseHeld[b] = held;
+        }
+
+        // Down (and held) this frame, up the next frame.
+        public static void PressKey(KeyCode k)
+        {
+            keysDown.Add(k);
+            keysHeld.Add(k);
+            keysToRelease.Add(k);
+        }
+
+        internal static void EndFrame()
+        {
+            Array.Clear(mouseDown, 0, 3);
+            Array.Clear(mouseUp, 0, 3);
+            keysDown.Clear();
+            keysUp.Clear();
+            foreach (KeyCode k in keysToRelease)
+            {
+                keysHeld.Remove(k);
+                keysUp.Add(k);
+            }
+            keysToRelease.Clear();
+            mouseScrollDelta = Vector2.zero;
+        }
+
+        internal static void ResetAll()
+        {
+            Array.Clear(mouseHeld, 0, 3);
+            Array.Clear(mouseDown, 0, 3);
+            Array.Clear(mouseUp, 0, 3);
+            keysHeld.Clear();
+            keysDown.Clear();
+            keysUp.Clear();
+            keysToRelease.Clear();
+            mousePosition = Vector3.zero;
+            mouseScrollDelta = Vector2.zero;
+        }
+    }
+
+    // Orthographic camera; its pixel size is the screen's (set by the host).
+    public class Camera : Behaviour
+    {
+        int pixelW = Screen.width;
+        int pixelH = Screen.height;
+        Matrix4x4 customProjection;
+        bool hasCustomProjection;
+
+        public bool orthographic = true;
+        public float orthographicSize = 5f;
+        public float fieldOfView = 60f;
+        public float nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
+        public float depth;
+        public int cullingMask = -1;
+        public Color backgroundColor = Color.black;
+        public Rect rect = new Rect(0f, 0f, 1f, 1f);
+
+        public int pixelWidth => pixelW;
+        public int pixelHeight => pixelH;
+        public Rect pixelRect => new Rect(rect.x * pixelW, rect.y * pixelH, rect.width * pixelW, rect.height * pixelH);
+        public float aspect => pixelH > 0 ? (float)pixelW / pixelH : 1f;
+
+        internal static void SetPixelSize(int w, int h)
+        {
+            foreach (Camera c in AllCameraComponents())
+            {
+                c.pixelW = w;
+                c.pixelH = h;
+            }
+        }
+
+        static IEnumerable<Camera> AllCameraComponents()
+        {
+            foreach (GameObject go in EngineHost.AllObjects())
+                foreach (Camera c in go.GetComponents<Camera>())
+                    yield return c;
+        }
+
+        public static Camera main
+        {
+            get
+            {
+                foreach (Camera c in AllCameraComponents())
+                    if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera")
+                        return c;
+                return null;
+            }
+        }
+
+        public static Camera[] allCameras
+        {
+            get
+            {
+                List<Camera> list = new List<Camera>();
+                foreach (Camera c in AllCameraComponents())
+                    if (c.enabled && c.gameObject.activeInHierarchy)
+                        list.Add(c);
+                return list.ToArray();
+            }
+        }
+
+        public static int allCamerasCount => allCameras.Length;
+
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (hasCustomProjection) return customProjection;
+                float h = orthographicSize, w = orthographicSize * aspect;
+                return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
+            }
+            set { customProjection = value; hasCustomProjection = true; }
+        }
+
+        public void ResetProjectionMatrix() { hasCustomProjection = false; }
+
+        // Camera space looks down -z (scale of the camera's transform is not used).
+        public Matrix4x4 cameraToWorldMatrix => Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one) * Matrix4x4.Scale(new Vector3(1f, 1f, -1f));
+        public Matrix4x4 worldToCameraMatrix => cameraToWorldMatrix.inverse;
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            Rect pr = pixelRect;
+            return new Vector3(pr.x + v.x * pr.width, pr.y + v.y * pr.height, v.z);
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 cam = worldToCameraMatrix.MultiplyPoint3x4(position);
+            Vector3 ndc = projectionMatrix.MultiplyPoint(cam);
+            return new Vector3((ndc.x + 1f) * 0.5f, (ndc.y + 1f) * 0.5f, -cam.z);
+        }
+
+        // z of the screen point is the distance in front of the camera.
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            Rect pr = pixelRect;
+            return ViewportToWorldPoint(new Vector3((position.x - pr.x) / pr.width, (position.y - pr.y) / pr.height, position.z));
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            Vector3 ndc = new Vector3(position.x * 2f - 1f, position.y * 2f - 1f, 0f);
+            Vector3 cam = projectionMatrix.inverse.MultiplyPoint(ndc);
+            cam.z = -position.z;
+            return cameraToWorldMatrix.MultiplyPoint3x4(cam);
+        }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            Rect pr = pixelRect;
+            return new Vector3((position.x - pr.x) / pr.width, (position.y - pr.y) / pr.height, position.z);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Vector3 origin = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            return new Ray(origin, transform.rotation * Vector3.forward);
+        }
+    }
+
+    public struct LayerMask
+    {
+        int m_Mask;
+
+        public int value { get { return m_Mask; } set { m_Mask = value; } }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int l = NameToLayer(n);
+                if (l >= 0) mask |= 1 << l;
+            }
+            return mask;
+        }
+
+        static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(builtInLayers, layerName);
+        public static string LayerToName(int layer) => layer >= 0 && layer < builtInLayers.Length ? builtInLayers[layer] : "";
+    }
+
+    public struct RaycastHit
+    {
+        internal Collider m_Collider;
+        internal Vector3 m_Point;
+        internal Vector3 m_Normal;
+        internal float m_Distance;
+
+        public Collider collider => m_Collider;
+        public Transform transform => m_Collider != null ? m_Collider.transform : null;
+        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
+        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+    }
+
+    // Colliders are plain components with their own enabled flag, as in the engine.
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+
+        // World-space axis-aligned box.
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default(RaycastHit);
+            return Physics.CastOne(this, ray, maxDistance, out hitInfo);
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+
+        // The box's eight corners through the transform, enclosed in an axis-aligned box.
+        public override Bounds bounds
+        {
+            get
+            {
+                Matrix4x4 m = transform.localToWorldMatrix;
+                Vector3 e = size * 0.5f;
+                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+                Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
+                    Vector3 w = m.MultiplyPoint3x4(corner);
+                    min = Vector3.Min(min, w);
+                    max = Vector3.Max(max, w);
+                }
+                Bounds b = new Bounds();
+                b.SetMinMax(min, max);
+                return b;
+            }
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center;
+        public float radius = 0.5f;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
+                return new Bounds(transform.TransformPoint(center), new Vector3(r, r, r) * 2f);
+            }
+        }
+    }
+
+    // Ray casts against the world boxes of active, enabled BoxColliders.
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = -1;
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+            => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+            => Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
+            hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
+            return hits.Length > 0;
+        }
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+            => RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
+
+        // Sorted nearest first.
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            List<RaycastHit> hits = new List<RaycastHit>();
+            foreach (GameObject go in EngineHost.AllObjects())
+            {
+                if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0)
+                    continue;
+                foreach (BoxCollider c in go.GetComponents<BoxCollider>())
+                {
+                    if (c.enabled && CastOne(c, ray, maxDistance, out RaycastHit hit))
+                        hits.Add(hit);
+                }
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits.ToArray();
+        }
+
+        // As in the engine, a ray that starts inside a box does not hit it.
+        internal static bool CastOne(Collider c, Ray ray, float maxDistance, out RaycastHit hit)
+        {
+            hit = default(RaycastHit);
+            Bounds b = c.bounds;
+            Vector3 o = ray.origin, lo = b.min, hi = b.max;
+            if (o.x > lo.x && o.x < hi.x && o.y > lo.y && o.y < hi.y && o.z > lo.z && o.z < hi.z)
+                return false;
+            if (!b.IntersectRay(ray, out float distance) || distance > maxDistance)
+                return false;
+            hit.m_Collider = c;
+            hit.m_Distance = distance;
+            hit.m_Point = ray.GetPoint(distance);
+            hit.m_Normal = -ray.direction;
+            return true;
+        }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length { get; private set; }
+        public int samples => (int)(length * frequency);
+        public int channels => 1;
+        public int frequency => 44100;
+
+        // Placeholder clip of the given length in seconds (for the host).
+        public static AudioClip Create(string name, float seconds)
+        {
+            AudioClip clip = new AudioClip();
+            clip.name = name;
+            clip.length = seconds;
+            return clip;
+        }
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static float volume = 1f;
+        public static bool pause;
+    }
+
+    // Silent source: plays for its clip's length of game time (forever when looping).
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool loop;
+        public bool mute;
+        public bool playOnAwake = true;
+        public float spatialBlend;
+        public int priority = 128;
+
+        bool playing;
+        bool paused;
+        float startTime;
+        float pausedAt;
+
+        float Elapsed => (paused ? pausedAt : Time.time) - startTime;
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (!playing || paused) return false;
+                if (loop) return true;
+                float len = clip != null ? clip.length : 0f;
+                return Elapsed < len;
+            }
+        }
+
+        public float time
+        {
+            get
+            {
+                if (!playing || clip == null || clip.length <= 0f) return 0f;
+                float e = Math.Max(0f, Elapsed);
+                return loop ? e % clip.length : Math.Min(e, clip.length);
+            }
+            set { startTime = (paused ? pausedAt : Time.time) - value; }
+        }
+
+        public void Play() { PlayDelayed(0f); }
+        public void Play(ulong delay) { PlayDelayed(delay / 44100f); }
+
+        public void PlayDelayed(float delay)
+        {
+            playing = true;
+            paused = false;
+            startTime = Time.time + delay;
+        }
+
+        public void Stop() { playing = false; paused = false; }
+
+        public void Pause()
+        {
+            if (playing && !paused) { paused = true; pausedAt = Time.time; }
+        }
+
+        public void UnPause()
+        {
+            if (paused) { startTime += Time.time - pausedAt; paused = false; }
+        }
+
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+    }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public FilterMode filterMode = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode;
+        public int anisoLevel = 1;
+    }
+
+    // Blank placeholder: holds only its size (read from a PNG or JPEG header by LoadImage).
+    public class Texture2D : Texture
+    {
+        public TextureFormat format = TextureFormat.RGBA32;
+
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height)
+        {
+            this.format = format;
+        }
+
+        public void Apply() { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
+
+        public bool LoadImage(byte[] data) => LoadImage(data, false);
+
+        public bool LoadImage(byte[] data, bool markNonReadable)
+        {
+            if (!ReadImageSize(data, out int w, out int h))
+                return false;
+            width = w;
+            height = h;
+            return true;
+        }
+
+        internal static bool ReadImageSize(byte[] d, out int w, out int h)
+        {
+            w = h = 0;
+            if (d == null) return false;
+            // PNG: signature, then the IHDR chunk with big-endian width and height.
+            if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
+            {
+                w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
+                h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
+                return w > 0 && h > 0;
+            }
+            // JPEG: walk the segments to a start-of-frame marker.
+            if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xD8)
+            {
+                int i = 2;
+                while (i + 9 < d.Length)
+                {
+                    if (d[i] != 0xFF) { i++; continue; }
+                    byte marker = d[i + 1];
+                    if (marker == 0xFF) { i++; continue; }
+                    if (marker == 0xD8 || marker == 0x01 || (marker >= 0xD0 && marker <= 0xD7)) { i += 2; continue; }
+                    int len = (d[i + 2] << 8) | d[i + 3];
+                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                    {
+                        h = (d[i + 5] << 8) | d[i + 6];
+                        w = (d[i + 7] << 8) | d[i + 8];
+                        return w > 0 && h > 0;
+                    }
+                    i += 2 + len;
+                }
+            }
+            return false;
+        }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
+    public class Material : Object
+    {
+        public Shader shader;
+        public Texture mainTexture;
+        public Color color = Color.white;
+
+        public Material(Shader shader) { this.shader = shader; }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            mainTexture = source.mainTexture;
+            color = source.color;
+            name = source.name;
+        }
+    }
+
+    public class Mesh : Object
+    {
+        Vector3[] verts = new Vector3[0];
+
+        public Bounds bounds { get; set; }
+
+        public Vector3[] vertices
+        {
+            get { return (Vector3[])verts.Clone(); }
+            set { verts = value ?? new Vector3[0]; RecalculateBounds(); }
+        }
+
+        public void RecalculateBounds()
+        {
+            if (verts.Length == 0) { bounds = new Bounds(); return; }
+            Vector3 min = verts[0], max = verts[0];
+            foreach (Vector3 v in verts) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
+            Bounds b = new Bounds();
+            b.SetMinMax(min, max);
+            bounds = b;
+        }
+
+        public void Clear() { verts = new Vector3[0]; bounds = new Bounds(); }
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh;
+        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public int sortingOrder;
+        public Material sharedMaterial;
+
+        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
+        public Material[] sharedMaterials
+        {
+            get { return sharedMaterial != null ? new[] { sharedMaterial } : new Material[0]; }
+            set { sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
+        }
+        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
+
+        // World-space box of the MeshFilter's mesh on the same object (empty at the position without one).
+        public Bounds bounds
+        {
+            get
+            {
+                MeshFilter mf = GetComponent<MeshFilter>();
+                if (mf == null || mf.sharedMesh == null)
+                    return new Bounds(transform.position, Vector3.zero);
+                Bounds local = mf.sharedMesh.bounds;
+                Matrix4x4 m = transform.localToWorldMatrix;
+                Vector3 e = local.extents;
+                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+                Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
+                    Vector3 w = m.MultiplyPoint3x4(corner);
+                    min = Vector3.Min(min, w);
+                    max = Vector3.Max(max, w);
+                }
+                Bounds b = new Bounds();
+                b.SetMinMax(min, max);
+                return b;
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    // No particles are drawn: the system only keeps its play state (it plays for `duration`
+    // seconds of game time unless it loops).
+    public class ParticleSystem : Component
+    {
+        public float duration = 1f;
+        public bool loop;
+        public bool playOnAwake = true;
+
+        bool playing;
+        bool paused;
+        float startTime;
+        int emitted;
+
+        public bool isPlaying => playing && !paused && (loop || Time.time - startTime < duration);
+        public bool isPaused => paused;
+        public bool isStopped => !isPlaying && !paused;
+        public int particleCount => isPlaying ? emitted : 0;
+        public float time => playing ? Math.Min(Time.time - startTime, loop ? float.MaxValue : duration) : 0f;
+
+        public bool IsAlive() => IsAlive(true);
+        public bool IsAlive(bool withChildren) => isPlaying || paused;
+
+        public void Play() { Play(true); }
+        public void Play(bool withChildren)
+        {
+            if (paused) { paused = false; return; }
+            if (isPlaying) return;
+            playing = true;
+            startTime = Time.time;
+            if (withChildren) foreach (ParticleSystem ps in ChildSystems()) ps.Play(false);
+        }
+
+        public void Stop() { Stop(true); }
+        public void Stop(bool withChildren)
+        {
+            playing = false;
+            paused = false;
+            if (withChildren) foreach (ParticleSystem ps in ChildSystems()) ps.Stop(false);
+        }
+
+        public void Pause() { Pause(true); }
+        public void Pause(bool withChildren)
+        {
+            if (playing) paused = true;
+            if (withChildren) foreach (ParticleSystem ps in ChildSystems()) ps.Pause(false);
+        }
+
+        public void Clear() { Clear(true); }
+        public void Clear(bool withChildren) { emitted = 0; }
+
+        public void Emit(int count) { emitted += count; }
+
+        IEnumerable<ParticleSystem> ChildSystems()
+        {
+            foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true))
+                if (ps != this) yield return ps;
+        }
+    }
+}

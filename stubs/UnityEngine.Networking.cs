@@ -121,7 +121,6 @@ namespace UnityEngine.Networking
 
         static readonly HttpClient client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
-        readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
         CancellationTokenSource cancel;
         volatile bool done;
         bool sent;
@@ -136,11 +135,7 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
         public float downloadProgress => done ? 1f : 0f;
-        public float uploadProgress => done ? 1f : 0f;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
@@ -160,8 +155,6 @@ namespace UnityEngine.Networking
             UploadHandlerRaw upload = new UploadHandlerRaw(formData.data) { contentType = "application/x-www-form-urlencoded" };
             return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
         }
-
-        public void SetRequestHeader(string name, string value) { requestHeaders[name] = value; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -249,14 +242,6 @@ namespace UnityEngine.Networking
                 ByteArrayContent content = new ByteArrayContent(uploadHandler.data);
                 content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType ?? "application/octet-stream");
                 msg.Content = content;
-            }
-            foreach (KeyValuePair<string, string> h in requestHeaders)
-            {
-                if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value) && msg.Content != null)
-                {
-                    msg.Content.Headers.Remove(h.Key);
-                    msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                }
             }
             cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             CancellationToken token = cancel.Token;

@@ -26,16 +26,6 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2,
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
-    public struct Touch
-    {
-        public int fingerId;
-        public Vector2 position;
-        public Vector2 deltaPosition;
-        public TouchPhase phase;
-    }
-
     // Set by the host: mouse position and buttons, keys. Down/up flags last one frame.
     public static class Input
     {
@@ -50,13 +40,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; set; }
         public static int touchCount => 0;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static bool mousePresent => true;
-        public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index), "no touches"); }
-
-        public static bool anyKey => keysHeld.Count > 0 || mouseHeld[0] || mouseHeld[1] || mouseHeld[2];
-        public static bool anyKeyDown => keysDown.Count > 0 || mouseDown[0] || mouseDown[1] || mouseDown[2];
 
         public static bool GetMouseButton(int button) => button >= 0 && button < 3 && mouseHeld[button];
         public static bool GetMouseButtonDown(int button) => button >= 0 && button < 3 && mouseDown[button];
@@ -64,8 +47,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
-
-        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? mouseScrollDelta.y * 0.1f : 0f;
 
         // Host side.
         public static void SetMousePosition(Vector3 p) { mousePosition = p; }
@@ -119,17 +100,11 @@ namespace UnityEngine
     {
         int pixelW = Screen.width;
         int pixelH = Screen.height;
-        Matrix4x4 customProjection;
-        bool hasCustomProjection;
 
         public bool orthographic = true;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
-        public float depth;
-        public int cullingMask = -1;
-        public Color backgroundColor = Color.black;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
         public int pixelWidth => pixelW;
@@ -164,32 +139,14 @@ namespace UnityEngine
             }
         }
 
-        public static Camera[] allCameras
-        {
-            get
-            {
-                List<Camera> list = new List<Camera>();
-                foreach (Camera c in AllCameraComponents())
-                    if (c.enabled && c.gameObject.activeInHierarchy)
-                        list.Add(c);
-                return list.ToArray();
-            }
-        }
-
-        public static int allCamerasCount => allCameras.Length;
-
         public Matrix4x4 projectionMatrix
         {
             get
             {
-                if (hasCustomProjection) return customProjection;
                 float h = orthographicSize, w = orthographicSize * aspect;
                 return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
             }
-            set { customProjection = value; hasCustomProjection = true; }
         }
-
-        public void ResetProjectionMatrix() { hasCustomProjection = false; }
 
         // Camera space looks down -z (scale of the camera's transform is not used).
         public Matrix4x4 cameraToWorldMatrix => Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one) * Matrix4x4.Scale(new Vector3(1f, 1f, -1f));
@@ -223,43 +180,6 @@ namespace UnityEngine
             cam.z = -position.z;
             return cameraToWorldMatrix.MultiplyPoint3x4(cam);
         }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            Rect pr = pixelRect;
-            return new Vector3((position.x - pr.x) / pr.width, (position.y - pr.y) / pr.height, position.z);
-        }
-
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            Vector3 origin = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            return new Ray(origin, transform.rotation * Vector3.forward);
-        }
-    }
-
-    public struct LayerMask
-    {
-        int m_Mask;
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) mask |= 1 << l;
-            }
-            return mask;
-        }
-
-        static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(builtInLayers, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < builtInLayers.Length ? builtInLayers[layer] : "";
     }
 
     public struct RaycastHit
@@ -284,12 +204,6 @@ namespace UnityEngine
 
         // World-space axis-aligned box.
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default(RaycastHit);
-            return Physics.CastOne(this, ray, maxDistance, out hitInfo);
-        }
     }
 
     public class BoxCollider : Collider
@@ -341,13 +255,9 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
             => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -398,9 +308,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples => (int)(length * frequency);
-        public int channels => 1;
-        public int frequency => 44100;
 
         // Placeholder clip of the given length in seconds (for the host).
         public static AudioClip Create(string name, float seconds)
@@ -412,23 +319,13 @@ namespace UnityEngine
         }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-        public static bool pause;
-    }
-
     // Silent source: plays for its clip's length of game time (forever when looping).
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         public float spatialBlend;
-        public int priority = 128;
 
         bool playing;
         bool paused;
@@ -448,19 +345,7 @@ namespace UnityEngine
             }
         }
 
-        public float time
-        {
-            get
-            {
-                if (!playing || clip == null || clip.length <= 0f) return 0f;
-                float e = Math.Max(0f, Elapsed);
-                return loop ? e % clip.length : Math.Min(e, clip.length);
-            }
-            set { startTime = (paused ? pausedAt : Time.time) - value; }
-        }
-
         public void Play() { PlayDelayed(0f); }
-        public void Play(ulong delay) { PlayDelayed(delay / 44100f); }
 
         public void PlayDelayed(float delay)
         {
@@ -475,51 +360,26 @@ namespace UnityEngine
         {
             if (playing && !paused) { paused = true; pausedAt = Time.time; }
         }
-
-        public void UnPause()
-        {
-            if (paused) { startTime += Time.time - pausedAt; paused = false; }
-        }
-
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode;
-        public int anisoLevel = 1;
     }
 
     // Blank placeholder: holds only its size (read from a PNG or JPEG header by LoadImage).
     public class Texture2D : Texture
     {
-        public TextureFormat format = TextureFormat.RGBA32;
-
         public Texture2D(int width, int height)
         {
             this.width = width;
             this.height = height;
         }
 
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height)
-        {
-            this.format = format;
-        }
-
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 
         public bool LoadImage(byte[] data) => LoadImage(data, false);
 
@@ -569,7 +429,6 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Material : Object
@@ -591,27 +450,7 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        Vector3[] verts = new Vector3[0];
-
         public Bounds bounds { get; set; }
-
-        public Vector3[] vertices
-        {
-            get { return (Vector3[])verts.Clone(); }
-            set { verts = value ?? new Vector3[0]; RecalculateBounds(); }
-        }
-
-        public void RecalculateBounds()
-        {
-            if (verts.Length == 0) { bounds = new Bounds(); return; }
-            Vector3 min = verts[0], max = verts[0];
-            foreach (Vector3 v in verts) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
-            Bounds b = new Bounds();
-            b.SetMinMax(min, max);
-            bounds = b;
-        }
-
-        public void Clear() { verts = new Vector3[0]; bounds = new Bounds(); }
     }
 
     public class MeshFilter : Component
@@ -623,17 +462,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public int sortingOrder;
         public Material sharedMaterial;
 
         public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-        public Material[] sharedMaterials
-        {
-            get { return sharedMaterial != null ? new[] { sharedMaterial } : new Material[0]; }
-            set { sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
-        }
-        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         // World-space box of the MeshFilter's mesh on the same object (empty at the position without one).
         public Bounds bounds
@@ -672,29 +503,20 @@ namespace UnityEngine
     {
         public float duration = 1f;
         public bool loop;
-        public bool playOnAwake = true;
 
         bool playing;
-        bool paused;
         float startTime;
-        int emitted;
 
-        public bool isPlaying => playing && !paused && (loop || Time.time - startTime < duration);
-        public bool isPaused => paused;
-        public bool isStopped => !isPlaying && !paused;
-        public int particleCount => isPlaying ? emitted : 0;
-        public float time => playing ? Math.Min(Time.time - startTime, loop ? float.MaxValue : duration) : 0f;
-
-        public bool IsAlive() => IsAlive(true);
-        public bool IsAlive(bool withChildren) => isPlaying || paused;
+        public bool isPlaying => playing && (loop || Time.time - startTime < duration);
 
         public void Play() { Play(true); }
         public void Play(bool withChildren)
         {
-            if (paused) { paused = false; return; }
-            if (isPlaying) return;
-            playing = true;
-            startTime = Time.time;
+            if (!isPlaying)
+            {
+                playing = true;
+                startTime = Time.time;
+            }
             if (withChildren) foreach (ParticleSystem ps in ChildSystems()) ps.Play(false);
         }
 
@@ -702,21 +524,10 @@ namespace UnityEngine
         public void Stop(bool withChildren)
         {
             playing = false;
-            paused = false;
             if (withChildren) foreach (ParticleSystem ps in ChildSystems()) ps.Stop(false);
         }
 
-        public void Pause() { Pause(true); }
-        public void Pause(bool withChildren)
-        {
-            if (playing) paused = true;
-            if (withChildren) foreach (ParticleSystem ps in ChildSystems()) ps.Pause(false);
-        }
-
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { emitted = 0; }
-
-        public void Emit(int count) { emitted += count; }
+        public void Clear(bool withChildren = true) { }
 
         IEnumerable<ParticleSystem> ChildSystems()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -21,11 +22,17 @@ public class Host
     public const string HELP =
         "commands: wait S | show | click NAME | tap TILE | tap X Y | drag X Y DX DY | pinch D | key CODE |\n" +
         "          type NAME TEXT | toggle NAME | scroll NAME V | send OBJECT METHOD [ARG] | resize W H |\n" +
-        "          pause | resume | quit";
+        "          pause | resume | network on|off | start DIR [DEVICE] | quit";
 
     public bool HasQuit { get; private set; }
 
+    /// <summary>The folder the game's asset and feed host reads from (a test may give its own).</summary>
+    public string AssetFolder = Path.Combine(AppContext.BaseDirectory, "server");
+
     StringBuilder output;
+    NorvitiaPlatform.PlatformType platform;
+    static AccountsServer accountsServer;
+    static readonly ConcurrentQueue<string> mails = new ConcurrentQueue<string>();
 
     /// <summary>
     /// A fresh start, as a new process would make: the game's statics, the engine, the data folder
@@ -37,10 +44,19 @@ public class Host
         ResetStatics(typeof(SceneMain).Assembly);
         EngineHost.Reset(Path.GetFullPath(dataDir));
         NorvitiaPlatform.platformType = platform;
+        this.platform = platform;
         HasQuit = false;
 
-        // The accounts stand-in server would be started here, with GAME_HOSTS set to point the
-        // game's server names at it (see the accounts issue); the boot itself needs no network.
+        // The game's servers: the accounts stand-in (an outside service, so it keeps its accounts
+        // across restarts until quit) and the asset/feed folder.
+        if (accountsServer == null)
+        {
+            accountsServer = new AccountsServer();
+            // The player's mailbox: the service's mails are printed after the command that caused them.
+            accountsServer.Mailed += (address, pwd) => mails.Enqueue("mail to " + kEncryption.Decrypt(address, 'x') + ": your password is " + kEncryption.Decrypt(pwd, 'I'));
+            accountsServer.Start();
+        }
+        Environment.SetEnvironmentVariable("GAME_HOSTS", accountsServer.GameHosts(AssetFolder));
 
         Scenes.Register();
         EngineHost.LoadScene("SceneLoad");
@@ -97,6 +113,10 @@ public class Host
         {
             Print("error: " + e.Message);
         }
+        while (mails.TryDequeue(out string mail))
+        {
+            Print(mail);
+        }
         return output.ToString();
     }
 
@@ -116,6 +136,8 @@ public class Host
             case "quit":
                 EngineHost.Quit();
                 HasQuit = true;
+                accountsServer?.Stop();
+                accountsServer = null;
                 return;
             case "click":
                 Click(a[1]);
@@ -179,6 +201,18 @@ public class Host
                 EngineHost.Pause(false);
                 Print("resumed");
                 break;
+            case "start":
+                // The game started again on another data folder (and device id); the accounts
+                // server keeps running, as another device would find it.
+                if (a.Length > 2)
+                    SystemInfo.deviceUniqueIdentifier = a[2];
+                Start(a[1], platform);
+                Print("started on " + a[1] + " device " + SystemInfo.deviceUniqueIdentifier);
+                return;
+            case "network":
+                EngineHost.InternetReachable = a[1] != "off";
+                Print("network " + (EngineHost.InternetReachable ? "on" : "off"));
+                break;
             default:
                 Print("unknown command: " + cmd);
                 Print(HELP);
@@ -228,20 +262,56 @@ public class Host
             {
                 Print("button " + PathOf(go.transform));
             }
+            tk2dUIToggleControl toggle = go.GetComponent<tk2dUIToggleControl>();
+            if (toggle != null)
+            {
+                Print("toggle " + PathOf(go.transform) + ": " + (toggle.IsOn ? "on" : "off"));
+            }
+            tk2dUIScrollbar bar = go.GetComponent<tk2dUIScrollbar>();
+            if (bar != null)
+            {
+                Print("scrollbar " + PathOf(go.transform) + ": " + bar.Value.ToString("0.00", CultureInfo.InvariantCulture));
+            }
+            if (go.GetComponent<tk2dUITextInput>() != null && Mathf.Abs(go.transform.localScale.x - 1) > 0.005f)
+            {
+                // A field the game shakes (scales up and down) to point at it.
+                Print("input " + PathOf(go.transform) + " scale " + go.transform.localScale.x.ToString("0.00", CultureInfo.InvariantCulture));
+            }
         }
         if (sm != null && sm.TheBoard != null)
         {
             Board b = sm.TheBoard;
             Print("board " + b.BoardState.ToString().ToLowerInvariant() + (b.gameObject.activeInHierarchy ? "" : " hidden") +
-                  " tiles " + b.NumTilesInBoard + " left " + b.NumTilesLeft + " matches " + b.NumMatches);
+                  " tiles " + b.NumTilesInBoard + " left " + b.NumTilesLeft + " matches " + b.NumMatches +
+                  " at " + Mathf.RoundToInt(b.transform.localPosition.x) + " " + Mathf.RoundToInt(b.transform.localPosition.y) +
+                  " scale " + b.transform.localScale.x.ToString("0.00", CultureInfo.InvariantCulture) + " undo " + b.UndoList.Count);
             foreach (Tile tile in b.BoardList)
             {
                 if (tile != null)
                 {
-                    Print("tile " + tile.name + " " + tile.SpriteTile.spriteName + " " + tile.State.ToString().ToLowerInvariant());
+                    // A selected or hinted tile shows its tint (locked ones are only darkened).
+                    Color c = tile.SpriteTile.color;
+                    Print("tile " + tile.name + " " + tile.SpriteTile.spriteName + " " + tile.State.ToString().ToLowerInvariant() +
+                          (c == Color.white || tile.State == Tile.TILE_STATE.LOCKED ? "" : " tint " + c.r.ToString("0.##", CultureInfo.InvariantCulture) + " " + c.g.ToString("0.##", CultureInfo.InvariantCulture) + " " + c.b.ToString("0.##", CultureInfo.InvariantCulture)));
                 }
             }
         }
+        if (sm != null && sm.TheMusicPlayer != null && sm.TheTileset != null)
+        {
+            // What is heard and the look: the song and volumes, the tileset and background in use.
+            AudioSource music = sm.TheMusicPlayer.TheAudioSource;
+            Print("music " + (music.clip != null ? music.clip.name : "none") + (music.isPlaying ? " playing" : " stopped") +
+                  " volume " + music.volume.ToString("0.00", CultureInfo.InvariantCulture) +
+                  " sound volume " + tk2dUIAudioManager.Instance.audioSrc.volume.ToString("0.00", CultureInfo.InvariantCulture));
+            Print("images tileset " + sm.TheTileset.ID + " tile " + sm.TheTileset.TileWidth.ToString(CultureInfo.InvariantCulture) + "x" +
+                  sm.TheTileset.TileHeight.ToString(CultureInfo.InvariantCulture) + " texture " + Size(sm.ScDataTileset.materialInsts[0].mainTexture) +
+                  ", background " + Globals.options.Background + " texture " + Size(sm.ScDataBackground.materialInsts[0].mainTexture));
+        }
+    }
+
+    static string Size(Texture t)
+    {
+        return t != null ? t.width + "x" + t.height : "none";
     }
 
     static string Alpha(Color c)
@@ -350,7 +420,8 @@ public class Host
                 continue;
             }
             T c = go.GetComponent<T>();
-            if (c != null && (go.name == name || PathOf(go.transform).EndsWith("/" + name)))
+            string path = c != null ? PathOf(go.transform) : null;
+            if (c != null && (go.name == name || path == name || path.EndsWith("/" + name)))
             {
                 return c;
             }

@@ -49,6 +49,7 @@ public static class Scenes
         cam.transform.localPosition = new Vector3(0, 0, -10);
         Camera camera = cam.AddComponent<Camera>();
         tk2dCamera tk2dCam = cam.AddComponent<tk2dCamera>();
+        tk2dCam.resolutionOverride = new[] { new tk2dCameraResolutionOverride() };
 
         SceneLoad sceneLoad = root.AddComponent<SceneLoad>();
         sceneLoad.CameraGame = camera;
@@ -79,6 +80,7 @@ public static class Scenes
         cam.transform.localPosition = new Vector3(0, 0, -10);
         sm.CameraGame = cam.AddComponent<Camera>();
         sm.tk2dCameraGame = cam.AddComponent<tk2dCamera>();
+        sm.tk2dCameraGame.resolutionOverride = new[] { new tk2dCameraResolutionOverride() };
         cam.AddComponent<tk2dUIAudioManager>().audioSrc = cam.AddComponent<AudioSource>();
 
         // Sprite collections and fonts
@@ -120,9 +122,9 @@ public static class Scenes
         sm.TextTimeShadow = Add<tk2dTextMesh>(sm.TextTime.transform, "TextTimeShadow");
         sm.TextMatchesLeft = Add<tk2dTextMesh>(hud, "TextMatchesLeft");
         sm.TextMatchesLeftShadow = Add<tk2dTextMesh>(sm.TextMatchesLeft.transform, "TextMatchesLeftShadow");
-        sm.GoButtonMenu = Off(Obj("GoButtonMenu", hud));
+        sm.GoButtonMenu = Obj("GoButtonMenu", hud);
         sm.GoButtonMenu.transform.localPosition = new Vector3(-560, 340, 0);
-        sm.GoButtonPuzzleMenu = Off(Obj("GoButtonPuzzleMenu", hud));
+        sm.GoButtonPuzzleMenu = Obj("GoButtonPuzzleMenu", hud);
         sm.GoButtonPuzzleMenu.transform.localPosition = new Vector3(-500, 340, 0);
         sm.SpriteBlackBackground = Add<tk2dSlicedSprite>(hud, "SpriteBlackBackground");
         sm.SpriteBlackBackground.gameObject.SetActive(false);
@@ -184,7 +186,7 @@ public static class Scenes
         sm.TransformPanelNoMoreMatches = Panel(m, "PanelNoMoreMatches");
         sm.TransformPanelFps = Panel(m, "PanelFps");
         sm.TransformPanelUpsell = Panel(m, "PanelUpsell");
-        sm.TextBehaviourUpsellBanner = Label(sm.TransformPanelUpsell, "TextBehaviourUpsellBanner", "BOARD UPSELL").GetComponent<TextBehavior>();
+        sm.TextBehaviourUpsellBanner = Label(sm.TransformPanelUpsell, "TextBehaviourUpsellBanner", "UPSELL BANNER").GetComponent<TextBehavior>();
         sm.TransformPanelNorvitiaAdBanner = Panel(m, "PanelNorvitiaAdBanner");
         sm.TheNorvitiaAdBanner = sm.TransformPanelNorvitiaAdBanner.gameObject.AddComponent<NorvitiaAdBanner>();
         sm.TransformPanelNorvitiaAdInterstitial = Panel(m, "PanelNorvitiaAdInterstitial");
@@ -361,6 +363,8 @@ public static class Scenes
             item.uiItem = UiItem(go);
             item.Tileset = Tilesets[i];
             Fill(item, go.transform);
+            item.SpriteSelected.SetSprite("selected");
+            item.SpriteDownload.SetSprite("download");
             o.ListTilesetItems.Add(item);
         }
 
@@ -378,6 +382,8 @@ public static class Scenes
             item.Background = id;
             item.IsPremium = i >= FIRST_PREMIUM_BACKGROUND;
             Fill(item, go.transform);
+            item.SpriteSelected.SetSprite("selected");
+            item.SpriteDownload.SetSprite("download");
             o.ListBackgroundItems.Add(item);
         }
         o.GoNonBuiltInBackgrounds = new GameObject[0];
@@ -411,8 +417,7 @@ public static class Scenes
         NorvitiaAccountsBehavior a = Add<NorvitiaAccountsBehavior>(parent, "NorvitiaAccounts");
         a.id = -1;
         a.did2 = -1;
-        // The accounts server stand-in would check this name (AccessKey); start it and set
-        // GAME_HOSTS before the boot to use it.
+        // Its name goes to the accounts server as the AccessKey.
         a.accessObject = Obj(ACCOUNTS_ACCESS_NAME, a.transform);
 
         a.contentMainWindow = Obj("contentMainWindow", panel);

@@ -34,6 +34,12 @@ public class AccountsServer
 
     public string Url { get; private set; }
 
+    /// <summary>
+    /// The service's mail to a player (sent on registering and on a password request): the Email
+    /// and Pwd fields as the game encoded them.
+    /// </summary>
+    public event Action<string, string> Mailed;
+
     public AccountsServer(int port = 0)
     {
         this.port = port;
@@ -172,6 +178,7 @@ public class AccountsServer
                     return Reply(t, 0);
                 a = new Account { Id = nextId++, Email = email, Pwd = pwd };
                 accounts[email] = a;
+                Mailed?.Invoke(a.Email, a.Pwd);
                 return Reply(t, 1, a.Id, AddDevice(a, device));
             case LoginWithPwd:
                 if (a == null)
@@ -186,7 +193,10 @@ public class AccountsServer
                             return Reply(t, 1, acc.Id, d.Key, acc.Email);
                 return Reply(t, 0);
             case RetrievePwd:
-                return Reply(t, a != null ? 1 : 0);
+                if (a == null)
+                    return Reply(t, 0);
+                Mailed?.Invoke(a.Email, a.Pwd);
+                return Reply(t, 1);
             case GetSavenumber:
                 return Reply(t, signedIn != null ? signedIn.SaveNumber : -2);
             case GetSave:

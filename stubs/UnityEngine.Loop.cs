@@ -140,6 +140,7 @@ namespace UnityEngine
             Time.deltaTime = FrameTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += FrameTime;
+            Networking.UnityWebRequest.AwaitInFlight();
 
             RunStarts();
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())

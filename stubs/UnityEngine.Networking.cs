@@ -245,6 +245,7 @@ namespace UnityEngine.Networking
             }
             cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             CancellationToken token = cancel.Token;
+            lock (s_InFlightGate) s_InFlight++;
             Task.Run(async () =>
             {
                 try
@@ -267,7 +268,31 @@ namespace UnityEngine.Networking
                 {
                     Finish(Result.ConnectionError, "Cannot connect to destination host", 0);
                 }
+                finally
+                {
+                    lock (s_InFlightGate)
+                    {
+                        s_InFlight--;
+                        Monitor.PulseAll(s_InFlightGate);
+                    }
+                }
             });
+        }
+
+        // A server on this machine answers within a frame: the engine's frame waits (10 s at
+        // most) for the requests in flight, so a reply never depends on how fast frames run.
+        static readonly object s_InFlightGate = new object();
+        static int s_InFlight;
+
+        internal static void AwaitInFlight()
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            lock (s_InFlightGate)
+            {
+                TimeSpan left;
+                while (s_InFlight > 0 && (left = end - DateTime.UtcNow) > TimeSpan.Zero)
+                    Monitor.Wait(s_InFlightGate, left);
+            }
         }
 
         volatile bool aborted;

@@ -22,7 +22,8 @@ public class Host
     public const string HELP =
         "commands: wait S | show | click NAME | tap TILE | tap X Y | drag X Y DX DY | pinch D | key CODE |\n" +
         "          type NAME TEXT | toggle NAME | scroll NAME V | send OBJECT METHOD [ARG] | resize W H |\n" +
-        "          pause | resume | network on|off | start DIR [DEVICE] | quit";
+        "          pause | resume | network on|off | accounts on|off |\n" +
+        "          start DIR [DEVICE] | quit";
 
     public bool HasQuit { get; private set; }
 
@@ -202,13 +203,27 @@ public class Host
                 Print("resumed");
                 break;
             case "start":
-                // The game started again on another data folder (and device id); the accounts
-                // server keeps running, as another device would find it.
+                // The game closed and started again, on this or another data folder (and device
+                // id); the accounts server keeps running, as another device would find it.
+                EngineHost.Quit();
                 if (a.Length > 2)
                     SystemInfo.deviceUniqueIdentifier = a[2];
                 Start(a[1], platform);
                 Print("started on " + a[1] + " device " + SystemInfo.deviceUniqueIdentifier);
                 return;
+            case "accounts":
+                // The accounts server goes down (keeping its accounts) or comes back on a new port.
+                if (a[1] == "off")
+                {
+                    accountsServer.Stop();
+                }
+                else
+                {
+                    accountsServer.Start();
+                    Environment.SetEnvironmentVariable("GAME_HOSTS", accountsServer.GameHosts(AssetFolder));
+                }
+                Print("accounts server " + a[1]);
+                break;
             case "network":
                 EngineHost.InternetReachable = a[1] != "off";
                 Print("network " + (EngineHost.InternetReachable ? "on" : "off"));
@@ -230,6 +245,7 @@ public class Host
     void Show()
     {
         Print("scene " + SceneManager.GetActiveScene().name);
+        Print("screen " + Screen.width + "x" + Screen.height + (Screen.fullScreen ? " fullscreen" : ""));
         SceneMain sm = SceneManager.GetActiveScene().name == "SceneMain" ? SceneMain.Instance : null;
         if (sm != null)
         {
@@ -256,7 +272,7 @@ public class Host
             tk2dBaseSprite sprite = go.GetComponent<tk2dBaseSprite>();
             if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName) && go.GetComponentInParent<Tile>() == null)
             {
-                Print("sprite " + PathOf(go.transform) + ": " + sprite.spriteName + Alpha(sprite.color));
+                Print("sprite " + PathOf(go.transform) + ": " + sprite.spriteName + Tint(sprite.color) + Alpha(sprite.color));
             }
             if (go.GetComponent<tk2dUIItem>() != null)
             {
@@ -312,6 +328,12 @@ public class Host
     static string Size(Texture t)
     {
         return t != null ? t.width + "x" + t.height : "none";
+    }
+
+    /// <summary>A coloured sprite (e.g. a highlighted menu entry) shows its colour.</summary>
+    static string Tint(Color c)
+    {
+        return c.r < 0.995f || c.g < 0.995f || c.b < 0.995f ? " (color " + c.r.ToString("0.00", CultureInfo.InvariantCulture) + " " + c.g.ToString("0.00", CultureInfo.InvariantCulture) + " " + c.b.ToString("0.00", CultureInfo.InvariantCulture) + ")" : "";
     }
 
     static string Alpha(Color c)
@@ -370,15 +392,20 @@ public class Host
         const int steps = 6;
         GameObject target = SceneMain.Instance.gameObject;
         Vector2 pos = start;
+        // The finger (button) is held through the drag and lifted at its end, as a touch is.
+        Input.SetMousePosition(pos);
+        Input.SetMouseButton(0, true);
         target.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Started, Position = pos, DeltaMove = Vector2.zero });
         EngineHost.Frame();
         for (int i = 0; i < steps; i++)
         {
             pos += delta / steps;
+            Input.SetMousePosition(pos);
             target.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.InProgress, Position = pos, DeltaMove = delta / steps });
             EngineHost.Frame();
         }
         target.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Ended, Position = pos, DeltaMove = Vector2.zero });
+        Input.SetMouseButton(0, false);
         Print("dragged " + start.x + " " + start.y + " by " + delta.x + " " + delta.y);
     }
 

@@ -126,6 +126,9 @@ public static class Scenes
         sm.GoButtonMenu.transform.localPosition = new Vector3(-560, 340, 0);
         sm.GoButtonPuzzleMenu = Obj("GoButtonPuzzleMenu", hud);
         sm.GoButtonPuzzleMenu.transform.localPosition = new Vector3(-500, 340, 0);
+        // Both menu buttons keep to the upper left corner at any window size.
+        Anchor(sm.GoButtonMenu, sm, new Vector2(54, -44));
+        Anchor(sm.GoButtonPuzzleMenu, sm, new Vector2(114, -44));
         sm.SpriteBlackBackground = Add<tk2dSlicedSprite>(hud, "SpriteBlackBackground");
         sm.SpriteBlackBackground.gameObject.SetActive(false);
         sm.SpriteOverlayBlackBackground = Add<tk2dSlicedSprite>(hud, "SpriteOverlayBlackBackground");
@@ -165,6 +168,10 @@ public static class Scenes
         LinkScroll(sm.TheHelpBehaviour.ScrollableArea, sm.TheHelpBehaviour.Scrollbar);
         sm.TransformPanelLeftGameMenu = Panel(m, "PanelLeftGameMenu");
         sm.TheGameMenuBehaviour = PanelBehaviour<GameMenuBehaviour>(sm.TransformPanelLeftGameMenu);
+        sm.TheGameMenuBehaviour.SpriteButtonBoards.SetSprite("menu-boards");
+        sm.TheGameMenuBehaviour.SpriteButtonGoals.SetSprite("menu-goals");
+        sm.TheGameMenuBehaviour.SpriteButtonOptions.SetSprite("menu-options");
+        sm.TheGameMenuBehaviour.SpriteButtonUpgrade.SetSprite("menu-upgrade");
         sm.TransformPanelLeftPuzzleMenu = Panel(m, "PanelLeftPuzzleMenu");
         sm.ThePuzzleMenuBehaviour = PanelBehaviour<PuzzleMenuBehaviour>(sm.TransformPanelLeftPuzzleMenu);
 
@@ -326,6 +333,12 @@ public static class Scenes
         b.TransformListParent = b.ScrollableArea.contentContainer.transform;
         Fill(b, panel);
         LinkScroll(b.ScrollableArea, b.Scrollbar);
+        b.SpriteButtonListAll.SetSprite("list-all");
+        b.SpriteButtonListFinished.SetSprite("list-finished");
+        b.SpriteButtonListUnfinished.SetSprite("list-unfinished");
+        b.SpriteSelectedButtonListAll.SetSprite("list-all-selected");
+        b.SpriteSelectedButtonListFinished.SetSprite("list-finished-selected");
+        b.SpriteSelectedButtonListUnfinished.SetSprite("list-unfinished-selected");
         return b;
     }
 
@@ -333,7 +346,9 @@ public static class Scenes
     {
         GoalList g = panel.gameObject.AddComponent<GoalList>();
         GameObject goalItem = Obj("GoalItem", prefabs);
-        Fill(goalItem.AddComponent<GoalItem>(), goalItem.transform);
+        GoalItem gi = goalItem.AddComponent<GoalItem>();
+        Fill(gi, goalItem.transform);
+        gi.SpriteObtained.SetSprite("check");
         g.PrefabGoalItem = goalItem.transform;
         g.ScrollableArea = Add<tk2dUIScrollableArea>(panel, "ScrollableArea");
         Complete(g.ScrollableArea);
@@ -568,6 +583,17 @@ public static class Scenes
         go.AddComponent<tk2dTextMesh>();
         go.AddComponent<TextBehavior>().TextID = textId;
         return go;
+    }
+
+    /// <summary>Pins go to the screen's upper left corner, offset in world units.</summary>
+    static void Anchor(GameObject go, SceneMain sm, Vector2 offset)
+    {
+        GuiAnchor a = go.AddComponent<GuiAnchor>();
+        a.CameraGame = sm.CameraGame;
+        a.tk2dCamera = sm.tk2dCameraGame;
+        a.anchorHorizontal = GuiAnchor.AnchorHorizontal.Left;
+        a.anchorVertical = GuiAnchor.AnchorVertical.Upper;
+        a.anchorOffset = offset;
     }
 
     static T TextInput<T>(Transform parent, string name) where T : tk2dUITextInput

@@ -1,0 +1,292 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The options panel: volumes, checkboxes, language, tileset, background, reset boards, links.
+public class OptionsTests : IDisposable
+{
+    readonly string data = Path.Combine(Path.GetTempPath(), "game-options-" + Guid.NewGuid().ToString("N"));
+    readonly Host host = new Host();
+
+    public void Dispose()
+    {
+        host.Run("quit");
+        if (Directory.Exists(data))
+            Directory.Delete(data, true);
+    }
+
+    // A first launch played through the tutorial to the next board, which is then being played.
+    void Boot(NorvitiaPlatform.PlatformType platform = NorvitiaPlatform.PlatformType.PC)
+    {
+        host.Start(data, platform);
+        Do("click ButtonTutorialMessage", "wait 2", "tap 01-07-13", "tap 01-07-17", "tap 00-07-12",
+           "tap 00-07-18", "tap 00-07-14", "tap 00-07-16", "wait 3", "click ButtonNext", "wait 2");
+    }
+
+    // Runs the commands and returns what the last one printed.
+    string Do(params string[] commands) => commands.Select(host.Run).Last();
+
+    void Restart()
+    {
+        host.Run("quit");
+        host.Start(data);
+    }
+
+    string Options()
+    {
+        if (!host.Run("show").Contains("button PanelLeftGameMenu/ButtonOptions"))
+            host.Run("click GoButtonMenu");
+        string shown = Do("click ButtonOptions", "wait 1", "show");
+        Assert.Contains("panel PanelRightOptions", shown);
+        return shown;
+    }
+
+    const string Row = Row + "";
+
+    static string Text(string id) => Globals.textManager.GetText(id);
+    bool Cached(string file) => File.Exists(Path.Combine(data, "cache", file));
+    static Board TheBoard => SceneMain.Instance.TheBoard;
+
+    [Fact]
+    public void VolumesSetMusicAndUiSoundAreSavedAndSongsFollowEachOther()
+    {
+        Boot();
+        Options();
+        Assert.Contains(" playing volume 0.00 sound volume 0.80", Do("scroll ScollBarMusic 0.03", "scroll ScollBarSound 0.8", "show"));
+        Assert.Contains(" playing volume 0.05 sound volume 0.80", Do("scroll ScollBarMusic 0.05", "show"));
+        host.Run("click ButtonClose");
+        Restart();
+        Assert.Contains(" playing volume 0.05 sound volume 0.80", host.Run("show"));
+        Assert.Contains("ScollBarMusic: 0.05", Options());
+
+        AudioSource music = SceneMain.Instance.TheMusicPlayer.TheAudioSource;
+        AudioClip first = music.clip;
+        host.Run("wait " + (first.length + 1));
+        Assert.NotSame(first, music.clip);
+        Assert.Contains("music " + music.clip.name + " playing", host.Run("show"));
+    }
+
+    [Fact]
+    public void CheckboxesApplyWhenThePanelClosesAndAreSaved()
+    {
+        Boot();
+        Tile locked = TheBoard.BoardList.First(t => t != null && t.State == Tile.TILE_STATE.LOCKED);
+        Assert.Equal(SceneMain.Instance.TheTileset.ColorDarken, locked.SpriteTile.color);
+        Options();
+        foreach (string box in new[] { "QuickMatch", "Time", "MatchesLeft", "Shadows", "SortOnStars", "Fullscreen" })
+            host.Run("click Checkbox" + box);
+        string open = host.Run("show");
+        Assert.Contains(Row + "QuickMatch: on", open);
+        Assert.Contains(Row + "Shadows: off", open);
+        Assert.DoesNotContain("text Hud/TextTime:", open);
+        Assert.True(Screen.fullScreen);
+
+        string shown = Do("click ButtonClose", "wait 1", "show");
+        Assert.Contains("text Hud/TextTime: ", shown);
+        Assert.Contains("text Hud/TextMatchesLeft: " + TheBoard.NumMatches, shown);
+        Assert.Equal(Color.white, locked.SpriteTile.color);
+
+        // Quick match: the pair fades where it lies instead of flying.
+        Tile a = TheBoard.BoardList.First(t => t != null && t.State == Tile.TILE_STATE.OPEN &&
+            TheBoard.BoardList.Any(u => u != null && u != t && u.State == Tile.TILE_STATE.OPEN && u.TileType == t.TileType));
+        Tile b = TheBoard.BoardList.First(u => u != null && u != a && u.State == Tile.TILE_STATE.OPEN && u.TileType == a.TileType);
+        Do("tap " + a.name, "tap " + b.name);
+        Assert.Same(TheBoard.TransformUndoList, a.transform.parent);
+        Assert.Null(a.GetComponent<KxSpline>());
+        Assert.InRange(a.SpriteTile.color.a, 0f, 0.99f);
+
+        Restart();
+        string saved = Options();
+        foreach (string box in new[] { "QuickMatch", "Time", "MatchesLeft", "SortOnStars" })
+            Assert.Contains(Row + box + ": on", saved);
+        Assert.Contains(Row + "Shadows: off", saved);
+    }
+
+    [Fact]
+    public void FullscreenCheckboxIsOnlyInPcBuildsAndLeavesNoGap()
+    {
+        Boot(NorvitiaPlatform.PlatformType.GooglePlay);
+        string shown = Options();
+        Assert.DoesNotContain("CheckboxFullscreen", shown);
+        Assert.Contains(Row + "QuickMatch: off", shown);
+        float[] rows = SceneMain.Instance.TheOptionsBehaviour.ListSortItems.Where(t => t != null && t.gameObject.activeSelf)
+            .Select(t => t.localPosition.y).ToArray();
+        Assert.Equal(Enumerable.Range(0, rows.Length).Select(i => -552f - 52 * i), rows);
+    }
+
+    [Fact]
+    public void LanguageButtonAsksThenStepsToTheNextLanguage()
+    {
+        Boot();
+        Options();
+        Assert.Contains("LabelMessage: " + Text("CHANGE LANGUAGE"), Do("click ButtonLanguage", "show"));
+        Assert.Contains("LabelButtonLanguage: English", Do("click GoButtonCancel", "show"));
+        var labels = Globals.ListLocalizeText.Where(t => t != null).Select(t => t.GetComponent<tk2dTextMesh>()).ToList();
+        string[] english = labels.Select(l => l.text).ToArray();
+        Assert.NotEmpty(labels);
+        string fi = Do("click ButtonLanguage", "click GoButtonConfirm", "show");
+        Assert.Contains("LabelButtonLanguage: Suomi", fi);
+        Assert.Contains("SpriteFlag: flag-finnish", fi);
+        for (int i = 0; i < labels.Count; i++)
+            Assert.NotEqual(english[i], labels[i].text);
+        Assert.Contains("LabelButtonLanguage: Français", Do("click ButtonLanguage", "show"));
+        host.Run("click ButtonClose");
+        Restart();
+        Assert.Contains("SpriteFlag: flag-french", Options());
+    }
+
+    [Fact]
+    public void LanguageWalkStepsThroughAllFifteenAndBackToEnglish()
+    {
+        Boot();
+        Options();
+        TextWriter err = Console.Error;
+        StringWriter log = new StringWriter();
+        Console.SetError(log);
+        var banners = new System.Collections.Generic.HashSet<string>();
+        try
+        {
+            Do("click ButtonLanguage", "click GoButtonConfirm");
+            for (int i = 0; i < 15; i++)
+            {
+                string lang = Globals.options.Language;
+                string file = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "text", lang + ".txt"));
+                string shown = Do(i > 0 ? "click ButtonLanguage" : "wait 0", "show");
+                lang = Globals.options.Language;
+                file = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "text", lang + ".txt"));
+                Assert.Contains("LabelButtonLanguage: " + file.Split("[LANGUAGENAME]\r\n")[1].Split("\r\n")[0], shown);
+                Assert.Contains("SpriteFlag: flag-" + lang, shown);
+                foreach (TextBehavior t in Globals.ListLocalizeText.Where(t => t != null))
+                    Assert.Equal(Text(t.TextID), t.GetComponent<tk2dTextMesh>().text);
+                banners.Add(Text("UPSELL BANNER"));
+            }
+        }
+        finally
+        {
+            Console.SetError(err);
+        }
+        Assert.Equal("english", Globals.options.Language);
+        Assert.Equal(15, banners.Count);
+        Assert.DoesNotContain("Missing Text ID", log.ToString());
+    }
+
+    [Fact]
+    public void TilesetDownloadsIsCachedAndTheBoardRedealsItsSprites()
+    {
+        Boot();
+        Tile tile = TheBoard.BoardList.First(t => t != null && t.OriginalTileType > 35);
+        string before = "tile " + tile.name + " tileset-" + tile.OriginalTileType.ToString("D2");
+        Assert.Contains(before, host.Run("show"));
+        Options();
+        string shown = Do("click Tileset-alphabet", "show");
+        Assert.Contains("LabelMessage: " + Text("downloading"), shown);
+        Assert.Contains("images tileset alphabet tile 14.5x21 texture 16x16", shown);
+        Assert.Contains("tile " + tile.name + " tileset-" + (tile.OriginalTileType % 35).ToString("D2"), shown);
+        Assert.True(Cached("tilesets/sctileset-alphabet-4x.png"));
+
+        host.Run("wait 10");
+        Options();
+        shown = Do("click Tileset-classic1", "show");
+        Assert.Contains("images tileset classic1 tile 14.5x21.5 texture 4x4", shown);
+        Assert.Contains(before, shown);
+        Assert.DoesNotContain("panel PanelPopupMessage", shown);
+
+        Assert.DoesNotContain("Tileset-alphabet/SpriteDownload", Options());
+        Assert.Contains("images tileset alphabet", Do("click Tileset-alphabet", "show"));
+        Restart();
+        shown = host.Run("show");
+        Assert.Contains("images tileset alphabet tile 14.5x21 texture 16x16", shown);
+        Assert.DoesNotContain("panel PanelPopupMessage", shown);
+    }
+
+    [Fact]
+    public void BackgroundDownloadsIsCachedAndPremiumOnesAskForTheUpgradeUntilAPackIsOwned()
+    {
+        Boot();
+        Options();
+        string shown = Do("click Background-ScBackground-03", "show");
+        Assert.Contains("LabelMessage: " + Text("background downloading"), shown);
+        Assert.Contains("background ScBackground-03 texture 16x8", shown);
+        Assert.True(Cached("backgrounds/scbackground-03-4x.jpg"));
+        Restart();
+        Assert.Contains("background ScBackground-03 texture 16x8", host.Run("show"));
+
+        Options();
+        Assert.Contains("LabelMessage: " + Text("background premium"), Do("click Background-ScBackground-08", "show"));
+        shown = Do("click GoButtonOK", "show");
+        Assert.Contains("panel PanelRightUpgrade", shown);
+        Assert.Contains("background ScBackground-03 texture 16x8", shown);
+        Assert.False(Cached("backgrounds/scbackground-08-4x.jpg"));
+
+        Globals.options.KulKar = true;
+        Options();
+        Assert.Contains("background ScBackground-08 texture 16x8", Do("click Background-ScBackground-08", "show"));
+    }
+
+    [Fact]
+    public void CachedImagesLoadWithoutTheServerAndOfflineRefusesOthers()
+    {
+        Boot();
+        string empty = Path.Combine(data, "no-server");
+        Directory.CreateDirectory(empty);
+        string hosts = Environment.GetEnvironmentVariable("GAME_HOSTS");
+        Options();
+        Do("click Tileset-flags", "wait 10");
+        Options();
+        host.Run("click Tileset-classic1");
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "cdn.gamestudio.example=" + empty);
+
+        // A miss the server cannot answer: told, nothing changes.
+        Options();
+        Assert.Contains("LabelMessage: " + Text("download failed"), Do("click Tileset-colors", "wait 6", "show"));
+        Assert.Equal("classic1", Globals.options.Tileset);
+        Assert.False(Cached("tilesets/sctileset-colors-4x.png"));
+        host.Run("wait 10");
+
+        // Offline: a cached tileset still loads, others are refused.
+        EngineHost.InternetReachable = false;
+        Options();
+        Assert.Contains("images tileset flags tile 13.5x20 texture 16x16", Do("click Tileset-flags", "show"));
+        Options();
+        Assert.Contains("LabelMessage: " + Text("download no internet"), Do("click Tileset-cards", "show"));
+        string shown = Do("click GoButtonOK", "click Background-ScBackground-02", "show");
+        Assert.Contains("LabelMessage: " + Text("background no internet"), shown);
+        Assert.Contains("images tileset flags tile 13.5x20 texture 16x16, background ScBackground-01 texture 4x4", shown);
+        Environment.SetEnvironmentVariable("GAME_HOSTS", hosts);
+    }
+
+    [Fact]
+    public void ResetBoardsAsksThenClearsEveryResultAndSaves()
+    {
+        Boot();
+        BoardData board = SceneMain.Instance.TheBoardGroupList.ListAllBoardDataItems[0];
+        board.SetSaveInt(111000045);
+        Restart();
+        board = SceneMain.Instance.TheBoardGroupList.ListAllBoardDataItems[0];
+        Assert.True(board.Completed);
+        Options();
+        Assert.Contains("LabelMessage: " + Text("RESET BOARDS MESSAGE"), Do("click ButtonResetBoards", "show"));
+        host.Run("click GoButtonCancel");
+        Assert.True(board.Completed);
+        Do("click ButtonResetBoards", "click GoButtonConfirm");
+        Assert.False(board.Completed);
+        Restart();
+        Assert.False(SceneMain.Instance.TheBoardGroupList.ListAllBoardDataItems[0].Completed);
+    }
+
+    [Fact]
+    public void PrivacyPolicyOpensItsAddressAndCreditsHelpMoreGamesTheirPanels()
+    {
+        Boot();
+        Options();
+        host.Run("click ButtonPrivacyPolicy");
+        Assert.Equal("https://www.norvitia.com/privacy/", Application.LastOpenedURL);
+        Assert.Contains("panel PanelRightCredits", Do("click ButtonCredits", "show"));
+        Options();
+        Assert.Contains("text PanelRightHelp/LabelStars: " + Text("HELP STARS").Split("\r\n")[0], Do("click ButtonHelp", "show"));
+        Options();
+        Assert.Contains("panel PanelRightShare", Do("click ButtonMoreGames", "show"));
+    }
+}

@@ -213,11 +213,8 @@ public class Host
                 return;
             case "accounts":
                 // The accounts server goes down (keeping its accounts) or comes back on a new port.
-                if (a[1] == "off")
-                {
-                    accountsServer.Stop();
-                }
-                else
+                accountsServer.Stop();
+                if (a[1] != "off")
                 {
                     accountsServer.Start();
                     Environment.SetEnvironmentVariable("GAME_HOSTS", accountsServer.GameHosts(AssetFolder));

@@ -446,7 +446,7 @@ using KxTween;
 			
 			else if (CurrentItem.msgBoxType == MSGBOX_TYPE.OK){
 				
-				if (Input.GetKeyUp(KeyCode.Return) || Input.GetKeyUp(KeyCode.KeypadEnter)|| Input.GetKeyUp(KeyCode.Escape) ){
+				if (Input.GetKeyUp(KeyCode.Return) || Input.GetKeyUp(KeyCode.KeypadEnter)){
 					
 					ButtonConfirm();
 				}

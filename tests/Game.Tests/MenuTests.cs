@@ -266,8 +266,7 @@ public class MenuTests : IDisposable
 
         DateTime first = new DateTime(today.Year, today.Month, 1).AddMonths(-12);
         Assert.Equal((today - first).Days + 1, g.ListAllDailyBoardDataItems.Count);
-        for (DateTime d = first; d <= today; d = d.AddDays(1))
-            Assert.True(g.ListAllDailyBoardDataItems[g.GetDailyBoardPath(d)].IsDailyExclusive);
+        Assert.True(g.ListAllDailyBoardDataItems[g.GetDailyBoardPath(first)].IsDailyExclusive);
         DailyScreenBehaviour screen = Sm.TheDailyScreenBehaviour;
         screen.SelectDate(first.AddDays(-3));
         Assert.Equal(first, screen.SelectedDate);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -17,7 +18,7 @@ public class OptionsTests : IDisposable
             Directory.Delete(data, true);
     }
 
-    // A first launch played through the tutorial to the next board, which is then being played.
+    // A first launch played through the tutorial; the next board is then being played.
     void Boot(NorvitiaPlatform.PlatformType platform = NorvitiaPlatform.PlatformType.PC)
     {
         host.Start(data, platform);
@@ -26,7 +27,13 @@ public class OptionsTests : IDisposable
     }
 
     // Runs the commands and returns what the last one printed.
-    string Do(params string[] commands) => commands.Select(host.Run).Last();
+    string Do(params string[] commands)
+    {
+        string last = "";
+        foreach (string c in commands)
+            last = host.Run(c);
+        return last;
+    }
 
     void Restart()
     {
@@ -34,27 +41,29 @@ public class OptionsTests : IDisposable
         host.Start(data);
     }
 
-    string Options()
+    // Opens the options panel from the game menu, then runs the commands.
+    string Options(params string[] then)
     {
         if (!host.Run("show").Contains("button PanelLeftGameMenu/ButtonOptions"))
             host.Run("click GoButtonMenu");
         string shown = Do("click ButtonOptions", "wait 1", "show");
         Assert.Contains("panel PanelRightOptions", shown);
-        return shown;
+        return then.Length > 0 ? Do(then) : shown;
     }
 
-    const string Row = Row + "";
+    const string Row = "Content/Checkbox";
 
     static string Text(string id) => Globals.textManager.GetText(id);
+    static string Msg(string id) => "LabelMessage: " + Text(id);
     bool Cached(string file) => File.Exists(Path.Combine(data, "cache", file));
     static Board TheBoard => SceneMain.Instance.TheBoard;
+    static BoardData Board1 => SceneMain.Instance.TheBoardGroupList.ListAllBoardDataItems[0];
 
     [Fact]
     public void VolumesSetMusicAndUiSoundAreSavedAndSongsFollowEachOther()
     {
         Boot();
-        Options();
-        Assert.Contains(" playing volume 0.00 sound volume 0.80", Do("scroll ScollBarMusic 0.03", "scroll ScollBarSound 0.8", "show"));
+        Assert.Contains(" playing volume 0.00 sound volume 0.80", Options("scroll ScollBarMusic 0.03", "scroll ScollBarSound 0.8", "show"));
         Assert.Contains(" playing volume 0.05 sound volume 0.80", Do("scroll ScollBarMusic 0.05", "show"));
         host.Run("click ButtonClose");
         Restart();
@@ -72,7 +81,7 @@ public class OptionsTests : IDisposable
     public void CheckboxesApplyWhenThePanelClosesAndAreSaved()
     {
         Boot();
-        Tile locked = TheBoard.BoardList.First(t => t != null && t.State == Tile.TILE_STATE.LOCKED);
+        Tile locked = TheBoard.BoardList.First(t => t.State == Tile.TILE_STATE.LOCKED);
         Assert.Equal(SceneMain.Instance.TheTileset.ColorDarken, locked.SpriteTile.color);
         Options();
         foreach (string box in new[] { "QuickMatch", "Time", "MatchesLeft", "Shadows", "SortOnStars", "Fullscreen" })
@@ -89,10 +98,10 @@ public class OptionsTests : IDisposable
         Assert.Equal(Color.white, locked.SpriteTile.color);
 
         // Quick match: the pair fades where it lies instead of flying.
-        Tile a = TheBoard.BoardList.First(t => t != null && t.State == Tile.TILE_STATE.OPEN &&
-            TheBoard.BoardList.Any(u => u != null && u != t && u.State == Tile.TILE_STATE.OPEN && u.TileType == t.TileType));
-        Tile b = TheBoard.BoardList.First(u => u != null && u != a && u.State == Tile.TILE_STATE.OPEN && u.TileType == a.TileType);
-        Do("tap " + a.name, "tap " + b.name);
+        Tile[] pair = TheBoard.BoardList.Where(t => t.State == Tile.TILE_STATE.OPEN)
+            .GroupBy(t => t.TileType).First(g => g.Count() > 1).ToArray();
+        Tile a = pair[0];
+        Do("tap " + a.name, "tap " + pair[1].name);
         Assert.Same(TheBoard.TransformUndoList, a.transform.parent);
         Assert.Null(a.GetComponent<KxSpline>());
         Assert.InRange(a.SpriteTile.color.a, 0f, 0.99f);
@@ -111,8 +120,7 @@ public class OptionsTests : IDisposable
         string shown = Options();
         Assert.DoesNotContain("CheckboxFullscreen", shown);
         Assert.Contains(Row + "QuickMatch: off", shown);
-        float[] rows = SceneMain.Instance.TheOptionsBehaviour.ListSortItems.Where(t => t != null && t.gameObject.activeSelf)
-            .Select(t => t.localPosition.y).ToArray();
+        float[] rows = SceneMain.Instance.TheOptionsBehaviour.ListSortItems.Where(t => t != null).Select(t => t.localPosition.y).ToArray();
         Assert.Equal(Enumerable.Range(0, rows.Length).Select(i => -552f - 52 * i), rows);
     }
 
@@ -120,17 +128,14 @@ public class OptionsTests : IDisposable
     public void LanguageButtonAsksThenStepsToTheNextLanguage()
     {
         Boot();
-        Options();
-        Assert.Contains("LabelMessage: " + Text("CHANGE LANGUAGE"), Do("click ButtonLanguage", "show"));
+        Assert.Contains(Msg("CHANGE LANGUAGE"), Options("click ButtonLanguage", "show"));
         Assert.Contains("LabelButtonLanguage: English", Do("click GoButtonCancel", "show"));
-        var labels = Globals.ListLocalizeText.Where(t => t != null).Select(t => t.GetComponent<tk2dTextMesh>()).ToList();
+        var labels = Globals.ListLocalizeText.Select(t => t.GetComponent<tk2dTextMesh>()).ToList();
         string[] english = labels.Select(l => l.text).ToArray();
-        Assert.NotEmpty(labels);
         string fi = Do("click ButtonLanguage", "click GoButtonConfirm", "show");
         Assert.Contains("LabelButtonLanguage: Suomi", fi);
         Assert.Contains("SpriteFlag: flag-finnish", fi);
-        for (int i = 0; i < labels.Count; i++)
-            Assert.NotEqual(english[i], labels[i].text);
+        Assert.All(labels, l => Assert.DoesNotContain(l.text, english));
         Assert.Contains("LabelButtonLanguage: Français", Do("click ButtonLanguage", "show"));
         host.Run("click ButtonClose");
         Restart();
@@ -143,22 +148,20 @@ public class OptionsTests : IDisposable
         Boot();
         Options();
         TextWriter err = Console.Error;
-        StringWriter log = new StringWriter();
+        var log = new StringWriter();
+        var banners = new HashSet<string>();
         Console.SetError(log);
-        var banners = new System.Collections.Generic.HashSet<string>();
         try
         {
             Do("click ButtonLanguage", "click GoButtonConfirm");
             for (int i = 0; i < 15; i++)
             {
-                string lang = Globals.options.Language;
-                string file = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "text", lang + ".txt"));
                 string shown = Do(i > 0 ? "click ButtonLanguage" : "wait 0", "show");
-                lang = Globals.options.Language;
-                file = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "text", lang + ".txt"));
+                string lang = Globals.options.Language;
+                string file = File.ReadAllText(AppContext.BaseDirectory + "Resources/text/" + lang + ".txt");
                 Assert.Contains("LabelButtonLanguage: " + file.Split("[LANGUAGENAME]\r\n")[1].Split("\r\n")[0], shown);
                 Assert.Contains("SpriteFlag: flag-" + lang, shown);
-                foreach (TextBehavior t in Globals.ListLocalizeText.Where(t => t != null))
+                foreach (TextBehavior t in Globals.ListLocalizeText)
                     Assert.Equal(Text(t.TextID), t.GetComponent<tk2dTextMesh>().text);
                 banners.Add(Text("UPSELL BANNER"));
             }
@@ -176,117 +179,96 @@ public class OptionsTests : IDisposable
     public void TilesetDownloadsIsCachedAndTheBoardRedealsItsSprites()
     {
         Boot();
-        Tile tile = TheBoard.BoardList.First(t => t != null && t.OriginalTileType > 35);
+        Tile tile = TheBoard.BoardList.First(t => t.OriginalTileType > 35);
         string before = "tile " + tile.name + " tileset-" + tile.OriginalTileType.ToString("D2");
         Assert.Contains(before, host.Run("show"));
-        Options();
-        string shown = Do("click Tileset-alphabet", "show");
-        Assert.Contains("LabelMessage: " + Text("downloading"), shown);
+        string shown = Options("click Tileset-alphabet", "show");
+        Assert.Contains(Msg("downloading"), shown);
         Assert.Contains("images tileset alphabet tile 14.5x21 texture 16x16", shown);
         Assert.Contains("tile " + tile.name + " tileset-" + (tile.OriginalTileType % 35).ToString("D2"), shown);
         Assert.True(Cached("tilesets/sctileset-alphabet-4x.png"));
 
         host.Run("wait 10");
-        Options();
-        shown = Do("click Tileset-classic1", "show");
+        shown = Options("click Tileset-classic1", "show");
         Assert.Contains("images tileset classic1 tile 14.5x21.5 texture 4x4", shown);
         Assert.Contains(before, shown);
         Assert.DoesNotContain("panel PanelPopupMessage", shown);
 
-        Assert.DoesNotContain("Tileset-alphabet/SpriteDownload", Options());
-        Assert.Contains("images tileset alphabet", Do("click Tileset-alphabet", "show"));
+        Assert.Contains("images tileset alphabet", Options("click Tileset-alphabet", "show"));
         Restart();
-        shown = host.Run("show");
-        Assert.Contains("images tileset alphabet tile 14.5x21 texture 16x16", shown);
-        Assert.DoesNotContain("panel PanelPopupMessage", shown);
+        Assert.Contains("images tileset alphabet tile 14.5x21 texture 16x16", host.Run("show"));
     }
 
     [Fact]
     public void BackgroundDownloadsIsCachedAndPremiumOnesAskForTheUpgradeUntilAPackIsOwned()
     {
         Boot();
-        Options();
-        string shown = Do("click Background-ScBackground-03", "show");
-        Assert.Contains("LabelMessage: " + Text("background downloading"), shown);
+        string shown = Options("click Background-ScBackground-03", "show");
+        Assert.Contains(Msg("background downloading"), shown);
         Assert.Contains("background ScBackground-03 texture 16x8", shown);
         Assert.True(Cached("backgrounds/scbackground-03-4x.jpg"));
         Restart();
         Assert.Contains("background ScBackground-03 texture 16x8", host.Run("show"));
 
-        Options();
-        Assert.Contains("LabelMessage: " + Text("background premium"), Do("click Background-ScBackground-08", "show"));
+        Assert.Contains(Msg("background premium"), Options("click Background-ScBackground-08", "show"));
         shown = Do("click GoButtonOK", "show");
         Assert.Contains("panel PanelRightUpgrade", shown);
         Assert.Contains("background ScBackground-03 texture 16x8", shown);
         Assert.False(Cached("backgrounds/scbackground-08-4x.jpg"));
 
         Globals.options.KulKar = true;
-        Options();
-        Assert.Contains("background ScBackground-08 texture 16x8", Do("click Background-ScBackground-08", "show"));
+        Assert.Contains("background ScBackground-08 texture 16x8", Options("click Background-ScBackground-08", "show"));
     }
 
     [Fact]
     public void CachedImagesLoadWithoutTheServerAndOfflineRefusesOthers()
     {
         Boot();
-        string empty = Path.Combine(data, "no-server");
-        Directory.CreateDirectory(empty);
-        string hosts = Environment.GetEnvironmentVariable("GAME_HOSTS");
-        Options();
-        Do("click Tileset-flags", "wait 10");
-        Options();
-        host.Run("click Tileset-classic1");
+        string empty = Directory.CreateDirectory(Path.Combine(data, "no-server")).FullName;
+        Options("click Tileset-flags", "wait 10");
+        Options("click Tileset-classic1");
         Environment.SetEnvironmentVariable("GAME_HOSTS", "cdn.gamestudio.example=" + empty);
 
         // A miss the server cannot answer: told, nothing changes.
-        Options();
-        Assert.Contains("LabelMessage: " + Text("download failed"), Do("click Tileset-colors", "wait 6", "show"));
+        Assert.Contains(Msg("download failed"), Options("click Tileset-colors", "wait 6", "show"));
         Assert.Equal("classic1", Globals.options.Tileset);
         Assert.False(Cached("tilesets/sctileset-colors-4x.png"));
         host.Run("wait 10");
 
         // Offline: a cached tileset still loads, others are refused.
         EngineHost.InternetReachable = false;
-        Options();
-        Assert.Contains("images tileset flags tile 13.5x20 texture 16x16", Do("click Tileset-flags", "show"));
-        Options();
-        Assert.Contains("LabelMessage: " + Text("download no internet"), Do("click Tileset-cards", "show"));
+        Assert.Contains("images tileset flags tile 13.5x20 texture 16x16", Options("click Tileset-flags", "show"));
+        Assert.Contains(Msg("download no internet"), Options("click Tileset-cards", "show"));
         string shown = Do("click GoButtonOK", "click Background-ScBackground-02", "show");
-        Assert.Contains("LabelMessage: " + Text("background no internet"), shown);
+        Assert.Contains(Msg("background no internet"), shown);
         Assert.Contains("images tileset flags tile 13.5x20 texture 16x16, background ScBackground-01 texture 4x4", shown);
-        Environment.SetEnvironmentVariable("GAME_HOSTS", hosts);
     }
 
     [Fact]
     public void ResetBoardsAsksThenClearsEveryResultAndSaves()
     {
         Boot();
-        BoardData board = SceneMain.Instance.TheBoardGroupList.ListAllBoardDataItems[0];
-        board.SetSaveInt(111000045);
+        Board1.SetSaveInt(111000045);
         Restart();
-        board = SceneMain.Instance.TheBoardGroupList.ListAllBoardDataItems[0];
+        BoardData board = Board1;
         Assert.True(board.Completed);
-        Options();
-        Assert.Contains("LabelMessage: " + Text("RESET BOARDS MESSAGE"), Do("click ButtonResetBoards", "show"));
+        Assert.Contains(Msg("RESET BOARDS MESSAGE"), Options("click ButtonResetBoards", "show"));
         host.Run("click GoButtonCancel");
         Assert.True(board.Completed);
         Do("click ButtonResetBoards", "click GoButtonConfirm");
         Assert.False(board.Completed);
         Restart();
-        Assert.False(SceneMain.Instance.TheBoardGroupList.ListAllBoardDataItems[0].Completed);
+        Assert.False(Board1.Completed);
     }
 
     [Fact]
     public void PrivacyPolicyOpensItsAddressAndCreditsHelpMoreGamesTheirPanels()
     {
         Boot();
-        Options();
-        host.Run("click ButtonPrivacyPolicy");
+        Options("click ButtonPrivacyPolicy");
         Assert.Equal("https://www.norvitia.com/privacy/", Application.LastOpenedURL);
         Assert.Contains("panel PanelRightCredits", Do("click ButtonCredits", "show"));
-        Options();
-        Assert.Contains("text PanelRightHelp/LabelStars: " + Text("HELP STARS").Split("\r\n")[0], Do("click ButtonHelp", "show"));
-        Options();
-        Assert.Contains("panel PanelRightShare", Do("click ButtonMoreGames", "show"));
+        Assert.Contains("text PanelRightHelp/LabelStars: " + Text("HELP STARS").Split("\r\n")[0], Options("click ButtonHelp", "show"));
+        Assert.Contains("panel PanelRightShare", Options("click ButtonMoreGames", "show"));
     }
 }

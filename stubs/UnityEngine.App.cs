@@ -11,8 +11,8 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8,
-        Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
+        OSXPlayer = 1, IPhonePlayer = 8,
+        Android = 11, LinuxPlayer = 13
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
@@ -20,10 +20,8 @@ namespace UnityEngine
     public enum SystemLanguage
     {
         Chinese, Danish, Dutch, English, Finnish, French, German, Italian, Japanese, Korean, Norwegian,
-        Portuguese, Russian, Spanish, Swedish, Unknown
+        Portuguese, Russian, Spanish, Swedish
     }
-
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Application
     {
@@ -48,8 +46,6 @@ namespace UnityEngine
             LastOpenedURL = url;
             Console.WriteLine("OpenURL: " + url);
         }
-
-        public static void Quit() => EngineHost.Quit();
     }
 
     public static class PlayerPrefs
@@ -96,17 +92,8 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) => s_Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => s_Values[key] = value;
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => s_Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static void SetFloat(string key, float value) => s_Values[key] = value;
-
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => s_Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetString(string key, string value) => s_Values[key] = value ?? "";
-
-        public static bool HasKey(string key) => s_Values.ContainsKey(key);
-        public static void DeleteKey(string key) => s_Values.Remove(key);
-        public static void DeleteAll() => s_Values.Clear();
     }
 
     public class TextAsset : Object
@@ -125,8 +112,6 @@ namespace UnityEngine
             m_Bytes = bytes;
             this.name = name;
         }
-
-        public byte[] bytes => m_Bytes;
 
         public string text
         {
@@ -154,34 +139,20 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            Object o = Load(path);
-            return o != null && systemTypeInstance.IsInstanceOfType(o) ? o : null;
-        }
-
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
-
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { m_Done = true };
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public static class Screen
@@ -190,12 +161,12 @@ namespace UnityEngine
         public static int height { get; internal set; } = 800;
         public static bool fullScreen { get; set; }
 
-        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
 
         public static Resolution[] resolutions => new[]
         {
-            new Resolution { width = 1280, height = 800, refreshRate = 60 },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 1280, height = 800 },
+            new Resolution { width = 1920, height = 1080 },
         };
 
         public static void SetResolution(int width, int height, bool fullscreen)
@@ -250,8 +221,6 @@ namespace UnityEngine
             return default;
         }
 
-        public void Call(string methodName, params object[] args) => Call<object>(methodName, args);
-
         public T GetStatic<T>(string fieldName)
         {
             if (typeof(T) == typeof(AndroidJavaObject))
@@ -272,7 +241,6 @@ namespace UnityEngine
         internal bool m_Done;
 
         public virtual bool isDone => m_Done;
-        public virtual float progress => m_Done ? 1f : 0f;
     }
 }
 

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
@@ -34,7 +33,6 @@ namespace UnityEngine
 
         internal MonoBehaviour m_Owner;
         internal string m_Name;
-        internal IEnumerator m_Routine;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done, m_Stopped;
         internal Wait m_Wait;
@@ -112,7 +110,7 @@ namespace UnityEngine
             s_ActiveScene = "";
             s_PendingScene = null;
             s_PendingOperation = null;
-            Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = 0f;
+            Time.time = Time.deltaTime = Time.realtimeSinceStartup = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
             Random.InitState(12345);
@@ -136,7 +134,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = FrameTime;
             Time.deltaTime = FrameTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += FrameTime;
@@ -253,7 +250,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine { m_Owner = owner, m_Name = name, m_Routine = routine };
+            Coroutine co = new Coroutine { m_Owner = owner, m_Name = name };
             co.m_Stack.Push(routine);
             s_Coroutines.Add(co);
             Step(co);
@@ -365,19 +362,6 @@ namespace UnityEngine
                     co.m_Stopped = true;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_Coroutines)
-                if (co.m_Owner == (object)owner && co.m_Routine == routine)
-                    co.m_Stopped = true;
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine)
-        {
-            if (routine is not null && routine.m_Owner == (object)owner)
-                routine.m_Stopped = true;
-        }
-
         // Invoke
 
         internal static void AddInvoke(MonoBehaviour owner, string method, float delay)
@@ -390,11 +374,6 @@ namespace UnityEngine
         internal static void CancelInvokes(MonoBehaviour owner, string method)
         {
             s_Invokes.RemoveAll(e => e.Owner == (object)owner && (method == null || e.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Exists(e => e.Owner == (object)owner && (method == null || e.Method == method));
         }
 
         static void RunInvokes()

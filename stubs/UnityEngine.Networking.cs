@@ -21,8 +21,6 @@ namespace UnityEngine
         public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
-        public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
-
         public byte[] data
         {
             get
@@ -45,7 +43,6 @@ namespace UnityEngine.Networking
     {
         volatile byte[] received;
 
-        public bool isDone { get; internal set; }
         public byte[] data => received;
         public string text => received != null ? Encoding.UTF8.GetString(received) : "";
 
@@ -56,31 +53,12 @@ namespace UnityEngine.Networking
 
     public class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler.text;
     }
 
-    // The texture is a blank placeholder sized from the image header (2x2 when unreadable).
     public class DownloadHandlerTexture : DownloadHandler
     {
-        Texture2D tex;
-
         public DownloadHandlerTexture() { }
         public DownloadHandlerTexture(bool readable) { }
-
-        public Texture2D texture
-        {
-            get
-            {
-                if (tex == null && data != null)
-                {
-                    tex = new Texture2D(2, 2);
-                    tex.LoadImage(data);
-                }
-                return tex;
-            }
-        }
-
-        public static Texture2D GetContent(UnityWebRequest www) => ((DownloadHandlerTexture)www.downloadHandler).texture;
     }
 
     public class UploadHandler : IDisposable
@@ -101,7 +79,6 @@ namespace UnityEngine.Networking
         public UnityWebRequest webRequest { get; internal set; }
 
         public override bool isDone => webRequest.isDone;
-        public override float progress => webRequest.isDone ? 1f : 0f;
     }
 
     public static class UnityWebRequestTexture
@@ -114,7 +91,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
@@ -138,8 +115,6 @@ namespace UnityEngine.Networking
         public float downloadProgress => done ? 1f : 0f;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url;
@@ -307,7 +282,6 @@ namespace UnityEngine.Networking
                 result = r;
                 error = err;
                 responseCode = code;
-                if (downloadHandler != null) downloadHandler.isDone = true;
                 done = true;
             }
         }

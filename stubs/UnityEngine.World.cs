@@ -9,29 +9,18 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
         Return = 13,
         Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
+        V = 118,
         KeypadEnter = 271,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, RightCommand, LeftCommand,
+        RightControl = 305, LeftControl = 306, RightCommand = 309, LeftCommand = 310,
         Menu = 319,
-        Mouse0 = 323, Mouse1, Mouse2,
     }
 
     // Set by the host: mouse position and buttons, keys. Down/up flags last one frame.
     public static class Input
     {
         static readonly bool[] mouseHeld = new bool[3];
-        static readonly bool[] mouseDown = new bool[3];
-        static readonly bool[] mouseUp = new bool[3];
         static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
@@ -39,11 +28,8 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; set; }
-        public static int touchCount => 0;
 
         public static bool GetMouseButton(int button) => button >= 0 && button < 3 && mouseHeld[button];
-        public static bool GetMouseButtonDown(int button) => button >= 0 && button < 3 && mouseDown[button];
-        public static bool GetMouseButtonUp(int button) => button >= 0 && button < 3 && mouseUp[button];
         public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
@@ -53,8 +39,6 @@ namespace UnityEngine
 
         public static void SetMouseButton(int b, bool held)
         {
-            if (held && !mouseHeld[b]) mouseDown[b] = true;
-            if (!held && mouseHeld[b]) mouseUp[b] = true;
             mouseHeld[b] = held;
         }
 
@@ -68,8 +52,6 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            Array.Clear(mouseDown, 0, 3);
-            Array.Clear(mouseUp, 0, 3);
             keysDown.Clear();
             keysUp.Clear();
             foreach (KeyCode k in keysToRelease)
@@ -84,8 +66,6 @@ namespace UnityEngine
         internal static void ResetAll()
         {
             Array.Clear(mouseHeld, 0, 3);
-            Array.Clear(mouseDown, 0, 3);
-            Array.Clear(mouseUp, 0, 3);
             keysHeld.Clear();
             keysDown.Clear();
             keysUp.Clear();
@@ -101,7 +81,6 @@ namespace UnityEngine
         int pixelW = Screen.width;
         int pixelH = Screen.height;
 
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
@@ -185,14 +164,10 @@ namespace UnityEngine
     public struct RaycastHit
     {
         internal Collider m_Collider;
-        internal Vector3 m_Point;
-        internal Vector3 m_Normal;
         internal float m_Distance;
 
         public Collider collider => m_Collider;
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
     }
 
@@ -200,7 +175,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
         // World-space axis-aligned box.
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
@@ -299,8 +273,6 @@ namespace UnityEngine
                 return false;
             hit.m_Collider = c;
             hit.m_Distance = distance;
-            hit.m_Point = ray.GetPoint(distance);
-            hit.m_Normal = -ray.direction;
             return true;
         }
     }
@@ -328,17 +300,15 @@ namespace UnityEngine
         public float spatialBlend;
 
         bool playing;
-        bool paused;
         float startTime;
-        float pausedAt;
 
-        float Elapsed => (paused ? pausedAt : Time.time) - startTime;
+        float Elapsed => Time.time - startTime;
 
         public bool isPlaying
         {
             get
             {
-                if (!playing || paused) return false;
+                if (!playing) return false;
                 if (loop) return true;
                 float len = clip != null ? clip.length : 0f;
                 return Elapsed < len;
@@ -350,19 +320,11 @@ namespace UnityEngine
         public void PlayDelayed(float delay)
         {
             playing = true;
-            paused = false;
             startTime = Time.time + delay;
-        }
-
-        public void Stop() { playing = false; paused = false; }
-
-        public void Pause()
-        {
-            if (playing && !paused) { paused = true; pausedAt = Time.time; }
         }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperRight = 2, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerRight = 8 }
 
     public class Texture : Object
     {
@@ -378,8 +340,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        public void Apply() { }
 
         public bool LoadImage(byte[] data) => LoadImage(data, false);
 
@@ -433,19 +393,9 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
         public Texture mainTexture;
-        public Color color = Color.white;
 
-        public Material(Shader shader) { this.shader = shader; }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-            mainTexture = source.mainTexture;
-            color = source.color;
-            name = source.name;
-        }
+        public Material(Shader shader) { }
     }
 
     public class Mesh : Object
@@ -456,16 +406,10 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
-        public Material sharedMaterial;
-
-        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-
         // World-space box of the MeshFilter's mesh on the same object (empty at the position without one).
         public Bounds bounds
         {
@@ -509,7 +453,6 @@ namespace UnityEngine
 
         public bool isPlaying => playing && (loop || Time.time - startTime < duration);
 
-        public void Play() { Play(true); }
         public void Play(bool withChildren)
         {
             if (!isPlaying)
@@ -520,7 +463,6 @@ namespace UnityEngine
             if (withChildren) foreach (ParticleSystem ps in ChildSystems()) ps.Play(false);
         }
 
-        public void Stop() { Stop(true); }
         public void Stop(bool withChildren)
         {
             playing = false;

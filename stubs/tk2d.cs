@@ -4,7 +4,6 @@
 // labels hold their values, UI items raise their events when the host drives them.
 // Global namespace, as tk2d is.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class tk2dSystem
@@ -19,7 +18,6 @@ public static class tk2dUITime
 
 public class tk2dSpriteDefinition
 {
-    public string name;
     public Vector2 size;
 
     public Bounds GetBounds()
@@ -33,21 +31,9 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 {
     /// <summary>Size of every sprite of this collection, in world units.</summary>
     public Vector2 spriteSize = new Vector2(64f, 64f);
-    public List<string> spriteNames = new List<string>();
     public Material[] materialInsts = { new Material((Shader)null) };
 
     public tk2dSpriteCollectionData inst { get { return this; } }
-
-    public int GetSpriteIdByName(string name)
-    {
-        int id = spriteNames.IndexOf(name);
-        if (id < 0)
-        {
-            spriteNames.Add(name);
-            id = spriteNames.Count - 1;
-        }
-        return id;
-    }
 }
 
 public class tk2dFontData : MonoBehaviour
@@ -62,13 +48,11 @@ public class tk2dBaseSprite : MonoBehaviour
     public Vector3 scale = Vector3.one;
     public string spriteName = "";
 
-    public int spriteId { get { return Collection != null ? Collection.GetSpriteIdByName(spriteName) : -1; } }
-
     public tk2dSpriteDefinition CurrentSprite
     {
         get
         {
-            return new tk2dSpriteDefinition { name = spriteName, size = Collection != null ? Collection.spriteSize : new Vector2(64f, 64f) };
+            return new tk2dSpriteDefinition { size = Collection != null ? Collection.spriteSize : new Vector2(64f, 64f) };
         }
     }
 
@@ -83,15 +67,6 @@ public class tk2dBaseSprite : MonoBehaviour
         Collection = collection;
         return SetSprite(name);
     }
-
-    protected virtual Vector2 Size { get { return CurrentSprite.size; } }
-
-    /// <summary>Local bounds: the sprite's size times its scale, centred on the object.</summary>
-    public Bounds GetBounds()
-    {
-        Vector2 s = Size;
-        return new Bounds(Vector3.zero, new Vector3(s.x * scale.x, s.y * scale.y, 0f));
-    }
 }
 
 public class tk2dSprite : tk2dBaseSprite
@@ -101,15 +76,11 @@ public class tk2dSprite : tk2dBaseSprite
 public class tk2dSlicedSprite : tk2dBaseSprite
 {
     public Vector2 dimensions = new Vector2(64f, 64f);
-
-    protected override Vector2 Size { get { return dimensions; } }
 }
 
 public class tk2dTiledSprite : tk2dBaseSprite
 {
     public Vector2 dimensions = new Vector2(64f, 64f);
-
-    protected override Vector2 Size { get { return dimensions; } }
 }
 
 public class tk2dTextMesh : MonoBehaviour
@@ -276,7 +247,6 @@ public class tk2dCamera : MonoBehaviour
         Camera cam = GetComponent<Camera>();
         if (cam != null)
         {
-            cam.orthographic = true;
             cam.orthographicSize = ScreenExtents.height / 2f;
         }
     }
@@ -384,8 +354,7 @@ public class tk2dUIScrollbar : MonoBehaviour
 {
     public enum Axes
     {
-        XAxis,
-        YAxis,
+        YAxis = 1,
     }
 
     public Axes scrollAxes = Axes.YAxis;

@@ -297,7 +297,8 @@ public class Host
             Print("board " + b.BoardState.ToString().ToLowerInvariant() + (b.gameObject.activeInHierarchy ? "" : " hidden") +
                   " tiles " + b.NumTilesInBoard + " left " + b.NumTilesLeft + " matches " + b.NumMatches +
                   " at " + Mathf.RoundToInt(b.transform.localPosition.x) + " " + Mathf.RoundToInt(b.transform.localPosition.y) +
-                  " scale " + b.transform.localScale.x.ToString("0.00", CultureInfo.InvariantCulture) + " undo " + b.UndoList.Count);
+                  " scale " + b.transform.localScale.x.ToString("0.00", CultureInfo.InvariantCulture) + " undo " + b.UndoList.Count +
+                  " list at " + Mathf.RoundToInt(b.TransformUndoList.localPosition.y));
             foreach (Tile tile in b.BoardList)
             {
                 if (tile != null)

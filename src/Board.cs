@@ -1074,6 +1074,7 @@ public class Board : NorvitiaMonoBehaviour
         // runs.
         for (int i = 0; i < toRemove.Count; i++)
             UndoList.Remove(toRemove[i]);
+        this.NumTilesLeft = this.NumTilesInBoard - this.UndoList.Count * 2;
         this.UpdateUndoList();
 
         if (removeTutorial && SceneMain.Instance.TheTutorial.TutorialUndoMessage)

@@ -11,7 +11,6 @@ public class DownloadManagerItem
 {
     public object dataItem;
     public string url;
-    public string ext;
 
     /// <summary>
     /// The file's path under the asset address, which is also its name in the cache.
@@ -37,7 +36,6 @@ public class DownloadManager : MonoBehaviour
         DownloadManagerItem dmi = new DownloadManagerItem();
         dmi.dataItem = item;
         dmi.url = url;
-        dmi.ext = ext;
 
         // The url is the asset address plus the item's file path, e.g.
         // ".../tilesets/sctileset-flags-4x.png" gives "tilesets/sctileset-flags-4x.png".

@@ -190,20 +190,7 @@ namespace UnityEngine
         {
             get
             {
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 e = size * 0.5f;
-                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-                Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
-                    Vector3 w = m.MultiplyPoint3x4(corner);
-                    min = Vector3.Min(min, w);
-                    max = Vector3.Max(max, w);
-                }
-                Bounds b = new Bounds();
-                b.SetMinMax(min, max);
-                return b;
+                return new Bounds(center, size).Transformed(transform.localToWorldMatrix);
             }
         }
     }
@@ -418,21 +405,7 @@ namespace UnityEngine
                 MeshFilter mf = GetComponent<MeshFilter>();
                 if (mf == null || mf.sharedMesh == null)
                     return new Bounds(transform.position, Vector3.zero);
-                Bounds local = mf.sharedMesh.bounds;
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 e = local.extents;
-                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-                Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
-                    Vector3 w = m.MultiplyPoint3x4(corner);
-                    min = Vector3.Min(min, w);
-                    max = Vector3.Max(max, w);
-                }
-                Bounds b = new Bounds();
-                b.SetMinMax(min, max);
-                return b;
+                return mf.sharedMesh.bounds.Transformed(transform.localToWorldMatrix);
             }
         }
     }

@@ -101,6 +101,7 @@ namespace UnityEngine.Networking
         CancellationTokenSource cancel;
         volatile bool done;
         bool sent;
+        int readyFrame;
 
         public string url { get; set; }
         public string method { get; set; } = kHttpVerbGET;
@@ -108,11 +109,15 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
 
-        public bool isDone => done;
+        // As in the engine, a request is never done in the frame that sends it, and a server's
+        // answer takes longer than a read of a local file.
+        const int ServerFrames = 3;
+
+        public bool isDone => done && Time.frameCount >= readyFrame;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public float downloadProgress => done ? 1f : 0f;
+        public float downloadProgress => isDone ? 1f : 0f;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -137,6 +142,7 @@ namespace UnityEngine.Networking
             sent = true;
             if (downloadHandler == null) downloadHandler = new DownloadHandlerBuffer();
             UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+            readyFrame = Time.frameCount + 1;
             Start();
             return op;
         }
@@ -159,6 +165,7 @@ namespace UnityEngine.Networking
                 return;
             }
 
+            readyFrame = Time.frameCount + ServerFrames;
             string target = MappedTarget(uri.Host);
             if (target == null)
             {

@@ -41,6 +41,14 @@ public class OptionsTests : IDisposable
         host.Start(data);
     }
 
+    // A start after the device has cleared the app's cache.
+    void StartWithoutCache()
+    {
+        host.Run("quit");
+        Directory.Delete(Path.Combine(data, "cache"), true);
+        host.Start(data);
+    }
+
     // Opens the options panel from the game menu, then runs the commands.
     string Options(params string[] then)
     {
@@ -195,8 +203,9 @@ public class OptionsTests : IDisposable
         Assert.DoesNotContain("panel PanelPopupMessage", shown);
 
         Assert.Contains("images tileset alphabet", Options("click Tileset-alphabet", "show"));
-        Restart();
-        Assert.Contains("images tileset alphabet tile 14.5x21 texture 16x16", host.Run("show"));
+        StartWithoutCache();
+        Assert.Contains("images tileset alphabet tile 14.5x21 texture 16x16", Do("wait 1", "show"));
+        Assert.True(Cached("tilesets/sctileset-alphabet-4x.png"));
     }
 
     [Fact]
@@ -206,6 +215,11 @@ public class OptionsTests : IDisposable
         string shown = Options("click Background-ScBackground-03", "show");
         Assert.Contains(Msg("background downloading"), shown);
         Assert.Contains("background ScBackground-03 texture 16x8", shown);
+        Assert.True(Cached("backgrounds/scbackground-03-4x.jpg"));
+
+        // With the cache cleared, a start shows the default, then fetches the chosen one again.
+        StartWithoutCache();
+        Assert.Contains("background ScBackground-03 texture 16x8", Do("wait 1", "show"));
         Assert.True(Cached("backgrounds/scbackground-03-4x.jpg"));
         Restart();
         Assert.Contains("background ScBackground-03 texture 16x8", host.Run("show"));

@@ -582,9 +582,9 @@ public static class Globals
     public static bool HasBelowIos5() {
         string sysOs = SystemInfo.operatingSystem;
 
-        // "iPhone OS 1" also matches 10 to 19. Any version string beginning with those digits will
-        // report true.
-        if (sysOs.Contains("iPhone OS 1") || sysOs.Contains("iPhone OS 2") || sysOs.Contains("iPhone OS 3") || sysOs.Contains("iPhone OS 4"))
+        // Each version is matched with a trailing space or dot, so that "iPhone OS 1" does not also
+        // catch 10 to 19.
+        if (sysOs.Contains("iPhone OS 1 ") || sysOs.Contains("iPhone OS 1.") || sysOs.Contains("iPhone OS 2 ") || sysOs.Contains("iPhone OS 2.") || sysOs.Contains("iPhone OS 3 ") || sysOs.Contains("iPhone OS 3.") || sysOs.Contains("iPhone OS 4 ") || sysOs.Contains("iPhone OS 4."))
         {
             return true;
         }
@@ -594,7 +594,7 @@ public static class Globals
     public static bool HasBelowIos6() {
         string sysOs = SystemInfo.operatingSystem;
 
-        if (sysOs.Contains("iPhone OS 1") || sysOs.Contains("iPhone OS 2") || sysOs.Contains("iPhone OS 3") || sysOs.Contains("iPhone OS 4") || sysOs.Contains("iPhone OS 5"))
+        if (sysOs.Contains("iPhone OS 1 ") || sysOs.Contains("iPhone OS 1.") || sysOs.Contains("iPhone OS 2 ") || sysOs.Contains("iPhone OS 2.") || sysOs.Contains("iPhone OS 3 ") || sysOs.Contains("iPhone OS 3.") || sysOs.Contains("iPhone OS 4 ") || sysOs.Contains("iPhone OS 4.") || sysOs.Contains("iPhone OS 5 ") || sysOs.Contains("iPhone OS 5."))
         {
             return true;
         }

@@ -309,8 +309,11 @@ public class GuiAnchor : MonoBehaviour
 			float visibleAreaLength = 0f;
 			if (tk2dUIScrollableArea.scrollAxes == tk2dUIScrollableArea.Axes.XAxis)
 			{
-				// Only a horizontal area gets a visible length; any other axis is given 0.
 				visibleAreaLength = tk2dCamera.ScreenExtents.width - tk2dUIScrollableAreaVisibleAreaLengthSubtract;
+			}
+			else
+			{
+				visibleAreaLength = Mathf.Abs(tk2dCamera.ScreenExtents.height) - tk2dUIScrollableAreaVisibleAreaLengthSubtract;
 			}
 			tk2dUIScrollableArea.VisibleAreaLength = visibleAreaLength;
 		}

@@ -57,6 +57,9 @@ public class KxTweenSequence{
 	
 	public void Play(){
 		
+		// A replay (or a restart after Destroy) runs again until it completes or is destroyed.
+		isComplete = false;
+		
 		// An empty list completes at once, so onComplete fires synchronously inside Play.
 		if (index >= listKxTweenItems.Count){
 			Complete();
@@ -174,6 +177,11 @@ public class KxTweenSequence{
 					
 				currentKxTweenItem.onComplete(this);
 			}
+		}
+		
+		// A callback that destroyed the sequence ends it here.
+		if (isComplete){
+			return;
 		}
 		
 		// Advancing after the step callback means a callback that changes index decides which step

@@ -81,9 +81,9 @@ using System.Collections.Generic;
 		}
 		
 		PreviousSongs.Add(CurrentIndex);
-		// History is cleared once it holds all but one index, e.g. after 4 of 5 songs, so a free
-		// index always remains.
-		if (PreviousSongs.Count-1 >= Songs.GetUpperBound(0)){
+		// History is cleared once it holds every non-null slot, e.g. after 4 songs when one of 5
+		// slots is null, so a free index always remains.
+		if (PreviousSongs.Count >= System.Array.FindAll(Songs, song => song != null).Length){
 			
 			PreviousSongs = new List<int>();
 		}

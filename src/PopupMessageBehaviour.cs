@@ -66,7 +66,7 @@ public class PopupMessageBehaviour : NorvitiaMonoBehaviour
 				SpriteIcon.SetSprite(thePopupMessage.Icon);
 				// Resets the icon angle so a spin left by the previous message does not carry
 				// over.
-				TransformIcon.localRotation = new Quaternion(0, 0, 0, 0);
+				TransformIcon.localRotation = Quaternion.identity;
 				this.rotateIcon = thePopupMessage.RotateIcon;
 
 				// Cache positions

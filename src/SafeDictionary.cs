@@ -10,20 +10,27 @@ public class SafeDictionary<TKey, TValue>
 
     public bool tryGetValue(TKey key, out TValue value)
     {
-        return _dictionary.TryGetValue(key, out value);
+        lock (_padlock)
+        {
+            return _dictionary.TryGetValue(key, out value);
+        }
     }
 
     public TValue this[TKey key]
     {
-        get { return _dictionary[key]; }
+        get { lock (_padlock) { return _dictionary[key]; } }
     }
 
     /// <summary>
-    /// Exposing GetEnumerator lets callers use foreach over the key/value pairs.
+    /// Exposing GetEnumerator lets callers use foreach over the key/value pairs, a copy taken under
+    /// the lock, so an add from another thread does not break the loop.
     /// </summary>
     public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
     {
-        return _dictionary.GetEnumerator();
+        lock (_padlock)
+        {
+            return new List<KeyValuePair<TKey, TValue>>(_dictionary).GetEnumerator();
+        }
     }
 
     /// <summary>

@@ -762,11 +762,11 @@ namespace UnityEngine
             set => m_LocalRotation = Normalized(value);
         }
 
-        // A zero quaternion (src sets new Quaternion(0,0,0,0)) stands for no rotation.
+        // A zero quaternion is no rotation at all: it is kept as given, degenerate, as in Unity.
         static Quaternion Normalized(Quaternion q)
         {
             float n = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            return n < 1e-6f ? Quaternion.identity : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+            return n < 1e-6f ? q : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
         public Vector3 localScale

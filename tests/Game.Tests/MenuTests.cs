@@ -163,6 +163,7 @@ public class MenuTests : IDisposable
         Sm.ThePopupMessageBehaviour.Show("popup two", "cross", false);
         Run("wait 0.5");
         Assert.InRange(Sm.TransformPanelPopupMessage.localPosition.y, 1, SceneMain.POSITION_TOP_SMALL_PANEL_HIDE.y - 1);
+        Assert.Equal(Quaternion.identity, Sm.ThePopupMessageBehaviour.TransformIcon.localRotation);
         Has(Run("wait 1", "show"), "PanelPopupMessage/LabelMessage: popup one");
         Assert.Equal(0, Sm.TransformPanelPopupMessage.localPosition.y, 1);
         Has(Run("wait 4", "show"), "PanelPopupMessage/LabelMessage: popup two");
@@ -208,6 +209,18 @@ public class MenuTests : IDisposable
         Menu("Options");
         Has(Run("click CheckboxFullscreen", "wait 1", "show"), "screen 1920x1080 fullscreen");
         Has(Run("click CheckboxFullscreen", "wait 1", "show"), "screen 1382x864\n");
+    }
+
+    [Fact]
+    public void AnAnchorOnTheGoalsListGivesItTheScreenHeight()
+    {
+        tk2dUIScrollableArea area = Sm.TheGoalList.ScrollableArea;
+        GuiAnchor anchor = area.gameObject.AddComponent<GuiAnchor>();
+        anchor.tk2dUIScrollableArea = area;
+        anchor.tk2dUIScrollableAreaVisibleAreaLengthSubtract = 100;
+        Menu("Goals");
+        Run("resize 1024 768", "wait 1");
+        Assert.Equal(Mathf.Abs(Sm.tk2dCameraGame.ScreenExtents.height) - 100, area.VisibleAreaLength);
     }
 
     [Fact]

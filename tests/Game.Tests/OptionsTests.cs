@@ -86,6 +86,27 @@ public class OptionsTests : IDisposable
     }
 
     [Fact]
+    public void RandomSongsSkipAnEmptySlotAndStartOverOnceEachSongPlayed()
+    {
+        host.Start(data);
+        MusicPlayer player = SceneMain.Instance.TheMusicPlayer;
+        AudioClip a = AudioClip.Create("A", 2f), b = AudioClip.Create("B", 2f);
+        player.Songs = new[] { a, null, b };
+        player.PickRandomSong = true;
+        player.PreviousSongs.Clear();
+        player.TheAudioSource.clip = null;
+        // Each song plays once in 3.5 s; the next pick would come after 4 s.
+        var heard = new HashSet<AudioClip>();
+        for (int i = 0; i < 7; i++)
+        {
+            host.Run("wait 0.5");
+            heard.Add(player.TheAudioSource.clip);
+        }
+        Assert.Superset(new HashSet<AudioClip> { a, b }, heard);
+        Assert.Empty(player.PreviousSongs);
+    }
+
+    [Fact]
     public void CheckboxesApplyWhenThePanelClosesAndAreSaved()
     {
         Boot();

@@ -317,4 +317,18 @@ public class PlayTests : IDisposable
             (steps, calls, a.transform.parent, a.transform.localPosition, a.transform.localScale.x));
         Assert.Empty(a.GetComponents<MonoBehaviour>().Where(c => c is KxSpline || c is KxTween.Tween));
     }
+
+    [Fact]
+    public void ASequenceDestroyedByAStepCallbackRunsNoFurtherStep()
+    {
+        host.Start(data);
+        GameObject go = new GameObject("Tweened");
+        int done = 0;
+        KxTweenSequence s = new KxTweenSequence(go, () => done++);
+        s.Add(0.1f, KxTweenItem.KXTWEENITEM_TYPE.POSITION, new Vector3(5, 0, 0), Color.white, 0, KxTween.Linear.EaseNone, seq => seq.Destroy());
+        s.Add(0.1f, KxTweenItem.KXTWEENITEM_TYPE.POSITION, new Vector3(9, 0, 0), Color.white, 0, KxTween.Linear.EaseNone);
+        s.Play();
+        Run("wait 1");
+        Assert.Equal((5f, 0, true), (go.transform.localPosition.x, done, s.isComplete));
+    }
 }

@@ -242,6 +242,7 @@ using KxTween;
 	void Hide(){
 
 		CurrentItem = null;
+		ListItems.Clear();
 		SceneMain.Instance.TransformPanelMessageBox.gameObject.SetActive(false);
 		SceneMain.Instance.TransformPanelMessageBox.SetWithCurrentZ(SceneMain.POSITION_COMPLETELY_HIDDEN);
 		

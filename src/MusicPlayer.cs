@@ -119,10 +119,14 @@ using System.Collections.Generic;
 	
 	public void StartFadeOut(float theTime){
 		
+		// A fade already running takes the new timer instead of a second coroutine.
+		bool isFading = FadeOut!=null;
 		FadeOut = new kTimer();
 		FadeOut.Start( new float[]{theTime} );
 		
-		StartCoroutine(FadeOutUpdate());
+		if (!isFading){
+			StartCoroutine(FadeOutUpdate());
+		}
 		
 	}
 	
@@ -148,7 +152,7 @@ using System.Collections.Generic;
 			
 			FadeOut.Update();
 			// Volume follows the timer's inverse percentage, falling from MusicVolume down.
-			TheAudioSource.volume = Globals.options.MusicVolume*FadeOut.GetPercentageInv();
+			TheAudioSource.volume = ((Globals.options!=null) ? Globals.options.MusicVolume : 1f)*FadeOut.GetPercentageInv();
 			
 			if (FadeOut.IsFinished()){
 				FadeOut=null;

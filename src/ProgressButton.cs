@@ -19,7 +19,9 @@ public class ProgressButton : NorvitiaMonoBehaviour
             doSnapOnFinish = snapOnFinish;
             transProgressSprite.gameObject.SetActive(true);
             isRotating = true;
-            StartCoroutine(Rotate());
+            // A coroutine that a StopProgress in this frame left running is replaced, not doubled.
+            StopCoroutine("Rotate");
+            StartCoroutine("Rotate");
         }
     }
 
@@ -40,7 +42,7 @@ public class ProgressButton : NorvitiaMonoBehaviour
 
 		if(doSnapOnFinish == true)
 		{
-			transProgressSprite.localRotation = new Quaternion(0,0,0,0);
+			transProgressSprite.localRotation = Quaternion.identity;
 			doSnapOnFinish = false;
 		}
     }

@@ -849,16 +849,17 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 		// timeout message.
 		timeLastRequestSent = DateTime.Now;
         lastRequestSent = reqType;
-		StartCoroutine(WaitForResponse());
+		StartCoroutine(WaitForResponse(www, timeLastRequestSent, lastRequestSent, nextAction));
+		nextAction = NextAction.None;
 
 		Globals.Log("Request sent: " + reqType.ToString());
 	}
 
-	private IEnumerator WaitForResponse()
+	private IEnumerator WaitForResponse(UnityWebRequest www, DateTime timeLastRequestSent, NorvitiaCommon.RequestType lastRequestSent, NextAction nextAction)
 	{
 		TimeSpan timeout = new TimeSpan(0, 0, 25);
 
-		yield return www.SendWebRequest();
+		www.SendWebRequest();
 		while (true)
 		{
 			if (www != null && www.isDone)
@@ -870,7 +871,10 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 				www = null;
 
 				if (error != null)
+				{
+					this.nextAction = nextAction;
 					ReceivedResponseError(error);
+				}
 				else
 					ReceivedResponseCorrect(response);
 
@@ -899,7 +903,7 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 				}
 			}
 
-			yield return new WaitForSeconds(0.15f);
+			yield return null;
 		}
 	}
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -192,6 +194,43 @@ public class AccountsTests : IDisposable
         host.Run("accounts on");
         host.Run("click goRefreshButton");
         Assert.Contains("CheckboxTime: on", Options());
+    }
+
+    [Fact]
+    public void OpeningThePanelHandlesBothTheUploadAndTheSaveCheck()
+    {
+        Device("a");
+        Register(ADDRESS);
+        // Leaving the options uploads the save in the frame the panel asks for the save number.
+        Account();
+        Assert.Equal(1, NorvitiaSave.GetInt("krxacc.savenumber"));
+        // The upload's answer starts its 60 s wait, so opening the panel again uploads nothing.
+        Account();
+        Assert.Equal(1, NorvitiaSave.GetInt("krxacc.savenumber"));
+    }
+
+    [Fact]
+    public void ALoginTheServerNeverAnswersEndsAfterTheTimeout()
+    {
+        Device("a");
+        Account();
+        host.Run("click ButtonAlreadyHaveAccount");
+        // A server that takes the connection and never answers (each frame waits 10 s for it).
+        TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        string hosts = Environment.GetEnvironmentVariable("GAME_HOSTS");
+        Environment.SetEnvironmentVariable("GAME_HOSTS", Regex.Replace(hosts, @"http://127\.0\.0\.1:\d+", "http://" + silent.LocalEndpoint));
+        try
+        {
+            Assert.Contains(Message("ACC LOGIN TIMEOUT"), Login(ADDRESS, "secret55"));
+            host.Run("wait 1");
+            Assert.False(Globals.norvitiaAccountsBehavior.spriteBackgroundWaiting.gameObject.activeSelf);
+        }
+        finally
+        {
+            silent.Stop();
+            Environment.SetEnvironmentVariable("GAME_HOSTS", hosts);
+        }
     }
 
     [Fact]

@@ -200,14 +200,14 @@ public class NorvitiaSave
 		{
 			case SaveType.Cloud:
 				item = Globals.saveManager.GetSavegameItem(key, SaveType.Cloud);
-				oldValue = GetString(key, defaultValue, SaveType.Local);
-				newValue = oldValue;
+				oldValue = GetString(key, "", SaveType.Local);
+				newValue = GetString(key, defaultValue, SaveType.Local);
 				break;
 			
 			case SaveType.NorvitiaAccounts:
 				item = Globals.saveManager.GetSavegameItem(key, SaveType.NorvitiaAccounts);
-				oldValue = GetString(key, defaultValue, SaveType.Local);
-				newValue = oldValue;
+				oldValue = GetString(key, "", SaveType.Local);
+				newValue = GetString(key, defaultValue, SaveType.Local);
 				break;
 			
 			

@@ -128,6 +128,7 @@ public class SaveTests : IDisposable
         {
             { "s.o.StarsCount", 25 }, { "s.stats.FastestTimeOnAnyBoard", 80 }, { "s.o.DidRate", true },
             { "s.o.FirstLaunch", true }, { "s.o.ShowTime", true }, { "s.o.Tileset", "flags" },
+            { "s.o.Background", "ScBackground-05" },
             { "s.o.RegistrationKey", odd }, { "s.o.MusicVolume", 0.25f.ToString() }, { "s.g.combo1", false },
             { "s.b.standard-001", 110000060 }, { "s.b.standard-002", 111000070 }, { "s.o.InstallDate", -3 },
         };
@@ -135,6 +136,7 @@ public class SaveTests : IDisposable
         {
             Globals.saveManager.AddSavegameItem(kv.Key, kv.Value, NorvitiaSave.SaveType.Local);
         }
+        Globals.saveManager.ListSaveItems.Remove("s.o.Background");
         PlayerPrefs.SetString("k.save", kEncryption.Encrypt(SimpleJson.encode(account), NorvitiaSaveManager.ENCRYPT_KEY));
         Globals.saveManager.Load(NorvitiaSave.SaveType.NorvitiaAccounts);
 
@@ -145,6 +147,7 @@ public class SaveTests : IDisposable
         Assert.False(o.FirstLaunch);                                      // both
         Assert.True(o.ShowTime);                                          // the account's
         Assert.Equal("classic1", o.Tileset);                              // a set local string stays
+        Assert.Equal("ScBackground-05", o.Background);                    // a missing one takes the account's
         Assert.Equal(odd, o.RegistrationKey);                             // an empty one takes the account's
         Assert.True(o.QuickMatch);                                        // missing in the account
         Assert.Equal(0.25f, o.MusicVolume);

@@ -236,6 +236,7 @@ public class NorvitiaNetwork : MonoBehaviour {
                 string strError = downloadingFile.error;
                 string strFileContents = (String.IsNullOrEmpty(strError)) ? downloadingFile.downloadHandler.text : "";
 				finished = true;
+                downloadingFile.Dispose();
                 downloadingFile = null;
                 if (strError == null && strFileContents != null
                     && !strFileContents.ToLower().Contains("internal server error"))

@@ -659,10 +659,11 @@ public class Board : NorvitiaMonoBehaviour
             Tile tile = this.BoardList[i];
             if (tile != null)
             {
-                // Types are remapped to fit a tileset with fewer images. Types are 1-based, so a
-                // result of 0 becomes 1. For example, with 36 images type 40 becomes 4 and type 36
-                // becomes 1. OriginalTileType is kept, so switching back restores the dealt types.
-                tile.TileType = tile.OriginalTileType % SceneMain.Instance.TheTileset.NumTiles;
+                // Types are remapped to fit a tileset with fewer images. Types are 1-based, so the
+                // modulo is taken of the type minus one and the one is added back; a result of 0
+                // still becomes 1. For example, with 36 images type 40 becomes 4 and type 36 stays
+                // 36. OriginalTileType is kept, so switching back restores the dealt types.
+                tile.TileType = (tile.OriginalTileType - 1) % SceneMain.Instance.TheTileset.NumTiles + 1;
                 if (tile.TileType == 0)
                 {
                     tile.TileType = 1;
@@ -901,13 +902,8 @@ public class Board : NorvitiaMonoBehaviour
             {
                 anim.TileA.MatchAnimation = null;
                 anim.TileB.MatchAnimation = null;
-                UndoMatch um = new UndoMatch();
-                um.TileA = anim.TileA;
-                um.TileB = anim.TileB;
-                um.TileA.UndoMatch = um;
-                um.TileB.UndoMatch = um;
-                um.TimeMatched = -1f;
-                this.UndoList.Add(um);
+                // The pair is already in the undo list since CreateMatch; it only stops flying.
+                anim.TileA.UndoMatch.IsFlying = false;
             }
         }
         this.ListAnimationTileMatch.Clear();

@@ -29,9 +29,11 @@ public class BoardData {
 				int cloudMoves = int.Parse( cloud.Substring( 4 ) );
 				int localStars = int.Parse( local.Substring( 0, 3 ) );
 				int cloudStars = int.Parse( cloud.Substring( 0, 3 ) );
-				// Merging local and cloud keeps the higher star digits and the lower result.
-				// Example: local 1000045, cloud 110000060 gives 110000045.
-				savedScore = ( localStars > cloudStars ? localStars : cloudStars ) * 1000000 +
+				// Merging local and cloud keeps each star earned on either side and the lower result.
+				// Example: local 1000045, cloud 110000060 gives 111000045.
+				savedScore = Math.Max( localStars / 100, cloudStars / 100 ) * 100000000 +
+					Math.Max( localStars / 10 % 10, cloudStars / 10 % 10 ) * 10000000 +
+					Math.Max( localStars % 10, cloudStars % 10 ) * 1000000 +
 					( localMoves < cloudMoves ? localMoves : cloudMoves );
 			}else{
 				// When either side is -1 the larger value wins, so a saved result always beats a

@@ -54,8 +54,8 @@ public class BoardItem : NorvitiaMonoBehaviour{
 		// board.
 		float sf = SceneMain.Instance.CameraGame.pixelHeight / SceneMain.Instance.tk2dCameraGame.ScreenExtents.height;
 		if( Mathf.Abs( moveVector.x ) < ( MOVE_LENGTH * sf ) && Mathf.Abs( moveVector.y ) < ( MOVE_LENGTH * sf ) ) {
-			// BoardData must be set before a click; the daily item can be created with null data.
-			if( BoardData.IsDailyExclusive ){
+			// The daily item can be created with null data; it opens the daily screen as well.
+			if( BoardData == null || BoardData.IsDailyExclusive ){
 				SceneMain.Instance.TheDailyScreenBehaviour.Activate();
 			}else{
 				SceneMain.Instance.TheBoardList.SelectedBoard( BoardData, true, false, false );

@@ -251,10 +251,11 @@ public class GoalManager
 			g.GoalProgress == GOAL_PROGRESS.SPECIAL)
 			return false;
 
-		// Fastest time is the one kind where a lower value is better, so it is compared with <=.
+		// Fastest time is the one kind where a lower value is better, so it is compared with <=; a
+		// time of zero or less means no board completed yet and reaches nothing.
 		// Every other counted kind is reached once its progress meets or passes GoalValue.
 		if (g.GoalProgress == GOAL_PROGRESS.FASTEST_TIME_COMPLETED)
-			return g.GetGoalProgress() <= g.GoalValue;
+			return g.GetGoalProgress() > 0 && g.GetGoalProgress() <= g.GoalValue;
 		else
 			return g.GetGoalProgress() >= g.GoalValue;
 	}

@@ -81,8 +81,8 @@ public class StarsBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Ignored while the panel is sliding in or pulsing. After a pulse, OnCompleteTweenSequence
-    /// calls Hide again if the queue is empty.
+    /// Ignored while the panel is sliding in or pulsing. After the slide-in or a pulse,
+    /// TweenCompleteFadeIn or OnCompleteTweenSequence calls Hide again if the queue is empty.
     /// </summary>
     public void Hide()
     {
@@ -193,6 +193,12 @@ public class StarsBehaviour : MonoBehaviour
     public void TweenCompleteFadeIn()
     {
         tweenFadeIn = null;
+
+        // Hide
+        if (ListQueuedPopups.Count == 0 && !wasCalledFromShow)
+        {
+            Hide();
+        }
     }
 
     public void TweenCompleteFadeOut()

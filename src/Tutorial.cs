@@ -45,12 +45,16 @@ public class Tutorial : MonoBehaviour
 			TutorialLastMessage = false;
 			
 			GoTutorialMessage.SetActive(false);
+			// Brings back the menu buttons hidden by StartTutorialMatchMessage.
+			SceneMain.Instance.GoButtonMenu.SetActive(true);
+			SceneMain.Instance.GoButtonPuzzleMenu.SetActive(SceneMain.Instance.TheBoard.BoardState == Board.BOARD_STATE.PLAYING);
 		}
 	}
 	
 	
 	/// <summary>
-	/// Fades the match message in from clear and hides both menu buttons until the menu step.
+	/// Fades the match message in from clear and hides both menu buttons until the menu step or
+	/// CloseTutorial.
 	/// </summary>
 	public void StartTutorialMatchMessage()
 	{
@@ -240,6 +244,7 @@ public class Tutorial : MonoBehaviour
 	{
 		TutorialMatchMessage = false;
 		TutorialLastMessage = true;		
+		MatchesLeft = 2;
 
 		LabelTutorialMessage.text = Globals.textManager.GetText("tutorial last", "");
 		LabelTutorialMessage.maxChars = LabelTutorialMessage.text.Length;

@@ -83,6 +83,8 @@ public class MenuTests : IDisposable
         Menu("Boards");
         Has(Run("click Content/Item-001", "click ButtonListFinished", "show"), "list-finished-selected", "Item-000/TextBoardNumber: 2\n",
             "Item-000/TextBestTime: 00:00", "Item-000/SpriteStar: stars-111", "!Content/Item-001/");
+        Sm.TheBoardList.ListCurrentBoardData[0].CompletedStars = new bool[3];
+        Has(Run("click ButtonListFinished", "show"), "Item-000/TextBoardNumber: 2\n", "!Item-000/SpriteStar");
         Has(Run("click ButtonListUnfinished", "show"), "Item-098/TextBoardNumber: 100");
         Run("click ButtonListAll");
         Play(3, true);
@@ -112,9 +114,10 @@ public class MenuTests : IDisposable
     [Fact]
     public void GoalsListDescriptionsRewardsProgressTicksAndStars()
     {
+        Assert.False(Globals.goalManager.CheckGoals());
         Has(Menu("Goals"), "Item-000/LabelGoalDescription: Complete 3 boards.", "Item-000/LabelGoalReward: Reward: 1",
             "Item-000/LabelGoalProgress: Progress: 0 / 3", "PanelRightGoals/LabelStars: 0", "!SpriteObtained");
-        Play(1);
+        Play(1, true); // a time above zero for the fastest-time goal (Item-015)
         Run("send Board FinishedBoard", "wait 1");
         Has(Menu("Goals"), "Item-000/LabelGoalProgress: Progress: 1 / 3", "Item-015/SpriteObtained: check", "!Item-000/SpriteObtained",
             "LabelStars: " + Globals.options.StarsCount);

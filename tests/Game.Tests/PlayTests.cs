@@ -79,6 +79,7 @@ public class PlayTests : IDisposable
         Run("tap 00-07-14", "tap 00-07-16", "wait 3");
         Assert.DoesNotContain("LabelTutorialMessage", Run("show"));
         Assert.False(Sm.TheTutorial.IsActive);
+        Assert.Equal((true, false), (Sm.GoButtonMenu.activeSelf, Sm.GoButtonPuzzleMenu.activeSelf));
 
         Run("click ButtonNext", "wait 3");
         Match(Pairs()[0]);

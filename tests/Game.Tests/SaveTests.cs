@@ -150,7 +150,7 @@ public class SaveTests : IDisposable
         Assert.Equal(0.25f, o.MusicVolume);
         Assert.Equal(-3, o.InstallDate);
         Assert.True(Globals.goalManager.ListGoals.First(g => g.ID == "combo1").Obtained);
-        Assert.Equal(110000045, Result("standard/001").GetSaveInt());      // higher star digits, lower time
+        Assert.Equal(111000045, Result("standard/001").GetSaveInt());      // each star from either side, lower time
         Assert.Equal(111000070, Result("standard/002").GetSaveInt());
         Assert.Equal(1000100, Result("standard/003").GetSaveInt());
         Assert.False(Result("standard/004").Completed);

@@ -163,88 +163,51 @@ public class Options
     /// </summary>
     public void Load(NorvitiaSave.SaveType saveType)
     {
-		bool someBool = NorvitiaSave.GetBool("s.o.FirstLaunch", true, saveType, NorvitiaSave.OverwriteWith.Lowest); // FirstLaunch
-		FirstLaunch = someBool;
-		bool someBool2 = NorvitiaSave.GetBool("s.o.FirstCloudSync", true, saveType, NorvitiaSave.OverwriteWith.Lowest);
-		FirstCloudSync = someBool2;
-		float someFloat = NorvitiaSave.GetFloat("s.o.MusicVolume", DefaultMusicVolume, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		MusicVolume = someFloat;
-		float someFloat2 = NorvitiaSave.GetFloat("s.o.SoundVolume", DefaultSoundVolume, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		SoundVolume = someFloat2;
-		bool someBool3 = NorvitiaSave.GetBool("s.o.DarkenLockedTiles", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		DarkenLockedTiles = someBool3;
-		bool someBool7 = NorvitiaSave.GetBool("s.o.ShowTime", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		ShowTime = someBool7;
-        string someString = NorvitiaSave.GetString("s.o.Background", "ScBackground-01", saveType);
-		Background = someString;
-		string someString2 = NorvitiaSave.GetString("s.o.Tileset", "classic1", saveType);
-		Tileset = someString2;
-		int someInt = NorvitiaSave.GetInt("s.o.RateAskCount", 0, saveType, NorvitiaSave.OverwriteWith.Highest); // 0 == don't ask (yet), 1 == maybe ask later, 2 == don't ask ever
-		RateAskCount = someInt;
-		bool someBool8 = NorvitiaSave.GetBool("s.o.RateShow", true, saveType, NorvitiaSave.OverwriteWith.Lowest); // true == don't ask on first launch because new install, false == will ask on first launch
-		RateShow = someBool8;
+		FirstLaunch = NorvitiaSave.GetBool("s.o.FirstLaunch", true, saveType, NorvitiaSave.OverwriteWith.Lowest);
+		FirstCloudSync = NorvitiaSave.GetBool("s.o.FirstCloudSync", true, saveType, NorvitiaSave.OverwriteWith.Lowest);
+		MusicVolume = NorvitiaSave.GetFloat("s.o.MusicVolume", DefaultMusicVolume, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		SoundVolume = NorvitiaSave.GetFloat("s.o.SoundVolume", DefaultSoundVolume, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		DarkenLockedTiles = NorvitiaSave.GetBool("s.o.DarkenLockedTiles", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		ShowTime = NorvitiaSave.GetBool("s.o.ShowTime", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
+        Background = NorvitiaSave.GetString("s.o.Background", "ScBackground-01", saveType);
+		Tileset = NorvitiaSave.GetString("s.o.Tileset", "classic1", saveType);
+		RateAskCount = NorvitiaSave.GetInt("s.o.RateAskCount", 0, saveType, NorvitiaSave.OverwriteWith.Highest); // 0 == don't ask (yet), 1 == maybe ask later, 2 == don't ask ever
+		RateShow = NorvitiaSave.GetBool("s.o.RateShow", true, saveType, NorvitiaSave.OverwriteWith.Lowest); // true == don't ask on first launch because new install, false == will ask on first launch
 		// Assigning through the setter only records a delta, so loading again keeps the sum equal
 		// to the loaded total.
-		int someInt2 = NorvitiaSave.GetInt("s.o.StarsCount", 0, saveType, NorvitiaSave.OverwriteWith.Highest);
-		StarsCount = someInt2;
-        bool someBool2a = NorvitiaSave.GetBool("s.o.TutorialUndoShown", false, saveType, NorvitiaSave.OverwriteWith.Highest);
-        TutorialUndoShown = someBool2a;		
-        bool someBool2b = NorvitiaSave.GetBool("s.o.TutorialHintShown", false, saveType, NorvitiaSave.OverwriteWith.Highest);
-        TutorialHintShown = someBool2b;
-        int someInt2a = NorvitiaSave.GetInt("s.o.AndroidDailyNotificationId", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-        AndroidDailyNotificationId = someInt2a;
-        int someInt2b = NorvitiaSave.GetInt("s.o.AndroidWeeklyNotificationId", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-        AndroidWeeklyNotificationId = someInt2b;
-        int someInt2c = NorvitiaSave.GetInt("s.o.AndroidWeeklyNotificationId10", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-        AndroidWeeklyNotificationId10 = someInt2c;
-        int someInt2d = NorvitiaSave.GetInt("s.o.AndroidWeeklyNotificationId14", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-        AndroidWeeklyNotificationId14 = someInt2d;
-        string someString2a = NorvitiaSave.GetString("s.o.Language", "default", NorvitiaSave.SaveType.Local);
-        Language = someString2a;
-		bool someBool10 = NorvitiaSave.GetBool("s.o.DidRate", false, saveType, NorvitiaSave.OverwriteWith.Highest);
-		DidRate = someBool10;
+		StarsCount = NorvitiaSave.GetInt("s.o.StarsCount", 0, saveType, NorvitiaSave.OverwriteWith.Highest);
+        TutorialUndoShown = NorvitiaSave.GetBool("s.o.TutorialUndoShown", false, saveType, NorvitiaSave.OverwriteWith.Highest);
+        TutorialHintShown = NorvitiaSave.GetBool("s.o.TutorialHintShown", false, saveType, NorvitiaSave.OverwriteWith.Highest);
+        AndroidDailyNotificationId = NorvitiaSave.GetInt("s.o.AndroidDailyNotificationId", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+        AndroidWeeklyNotificationId = NorvitiaSave.GetInt("s.o.AndroidWeeklyNotificationId", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+        AndroidWeeklyNotificationId10 = NorvitiaSave.GetInt("s.o.AndroidWeeklyNotificationId10", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+        AndroidWeeklyNotificationId14 = NorvitiaSave.GetInt("s.o.AndroidWeeklyNotificationId14", -1, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+        Language = NorvitiaSave.GetString("s.o.Language", "default", NorvitiaSave.SaveType.Local);
+		DidRate = NorvitiaSave.GetBool("s.o.DidRate", false, saveType, NorvitiaSave.OverwriteWith.Highest);
 		int someInt3 = NorvitiaSave.GetInt("s.o.PurchasedOnPlatform", -1, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		PurchasedOnPlatform = someInt3;
-		bool someBool19 = NorvitiaSave.GetBool("s.o.HasChangedBackgroundTileset", false, saveType, NorvitiaSave.OverwriteWith.Highest);
-		HasChangedBackgroundTileset = someBool19;
-		bool someBool20 = NorvitiaSave.GetBool("s.o.ShownReminderChangeBackground", false, saveType, NorvitiaSave.OverwriteWith.Highest);
-		ShownReminderChangeBackground = someBool20;
-		string someString3 = NorvitiaSave.GetString("s.o.ShownUpdateMessage", "r", NorvitiaSave.SaveType.Local);
-		ShownUpdateMessage = someString3;
+		HasChangedBackgroundTileset = NorvitiaSave.GetBool("s.o.HasChangedBackgroundTileset", false, saveType, NorvitiaSave.OverwriteWith.Highest);
+		ShownReminderChangeBackground = NorvitiaSave.GetBool("s.o.ShownReminderChangeBackground", false, saveType, NorvitiaSave.OverwriteWith.Highest);
+		ShownUpdateMessage = NorvitiaSave.GetString("s.o.ShownUpdateMessage", "r", NorvitiaSave.SaveType.Local);
 		string someString4 = NorvitiaSave.GetString("s.o.RegistrationKey", "", saveType);
 		RegistrationKey = someString4;
-		bool someBool21 = NorvitiaSave.GetBool("s.o.QuickMatch", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		QuickMatch = someBool21;
-		bool someBool22 = NorvitiaSave.GetBool("s.o.ShowMatchesLeft", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		ShowMatchesLeft = someBool22;
-		bool someBool23 = NorvitiaSave.GetBool("s.o.SortOnStars", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		SortOnStars = someBool23;
+		QuickMatch = NorvitiaSave.GetBool("s.o.QuickMatch", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		ShowMatchesLeft = NorvitiaSave.GetBool("s.o.ShowMatchesLeft", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		SortOnStars = NorvitiaSave.GetBool("s.o.SortOnStars", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		// With no stored value the install date falls back to today's date.
-		int someInt4 = NorvitiaSave.GetInt("s.o.InstallDate", (int) Globals.GetTodaysDateAsInt(), saveType, NorvitiaSave.OverwriteWith.Lowest);
-		InstallDate = someInt4;
-		bool someBool24 = NorvitiaSave.GetBool("s.o.Notifications", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		Notifications = someBool24;
+		InstallDate = NorvitiaSave.GetInt("s.o.InstallDate", (int) Globals.GetTodaysDateAsInt(), saveType, NorvitiaSave.OverwriteWith.Lowest);
+		Notifications = NorvitiaSave.GetBool("s.o.Notifications", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		// With no stored value the last interstitial time is taken as now.
-		float someFloat4 = NorvitiaSave.GetFloat("s.o.LastShownInterstitialAd", (float) Globals.GetDateTimeNowAsSecs(), NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		LastShownInterstitialAd = someFloat4;
-		int someInt5 = NorvitiaSave.GetInt("s.o.ResetCache", 0, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		ResetCache = someInt5;
-		bool someBool25 = NorvitiaSave.GetBool("s.o.ResetFullscreen", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		ResetFullscreen = someBool25;
-		bool someBool26 = NorvitiaSave.GetBool("s.o.UseGameSocial", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		UseGameSocial = someBool26;
-		int someInt6 = NorvitiaSave.GetInt("s.o.LastUpdateCheck", 116, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		LastUpdateCheck = someInt6;
-  		bool someBool27 = NorvitiaSave.GetBool("s.o.askedAdsConsent", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.Highest);
-		askedAdsConsent = someBool27;
-		bool someBool28 = NorvitiaSave.GetBool("s.o.relevantAdsConsent", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		relevantAdsConsent = someBool28;
-		bool someBool29 = NorvitiaSave.GetBool("s.o.resetMacOsGameCenter", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		resetMacOsGameCenter = someBool29;
-		bool someBool30 = NorvitiaSave.GetBool("s.o.resetMacOsWindow", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		resetMacOsWindow = someBool30;
-		bool someBool31 = NorvitiaSave.GetBool("s.o.foundSecret", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		foundSecret = someBool31;
+		LastShownInterstitialAd = NorvitiaSave.GetFloat("s.o.LastShownInterstitialAd", (float) Globals.GetDateTimeNowAsSecs(), NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		ResetCache = NorvitiaSave.GetInt("s.o.ResetCache", 0, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		ResetFullscreen = NorvitiaSave.GetBool("s.o.ResetFullscreen", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		UseGameSocial = NorvitiaSave.GetBool("s.o.UseGameSocial", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		LastUpdateCheck = NorvitiaSave.GetInt("s.o.LastUpdateCheck", 116, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+  		askedAdsConsent = NorvitiaSave.GetBool("s.o.askedAdsConsent", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.Highest);
+		relevantAdsConsent = NorvitiaSave.GetBool("s.o.relevantAdsConsent", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		resetMacOsGameCenter = NorvitiaSave.GetBool("s.o.resetMacOsGameCenter", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		resetMacOsWindow = NorvitiaSave.GetBool("s.o.resetMacOsWindow", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		foundSecret = NorvitiaSave.GetBool("s.o.foundSecret", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		bool someBool11 = NorvitiaSave.GetBool("s.o.KulKar", false, saveType, NorvitiaSave.OverwriteWith.Highest);
 		KulKar = someBool11;
 		bool someBool12 = NorvitiaSave.GetBool("s.o.KulKar2", false, saveType, NorvitiaSave.OverwriteWith.Highest);

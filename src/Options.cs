@@ -195,14 +195,14 @@ public class Options
 		ShowMatchesLeft = NorvitiaSave.GetBool("s.o.ShowMatchesLeft", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		SortOnStars = NorvitiaSave.GetBool("s.o.SortOnStars", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		// With no stored value the install date falls back to today's date.
-		InstallDate = NorvitiaSave.GetInt("s.o.InstallDate", (int) Globals.GetTodaysDateAsInt(), saveType, NorvitiaSave.OverwriteWith.Lowest);
+		InstallDate = NorvitiaSave.GetInt("s.o.InstallDate", Globals.GetTodaysDateAsInt(), saveType, NorvitiaSave.OverwriteWith.Lowest);
 		Notifications = NorvitiaSave.GetBool("s.o.Notifications", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		// With no stored value the last interstitial time is taken as now.
-		LastShownInterstitialAd = NorvitiaSave.GetFloat("s.o.LastShownInterstitialAd", (float) Globals.GetDateTimeNowAsSecs(), NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		LastShownInterstitialAd = NorvitiaSave.GetFloat("s.o.LastShownInterstitialAd", Globals.GetDateTimeNowAsSecs(), NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		ResetCache = NorvitiaSave.GetInt("s.o.ResetCache", 0, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		ResetFullscreen = NorvitiaSave.GetBool("s.o.ResetFullscreen", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		UseGameSocial = NorvitiaSave.GetBool("s.o.UseGameSocial", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
-		LastUpdateCheck = NorvitiaSave.GetInt("s.o.LastUpdateCheck", 116, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
+		LastUpdateCheck = NorvitiaSave.GetInt("s.o.LastUpdateCheck", Globals.VERSIONCODE, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
   		askedAdsConsent = NorvitiaSave.GetBool("s.o.askedAdsConsent", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.Highest);
 		relevantAdsConsent = NorvitiaSave.GetBool("s.o.relevantAdsConsent", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		resetMacOsGameCenter = NorvitiaSave.GetBool("s.o.resetMacOsGameCenter", false, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
@@ -235,18 +235,17 @@ public class Options
 		}
 
 		// Workaround for broken NA sound issue due to cache issue
-		if( ResetCache<5 ) {
+		if( ResetCache<ResetCacheDefault ) {
 			Globals.Log( "Reset Cache: "+Caching.ClearCache() );
 		    if (Application.internetReachability == NetworkReachability.NotReachable)
 		    {
 				Tileset = "classic1"; // If no internet, select default 'classic1'.
 			}
-			ResetCache = 5;
+			ResetCache = ResetCacheDefault;
 		}
 
-        // Cast to int because 0 is the local save type. Only local loads with a live scene apply
-        // the tileset.
-        if ((int)saveType == 0 && SceneMain.Instance != null ) { // is LOCAL savegame 
+        // Only local loads with a live scene apply the tileset.
+        if (saveType == NorvitiaSave.SaveType.Local && SceneMain.Instance != null ) {
             bool setupTileset1Default = false;
             if (string.IsNullOrEmpty(Tileset))
             {

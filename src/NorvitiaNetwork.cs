@@ -100,7 +100,7 @@ public class NorvitiaNetwork : MonoBehaviour {
     // Every game id will have its own subdirectory.
     public string GetFeedUrlPrefix()
     {
-        return OnlineOptions.feedurl + "mahjongsolitaireepic/";
+        return OnlineOptions.feedurl + FEED_URL_SUFFIX + "/";
     }
 
     private string GetUrlCheckFeed()
@@ -371,7 +371,7 @@ public class NorvitiaNetwork : MonoBehaviour {
 
             if (OnlineOptions.updatecheck > 1)
             {
-                if (116 < OnlineOptions.updatecheck) {
+                if (Globals.VERSIONCODE < OnlineOptions.updatecheck) {
                     if (Globals.options.LastUpdateCheck != OnlineOptions.updatecheck) {
                         // It's not the same as the last update check.
                         // This should get reset when you load the game.

@@ -105,52 +105,52 @@ public class NorvitiaNetwork : MonoBehaviour {
 
     private string GetUrlCheckFeed()
     {
-        string strUrl = "";
+        string platformPrefix = "";
         switch (NorvitiaPlatform.platformType)
         {
             case NorvitiaPlatform.PlatformType.Amazon:
-                strUrl = "amazon_";
+                platformPrefix = "amazon_";
                 break;
             case NorvitiaPlatform.PlatformType.GooglePlay:
-                strUrl = "android_";
+                platformPrefix = "android_";
                 break;
             case NorvitiaPlatform.PlatformType.iOS:
-                strUrl = "ios_";
+                platformPrefix = "ios_";
                 break;
             case NorvitiaPlatform.PlatformType.MacAppStore:
-                strUrl = "macappstore_";
+                platformPrefix = "macappstore_";
                 break;
             case NorvitiaPlatform.PlatformType.WindowsUniversal:
-                strUrl = "windowsuniversal_";
+                platformPrefix = "windowsuniversal_";
                 break;
         }
         return GetFeedUrlPrefix()
-            + strUrl + (SceneMain.Instance.TheUpgradeBehaviour.KjoptEnPakke() ? "full_" : "") + "feed.txt";
+            + platformPrefix + (SceneMain.Instance.TheUpgradeBehaviour.KjoptEnPakke() ? "full_" : "") + "feed.txt";
 	}
 
     private string GetUrlCheckCode()
     {
-        string strUrl = "";
+        string platformPrefix = "";
         switch (NorvitiaPlatform.platformType)
         {
             case NorvitiaPlatform.PlatformType.Amazon:
-                strUrl = "amazon_";
+                platformPrefix = "amazon_";
                 break;
             case NorvitiaPlatform.PlatformType.GooglePlay:
-                strUrl = "android_";
+                platformPrefix = "android_";
                 break;
             case NorvitiaPlatform.PlatformType.iOS:
-                strUrl = "ios_";
+                platformPrefix = "ios_";
                 break;
             case NorvitiaPlatform.PlatformType.MacAppStore:
-                strUrl = "macappstore_";
+                platformPrefix = "macappstore_";
                 break;
             case NorvitiaPlatform.PlatformType.WindowsUniversal:
-                strUrl = "windowsuniversal_";
+                platformPrefix = "windowsuniversal_";
                 break;
         }
         return GetFeedUrlPrefix()
-            + strUrl + (SceneMain.Instance.TheUpgradeBehaviour.KjoptEnPakke() ? "full_" : "") + "code.txt";
+            + platformPrefix + (SceneMain.Instance.TheUpgradeBehaviour.KjoptEnPakke() ? "full_" : "") + "code.txt";
     }
 
 	public void CheckFeed()

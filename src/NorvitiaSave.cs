@@ -32,7 +32,7 @@ public class NorvitiaSave
 	public static void SetFloat(string key, float value)
 	{
 		// save string in local savegame
-        Globals.saveManager.AddSavegameItem(key, (value.ToString()), SaveType.Local);
+        Globals.saveManager.AddSavegameItem(key, value.ToString(), SaveType.Local);
 	}
 	
 	public static void SetString(string key, string value)
@@ -489,7 +489,7 @@ public class NorvitiaSaveManager
 					
 					if (entry.Key == "Value")
 					{
-						Value = entry.Value as object;
+						Value = entry.Value;
 					}
 				
 				}

@@ -50,9 +50,9 @@ public class OnlineOptions
 		if( string.IsNullOrEmpty(text) ) return;
 
 		// A null or empty text leaves all values unchanged and returns early.
-		string[] parts = text.Replace( "\n", "" ).Replace( "\r", "" ).Split( new Char [] { (char) ';' } );
+		string[] parts = text.Replace( "\n", "" ).Replace( "\r", "" ).Split( new Char [] { ';' } );
 		foreach( string part in parts ) {
-			string[] subparts = part.Split( new Char [] { (char) '=' } );
+			string[] subparts = part.Split( new Char [] { '=' } );
             // Pairs without '=' are skipped. Any text after a second '=' in a pair is dropped, so
             // a value cannot contain '='.
             if (subparts.GetUpperBound(0) >= 1)

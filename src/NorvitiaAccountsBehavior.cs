@@ -207,8 +207,8 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 		// https://www.codeproject.com/articles/22777/c-email-address-validation
 		Regex regex = new Regex(@"^((\w+)|(\w+[!#$%&'*+\-,./=?^_`{|}~\w]*[!#$%&'*+\-,/=?^_`{|}~\w]))@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,10}|[0-9]{1,3})(\]?)$");
 
-		string email2 = email.Trim().ToLower().Replace(" ", "");
-		return regex.IsMatch(email2.Trim());
+		string normalizedEmail = email.Trim().ToLower().Replace(" ", "");
+		return regex.IsMatch(normalizedEmail.Trim());
 	}
 
 	public void CloseAll()
@@ -569,7 +569,7 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 
 		if (IsValidEmailAddress(inputRegisterEmail.Text))
 		{
-			SceneMain.Instance.TheMessageBoxBehaviour.Show(MessageBoxBehaviour.MSGBOX_TYPE.YES_NO, string.Concat(Globals.textManager.GetText("ACC ASK CORRECT EMAIL").Replace("#", inputRegisterEmail.Text)), Globals.textManager.GetText("YES"), Globals.textManager.GetText("NO"), "", this.AnsweredEmailQuestion);
+			SceneMain.Instance.TheMessageBoxBehaviour.Show(MessageBoxBehaviour.MSGBOX_TYPE.YES_NO, Globals.textManager.GetText("ACC ASK CORRECT EMAIL").Replace("#", inputRegisterEmail.Text), Globals.textManager.GetText("YES"), Globals.textManager.GetText("NO"), "", this.AnsweredEmailQuestion);
 		}
 		else
 		{
@@ -610,36 +610,36 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 	/// </summary>
 	private string GeneratePwd()
 	{
-		string str = "";
-		int num = SecureRandom(0, 1);
+		string pwd = "";
+		int letterSlot = SecureRandom(0, 1);
 		for (int i = 0; i < 4; i++)
 		{
-			str = str + (((num % 2 != 0 ? false : true) ? GenerateVowel() : GenerateConsonant())).ToString();
-			num++;
+			pwd = pwd + (letterSlot % 2 == 0 ? GenerateVowel() : GenerateConsonant()).ToString();
+			letterSlot++;
 		}
 		// A rejected four-letter word is thrown away and the whole password is generated again.
 		// The digits are added only after the check, so the check only ever sees the four letters.
-		if (!VerifyPwd(str))
+		if (!VerifyPwd(pwd))
 		{
 			return GeneratePwd();
 		}
 		if (SecureRandom(0, 1) == 1)
 		{
-			str = string.Concat(str, SecureRandom(10, 99));
+			pwd = string.Concat(pwd, SecureRandom(10, 99));
 		}
 		else
 		{
-			str = string.Concat(SecureRandom(10, 99), str);
+			pwd = string.Concat(SecureRandom(10, 99), pwd);
 		}
-		return str;
+		return pwd;
 	}
 
 	private bool VerifyPwd(string pwd)
 	{
-		string[] strArrays = new string[] { "anal", "anus", "dago", "dego", "homo", "kike" };
-		for (int i = 0; i < strArrays.Length; i++)
+		string[] blockedWords = new string[] { "anal", "anus", "dago", "dego", "homo", "kike" };
+		for (int i = 0; i < blockedWords.Length; i++)
 		{
-			if (pwd.Equals(strArrays[i]))
+			if (pwd.Equals(blockedWords[i]))
 			{
 				return false;
 			}
@@ -806,45 +806,45 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 		if (thePwd == null)
 			thePwd = userPwd;
 
-		WWWForm wWWForm = new WWWForm();
+		WWWForm form = new WWWForm();
 		if (dataString == null)
 		{
 			return;
 		}
-		wWWForm.AddField("ReqType", (int)reqType);
-		wWWForm.AddField("ReqData", dataString);
+		form.AddField("ReqType", (int)reqType);
+		form.AddField("ReqData", dataString);
 
-		wWWForm.AddField("Gid", "YOUR_GAME_ID");
-		wWWForm.AddField("Pid", id);
-		wWWForm.AddField("Did2", did2);
-		wWWForm.AddField("AccessKey", kEncryption.Encrypt(accessObject.name, 'e'));
+		form.AddField("Gid", "YOUR_GAME_ID");
+		form.AddField("Pid", id);
+		form.AddField("Did2", did2);
+		form.AddField("AccessKey", kEncryption.Encrypt(accessObject.name, 'e'));
 
 		if (reqType == NorvitiaCommon.RequestType.SetSave)
 		{
-			wWWForm.AddField("SNumber", savenumber);
+			form.AddField("SNumber", savenumber);
 			Globals.Log("Added savenumber: " + savenumber.ToString());
 		}
 
 		if (reqType == NorvitiaCommon.RequestType.LoginWithPwd || reqType == NorvitiaCommon.RequestType.RegisterNewUser || reqType == NorvitiaCommon.RequestType.RetrievePwd)
 		{
-			wWWForm.AddField("Email", kEncryption.Encrypt(theEmail, 'x'));
+			form.AddField("Email", kEncryption.Encrypt(theEmail, 'x'));
 		}
 
 		if (reqType == NorvitiaCommon.RequestType.LoginWithPwd || reqType == NorvitiaCommon.RequestType.RegisterNewUser)
 		{
-			wWWForm.AddField("Pwd", kEncryption.Encrypt(thePwd, 'I'));
+			form.AddField("Pwd", kEncryption.Encrypt(thePwd, 'I'));
 		}
 
 		if (reqType == NorvitiaCommon.RequestType.CheckDeviceId || reqType == NorvitiaCommon.RequestType.RegisterNewUser || reqType == NorvitiaCommon.RequestType.LoginWithPwd || reqType == NorvitiaCommon.RequestType.RemoveDevice)
 		{
 			// A device id of three characters or fewer is sent as "0".
 			if (deviceId != null && deviceId.Length > 3)
-				wWWForm.AddField("DeviceID", kEncryption.Encrypt(deviceId, 'U'));
+				form.AddField("DeviceID", kEncryption.Encrypt(deviceId, 'U'));
 			else
-				wWWForm.AddField("DeviceID", kEncryption.Encrypt("0", 'U'));
+				form.AddField("DeviceID", kEncryption.Encrypt("0", 'U'));
 		}
 
-		www = UnityWebRequest.Post(RequestURL, wWWForm);
+		www = UnityWebRequest.Post(RequestURL, form);
 		// WaitForResponse measures its 25 s timeout from this time, and lastRequestSent picks the
 		// timeout message.
 		timeLastRequestSent = DateTime.Now;

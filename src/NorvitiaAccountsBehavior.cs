@@ -1234,7 +1234,7 @@ public class NorvitiaAccountsBehavior : NorvitiaPanel
 			// Clear save
 			hasAccount = false;
 
-			// Set the deletedThisDevice flag, to avoid being able to reconnect www the account
+			// Set the deletedThisDevice flag, to avoid being able to reconnect to the account
 			NorvitiaSave.SetBool("krxacc.deletedThisDevice", true);
 
 			NorvitiaSave.SetBool("krxacc.hasAccount", false);

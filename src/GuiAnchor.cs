@@ -200,11 +200,10 @@ public class GuiAnchor : MonoBehaviour
 		if (slicedSprite != null)
 		{
 			Vector2 dimensions = slicedSprite.dimensions;
-			Vector2 zero = Vector2.zero;
 			// Starts from full screen size minus a margin; a margin of -1 keeps the sprite's own
 			// size on that axis instead. Example: a 640 wide screen with margin 40 and percentage
 			// 0.5 gives a width of 300.
-			zero = new Vector2(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height)) - slicedSpriteSubtractDimensions;
+			Vector2 newDimensions = new Vector2(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height)) - slicedSpriteSubtractDimensions;
 			if (slicedSpriteSize.x != -1f)
 			{
 				dimensions.x = slicedSpriteSize.x;
@@ -215,92 +214,89 @@ public class GuiAnchor : MonoBehaviour
 			}
 			if (slicedSpriteSubtractDimensions.x == -1f)
 			{
-				zero.x = dimensions.x;
+				newDimensions.x = dimensions.x;
 			}
 			if (slicedSpriteSubtractDimensions.y == -1f)
 			{
-				zero.y = dimensions.y;
+				newDimensions.y = dimensions.y;
 			}
-			zero.x *= slicedSpritePercentageDimensions.x;
-			zero.y *= slicedSpritePercentageDimensions.y;
+			newDimensions.x *= slicedSpritePercentageDimensions.x;
+			newDimensions.y *= slicedSpritePercentageDimensions.y;
 			// Truncates to whole units so the sprite edges stay on whole units.
-			zero.x = (int)zero.x;
-			zero.y = (int)zero.y;
-			slicedSprite.dimensions = zero;
+			newDimensions.x = (int)newDimensions.x;
+			newDimensions.y = (int)newDimensions.y;
+			slicedSprite.dimensions = newDimensions;
 		}
 		if (tiledSprite != null)
 		{
-			Vector2 dimensions2 = tiledSprite.dimensions;
-			Vector2 zero2 = Vector2.zero;
-			zero2 = new Vector2(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height)) - tiledSpriteSubtractDimensions;
+			Vector2 dimensions = tiledSprite.dimensions;
+			Vector2 newDimensions = new Vector2(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height)) - tiledSpriteSubtractDimensions;
 			if (tiledSpriteSize.x != -1f)
 			{
-				dimensions2.x = tiledSpriteSize.x;
+				dimensions.x = tiledSpriteSize.x;
 			}
 			if (tiledSpriteSize.y != -1f)
 			{
-				dimensions2.y = tiledSpriteSize.y;
+				dimensions.y = tiledSpriteSize.y;
 			}
 			if (tiledSpriteSubtractDimensions.x == -1f)
 			{
-				zero2.x = dimensions2.x;
+				newDimensions.x = dimensions.x;
 			}
 			if (tiledSpriteSubtractDimensions.y == -1f)
 			{
-				zero2.y = dimensions2.y;
+				newDimensions.y = dimensions.y;
 			}
-			zero2.x *= tiledSpritePercentageDimensions.x;
-			zero2.y *= tiledSpritePercentageDimensions.y;
-			zero2.x = (int)zero2.x;
-			zero2.y = (int)zero2.y;
-			tiledSprite.dimensions = zero2;
+			newDimensions.x *= tiledSpritePercentageDimensions.x;
+			newDimensions.y *= tiledSpritePercentageDimensions.y;
+			newDimensions.x = (int)newDimensions.x;
+			newDimensions.y = (int)newDimensions.y;
+			tiledSprite.dimensions = newDimensions;
 		}
 		if (boxCollider != null)
 		{
-			Vector3 size = boxCollider.size;
-			Vector3 zero3 = Vector3.zero;
+			Vector3 current = boxCollider.size;
 			// Depth is kept from the current collider, since only width and height follow the
 			// screen.
-			zero3 = new Vector3(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height), size.z) - (Vector3)boxColliderSubtractDimensions;
+			Vector3 target = new Vector3(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height), current.z) - (Vector3)boxColliderSubtractDimensions;
 			if (boxColliderSubtractDimensions.x == -1f)
 			{
-				zero3.x = size.x;
+				target.x = current.x;
 			}
 			if (boxColliderSubtractDimensions.y == -1f)
 			{
-				zero3.y = size.y;
+				target.y = current.y;
 			}
-			boxCollider.size = zero3;
-			size = boxCollider.center;
+			boxCollider.size = target;
+			current = boxCollider.center;
 			// The centre is a fraction of the screen minus the size margin; a zero fraction pins
 			// that axis to 0 before the centre margin is applied.
-			zero3 = new Vector3(tk2dCamera.ScreenExtents.width * boxColliderCenterDimensions.x - boxColliderSubtractDimensions.x, Mathf.Abs(tk2dCamera.ScreenExtents.height) * boxColliderCenterDimensions.y - boxColliderSubtractDimensions.y, size.z);
+			target = new Vector3(tk2dCamera.ScreenExtents.width * boxColliderCenterDimensions.x - boxColliderSubtractDimensions.x, Mathf.Abs(tk2dCamera.ScreenExtents.height) * boxColliderCenterDimensions.y - boxColliderSubtractDimensions.y, current.z);
 			if (boxColliderCenterDimensions.x == 0f)
 			{
-				zero3.x = 0f;
+				target.x = 0f;
 			}
 			if (boxColliderCenterDimensions.y == 0f)
 			{
-				zero3.y = 0f;
+				target.y = 0f;
 			}
-			zero3.x -= boxColliderCenterSubtractDimensions.x;
-			zero3.y -= boxColliderCenterSubtractDimensions.y;
-			boxCollider.center = zero3;
+			target.x -= boxColliderCenterSubtractDimensions.x;
+			target.y -= boxColliderCenterSubtractDimensions.y;
+			boxCollider.center = target;
 		}
 		if (tk2dUIMask != null)
 		{
-			Vector2 size2 = tk2dUIMask.size;
-			Vector2 zero4 = Vector2.zero;
-			zero4 = new Vector2(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height)) - tk2dUIMaskSubtractDimensions;
+			Vector2 size = tk2dUIMask.size;
+			Vector2 newSize = new Vector2(tk2dCamera.ScreenExtents.width, Mathf.Abs(tk2dCamera.ScreenExtents.height)) - tk2dUIMaskSubtractDimensions;
 			if (tk2dUIMaskSubtractDimensions.x == -1f)
 			{
-				zero4.x = size2.x;
+				newSize.x = size.x;
 			}
 			if (tk2dUIMaskSubtractDimensions.y == -1f)
 			{
-				zero4.y = size2.y;
+				newSize.y = size.y;
 			}
-			tk2dUIMask.size = zero4;
+			tk2dUIMask.size = newSize;
 			// The mask has to be rebuilt for its new size to take effect.
 			tk2dUIMask.Build();
 		}
@@ -330,38 +326,38 @@ public class GuiAnchor : MonoBehaviour
 			}
 			tk2dUIScrollbar.scrollBarLength = scrollBarLength;
 		}
-		if (!(tk2dTextMesh != null))
+		if (tk2dTextMesh == null)
 		{
             return;
 		}
 		// The size is measured before the move, then the position is re-anchored and shifted by a
 		// fraction of the text size. Example: a 200 wide text with percentage -0.5 moves 100 to
 		// the left, which centres it on the anchor.
-		Vector2 vector = tk2dTextMesh.GetEstimatedMeshBoundsForString(tk2dTextMesh.text).size;
-		Vector3 zero5 = trans.localPosition;
+		Vector2 textSize = tk2dTextMesh.GetEstimatedMeshBoundsForString(tk2dTextMesh.text).size;
+		Vector3 position = trans.localPosition;
 		UpdateTransform();
-		zero5.x += (int)(vector.x * tk2dTextMeshPercentageDimensions.x);
-		zero5.y += (int)(vector.y * tk2dTextMeshPercentageDimensions.y);
-		trans.localPosition = zero5;
+		position.x += (int)(textSize.x * tk2dTextMeshPercentageDimensions.x);
+		position.y += (int)(textSize.y * tk2dTextMeshPercentageDimensions.y);
+		trans.localPosition = position;
 		if (tk2dTextMeshUseWordWrap)
 		{
-			float num = tk2dCamera.ScreenExtents.width - tk2dTextMeshWordWrapSubtract;
+			float wordWrapWidth = tk2dCamera.ScreenExtents.width - tk2dTextMeshWordWrapSubtract;
 			// The wrap width follows the screen but never exceeds tk2dTextMeshMaxWordWrap.
-			if (num > tk2dTextMeshMaxWordWrap)
+			if (wordWrapWidth > tk2dTextMeshMaxWordWrap)
 			{
-				num = tk2dTextMeshMaxWordWrap;
+				wordWrapWidth = tk2dTextMeshMaxWordWrap;
 			}
-			tk2dTextMesh.wordWrapWidth = (int)num;
+			tk2dTextMesh.wordWrapWidth = (int)wordWrapWidth;
 			tk2dTextMesh.Commit();
 		}
 		// Both -1 and 0 turn the scale limit off. Example: a limit of 150 with a 300 wide text
 		// gives a scale of 0.5 on all axes.
 		if (tk2dTextMeshUseScale && tk2dTextMeshMaxWordSize != -1f && tk2dTextMeshMaxWordSize != 0f)
 		{
-			if (vector.x > tk2dTextMeshMaxWordSize)
+			if (textSize.x > tk2dTextMeshMaxWordSize)
 			{
-				float num2 = tk2dTextMeshMaxWordSize / vector.x;
-				trans.localScale = new Vector3(num2, num2, num2);
+				float scale = tk2dTextMeshMaxWordSize / textSize.x;
+				trans.localScale = new Vector3(scale, scale, scale);
             }
             else
             {
@@ -372,21 +368,21 @@ public class GuiAnchor : MonoBehaviour
 
 	private void UpdateTransform()
 	{
-		if (!(tk2dCamera != null) || !(trans != null))
+		if (tk2dCamera == null || trans == null)
 		{
             return;
 		}
-		float num = tk2dCamera.ScreenExtents.width * 1f;
-		float num2 = tk2dCamera.ScreenExtents.height * 1f;
+		float width = tk2dCamera.ScreenExtents.width;
+		float height = tk2dCamera.ScreenExtents.height;
 		// Screen rect centred on the origin with a negative height, so yMin is the top edge and
 		// yMax the bottom one.
-		Rect rect = new Rect(0f - num / 2f, num2 / 2f, num, 0f - num2);
+		Rect rect = new Rect(0f - width / 2f, height / 2f, width, 0f - height);
 		float yMin = rect.yMin;
 		float yMax = rect.yMax;
-		float num3 = (yMax + yMin) * 0.5f;
+		float middleY = (yMax + yMin) * 0.5f;
 		float xMin = rect.xMin;
 		float xMax = rect.xMax;
-		float num4 = (xMin + xMax) * 0.5f;
+		float centerX = (xMin + xMax) * 0.5f;
 		Vector3 localPosition = trans.localPosition;
 		float x = 0f;
 		float y = 0f;
@@ -396,7 +392,7 @@ public class GuiAnchor : MonoBehaviour
 			x = xMin;
 			break;
 		case AnchorHorizontal.Center:
-			x = num4;
+			x = centerX;
 			break;
 		case AnchorHorizontal.Right:
 			x = xMax;
@@ -411,7 +407,7 @@ public class GuiAnchor : MonoBehaviour
 			y = yMin;
 			break;
 		case AnchorVertical.Middle:
-			y = num3;
+			y = middleY;
 			break;
 		case AnchorVertical.Lower:
 			y = yMax;
@@ -420,16 +416,15 @@ public class GuiAnchor : MonoBehaviour
 			y = localPosition.y;
 			break;
 		}
-		Vector3 vector = new Vector3(x, y, localPosition.z);
-		Vector3 vector2 = Vector3.zero;
+		Vector3 anchorPosition = new Vector3(x, y, localPosition.z);
 		// Percentage offsets are fractions of the screen size, truncated to whole units; plain
 		// offsets are used as given.
-		vector2 = vector + new Vector3(anchorOffsetUsePercentageX ? (int)(anchorOffset.x * num) : anchorOffset.x, anchorOffsetUsePercentageY ? (int)(anchorOffset.y * num2) : anchorOffset.y, 0f);
+		Vector3 position = anchorPosition + new Vector3(anchorOffsetUsePercentageX ? (int)(anchorOffset.x * width) : anchorOffset.x, anchorOffsetUsePercentageY ? (int)(anchorOffset.y * height) : anchorOffset.y, 0f);
 		// The position is only written when it changes, which avoids needless transform updates
 		// each time this runs.
-		if (trans.localPosition != vector2)
+		if (trans.localPosition != position)
 		{
-			trans.localPosition = vector2;
+			trans.localPosition = position;
 		}
 	}
 }

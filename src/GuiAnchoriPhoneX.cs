@@ -14,12 +14,12 @@ public class GuiAnchoriPhoneX : GuiAnchor
 	private static bool IsIpad()
 	{
 		Camera camera = ((SceneMain.Instance != null && SceneMain.Instance.CameraGame != null) ? SceneMain.Instance.CameraGame : tk2dCamera.Instance.GetComponent<Camera>());
-		float num = Mathf.Min(camera.pixelWidth, camera.pixelHeight);
-		float num2 = Mathf.Max(camera.pixelWidth, camera.pixelHeight);
+		float shortSide = Mathf.Min(camera.pixelWidth, camera.pixelHeight);
+		float longSide = Mathf.Max(camera.pixelWidth, camera.pixelHeight);
 		// A long-to-short side ratio below 1.6 counts as a tablet shape; 4:3 gives 1.33 and 16:9
 		// gives 1.78.
-		float num3 = num2 / num;
-		if (num3 < 1.6f)
+		float ratio = longSide / shortSide;
+		if (ratio < 1.6f)
 		{
 			return true;
 		}

@@ -20,7 +20,7 @@ public class Keytk2dUITextInput : tk2dUITextInput
 		set
 		{
 			// Setting the same value does nothing, so the cursor is not moved again.
-			if (!(text != value))
+			if (text == value)
 			{
                 return;
 			}
@@ -54,17 +54,17 @@ public class Keytk2dUITextInput : tk2dUITextInput
 	{
 		// The cursor goes past the label's right edge for left-anchored text and before its left
 		// edge for right-anchored text, with a small gap; centred text uses one half-width.
-		float num = 1f;
-		float num2 = 0.002f;
+		float extentsFactor = 1f;
+		float gap = 0.002f;
 		if (inputLabel.anchor == TextAnchor.MiddleLeft || inputLabel.anchor == TextAnchor.LowerLeft || inputLabel.anchor == TextAnchor.UpperLeft)
 		{
-			num = 2f;
+			extentsFactor = 2f;
 		}
 		else if (inputLabel.anchor == TextAnchor.MiddleRight || inputLabel.anchor == TextAnchor.LowerRight || inputLabel.anchor == TextAnchor.UpperRight)
 		{
-			num = -2f;
-			num2 = 0.012f;
+			extentsFactor = -2f;
+			gap = 0.012f;
 		}
-		cursor.transform.localPosition = new Vector3(inputLabel.transform.localPosition.x + (inputLabel.GetComponent<Renderer>().bounds.extents.x + num2) * num, cursor.transform.localPosition.y, cursor.transform.localPosition.z);
+		cursor.transform.localPosition = new Vector3(inputLabel.transform.localPosition.x + (inputLabel.GetComponent<Renderer>().bounds.extents.x + gap) * extentsFactor, cursor.transform.localPosition.y, cursor.transform.localPosition.z);
 	}
 }

@@ -663,7 +663,7 @@ public class SceneMain : MonoBehaviour
         bool isPcBuild = Globals.IsPcBuild();
         // Every metric has one value for the "4x" sprite platform and another for all other
         // platforms; the first value of each ternary is the 4x one.
-        bool escape4x = tk2dSystem.CurrentPlatform == "4x";
+        bool is4x = tk2dSystem.CurrentPlatform == "4x";
 
         // A fresh Tileset is created on each call. An ID that matches no case keeps the Tileset's
         // own defaults for every metric.
@@ -676,18 +676,18 @@ public class SceneMain : MonoBehaviour
             case "classic":
             case "classic1":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.5f : 18;
-                    TheTileset.TileHeight = escape4x ? 21.5f : 27;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.5f : 18;
+                    TheTileset.TileHeight = is4x ? 21.5f : 27;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     // NumTiles varies by set: 42 for most, 35 for alphabet and 52 for cards.
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
@@ -695,253 +695,253 @@ public class SceneMain : MonoBehaviour
                         // On PC builds the collider is derived from the tile size instead of the
                         // fixed vector. For classic1 on a non-4x platform this gives (18*2+5,
                         // 27*2.2+5, 1) = (41, 64.4, 1).
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;
             case "classic2":
                 {
-                    TheTileset.TileWidth = escape4x ? 13.75f : 21;
-                    TheTileset.TileHeight = escape4x ? 17 : 26;
-                    TheTileset.TileLayerWidth = escape4x ? 0 : 0;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 6;
+                    TheTileset.TileWidth = is4x ? 13.75f : 21;
+                    TheTileset.TileHeight = is4x ? 17 : 26;
+                    TheTileset.TileLayerWidth = is4x ? 0 : 0;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 6;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.95f : 0.7f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 15;
-                    TheTileset.UndoListHeight = escape4x ? 38 : 44;
+                    TheTileset.UndoScale = is4x ? 0.95f : 0.7f;
+                    TheTileset.MatchOffset = is4x ? 13 : 15;
+                    TheTileset.UndoListHeight = is4x ? 38 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(43, 50, 1) : new Vector3(66, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(43, 50, 1) : new Vector3(66, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0.5f, 0) : new Vector3(1.5f, 1, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(1, 0.5f, 0) : new Vector3(1.5f, 1, 0);
                     }
                 }
                 break;
             case "classic3":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.25f : 18;
-                    TheTileset.TileHeight = escape4x ? 21.5f : 26;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.25f : 18;
+                    TheTileset.TileHeight = is4x ? 21.5f : 26;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
                     }
                 }
                 break;
             case "classic4":
                 {
-                    TheTileset.TileWidth = escape4x ? 10.25f : 20.5f;
-                    TheTileset.TileHeight = escape4x ? 14 : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 0 : 0;
-                    TheTileset.TileLayerHeight = escape4x ? 4.5f : 9;
+                    TheTileset.TileWidth = is4x ? 10.25f : 20.5f;
+                    TheTileset.TileHeight = is4x ? 14 : 28;
+                    TheTileset.TileLayerWidth = is4x ? 0 : 0;
+                    TheTileset.TileLayerHeight = is4x ? 4.5f : 9;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 1 : 0.68f;
-                    TheTileset.MatchOffset = escape4x ? 10.5f : 14;
-                    TheTileset.UndoListHeight = escape4x ? 35 : 45;
+                    TheTileset.UndoScale = is4x ? 1 : 0.68f;
+                    TheTileset.MatchOffset = is4x ? 10.5f : 14;
+                    TheTileset.UndoListHeight = is4x ? 35 : 45;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(32, 43, 1) : new Vector3(60, 82, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(32, 43, 1) : new Vector3(60, 82, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.1f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.15f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0.5f, 0) : new Vector3(2, 2, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.1f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.15f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(1, 0.5f, 0) : new Vector3(2, 2, 0);
                     }
                 }
                 break;
             case "classic5":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.25f : 18;
-                    TheTileset.TileHeight = escape4x ? 21.5f : 26;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.25f : 18;
+                    TheTileset.TileHeight = is4x ? 21.5f : 26;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
                     }
                 }
                 break;
             case "flags":
                 {
-                    TheTileset.TileWidth = escape4x ? 13.5f : 17.5f;
-                    TheTileset.TileHeight = escape4x ? 20 : 26.5f;
-                    TheTileset.TileLayerWidth = escape4x ? 4 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 13.5f : 17.5f;
+                    TheTileset.TileHeight = is4x ? 20 : 26.5f;
+                    TheTileset.TileLayerWidth = is4x ? 4 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.9f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.9f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(45, 59, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(45, 59, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     // flags and colors darken covered tiles more strongly (0.25) than the other
                     // sets (0.5).
                     TheTileset.ColorDarken = new Color(0.25f, 0.25f, 0.25f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2.5f, 1, 0) : new Vector3(2, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2.5f, 1, 0) : new Vector3(2, 0, 0);
                     }
                 }
                 break;
             case "alphabet":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.5f : 18;
-                    TheTileset.TileHeight = escape4x ? 21 : 27;
-                    TheTileset.TileLayerWidth = escape4x ? 3.5f : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.5f : 18;
+                    TheTileset.TileHeight = is4x ? 21 : 27;
+                    TheTileset.TileLayerWidth = is4x ? 3.5f : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 35;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
                     }
                 }
                 break;
             case "colors":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.5f : 17.5f;
-                    TheTileset.TileHeight = escape4x ? 16 : 19;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 4 : 5;
+                    TheTileset.TileWidth = is4x ? 14.5f : 17.5f;
+                    TheTileset.TileHeight = is4x ? 16 : 19;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 4 : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 32 : 34;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 32 : 34;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(50, 48, 1) : new Vector3(60, 58, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 1, 0) : new Vector3(1, 1, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(50, 48, 1) : new Vector3(60, 58, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 1, 0) : new Vector3(1, 1, 0);
                     TheTileset.ColorDarken = new Color(0.25f, 0.25f, 0.25f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1, 0) : new Vector3(4, 1, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1, 0) : new Vector3(4, 1, 0);
                     }
                 }
                 break;
             case "images":
                 {
-                    TheTileset.TileWidth = escape4x ? 15 : 19;
-                    TheTileset.TileHeight = escape4x ? 22 : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 15 : 19;
+                    TheTileset.TileHeight = is4x ? 22 : 28;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                     
                 }
                 break;
             case "food":
                 {
-                    TheTileset.TileWidth = escape4x ? 15 : 19;
-                    TheTileset.TileHeight = escape4x ? 22 : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 1 : 2;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 15 : 19;
+                    TheTileset.TileHeight = is4x ? 22 : 28;
+                    TheTileset.TileLayerWidth = is4x ? 1 : 2;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;
             case "images2":
                 {
-                    TheTileset.TileWidth = escape4x ? 15f : 19;
-                    TheTileset.TileHeight = escape4x ? 22.5f : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 15f : 19;
+                    TheTileset.TileHeight = is4x ? 22.5f : 28;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;
             case "cards":
                 {
-                    TheTileset.TileWidth = escape4x ? 16 : 21;
-                    TheTileset.TileHeight = escape4x ? 23 : 30;
-                    TheTileset.TileLayerWidth = escape4x ? 4 : 5;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 16 : 21;
+                    TheTileset.TileHeight = is4x ? 23 : 30;
+                    TheTileset.TileLayerWidth = is4x ? 4 : 5;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 52;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;

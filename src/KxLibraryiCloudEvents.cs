@@ -12,7 +12,7 @@ public class KxLibraryiCloudEvents : MonoBehaviour
 	// Process iCloud events.
 	void keyValueStoreDidChangeEvent(string param)
     {
-		if (SceneManager.GetActiveScene().name == "SceneMain" && SceneMain.Instance != null)
+		if (SceneManager.GetActiveScene().name == Globals.SCENE_MAIN && SceneMain.Instance != null)
 		{
 			if (Globals.options != null && Globals.options.FirstCloudSync == true)
 			{

@@ -41,7 +41,7 @@ public class SceneLoad : MonoBehaviour
 
 		// Check if already init'ed or we are on the game screen
 		if(Globals.HasRunInit ||
-			SceneManager.GetActiveScene().name == "SceneMain"){
+			SceneManager.GetActiveScene().name == Globals.SCENE_MAIN){
 			// Already running, don't load the first screen
 			dontStart = true;
 			// Returning here leaves taskUgs unset, so Update never loads SceneMain again.
@@ -58,9 +58,9 @@ public class SceneLoad : MonoBehaviour
 
 		// Hard-coded, so this overrides the camera and texture-size check just above and Is4x is
 		// always true.
-		string platform = "4x"; 	// Could be gathered from TK2dSystem.CurrentPlatform
+		string platform = Globals.TK2DSYSTEM_4X; 	// Could be gathered from TK2dSystem.CurrentPlatform
 
-		Globals.Is4x = (platform == "4x");
+		Globals.Is4x = (platform == Globals.TK2DSYSTEM_4X);
 		
 		tk2dSystem.CurrentPlatform = platform;
 		Globals.SetGameResolutionScale(CameraGame, tk2dCameraGame);
@@ -112,7 +112,7 @@ public class SceneLoad : MonoBehaviour
 			
 		if(dontStart == false)
 			// Load the first screen
-			SceneManager.LoadSceneAsync("SceneMain");
+			SceneManager.LoadSceneAsync(Globals.SCENE_MAIN);
 	}
 
 	void Update()

@@ -246,18 +246,18 @@ public class SceneMain : MonoBehaviour
         // The update message is considered only when one exists, this is not the first launch, and
         // ShownUpdateMessage is not already "r". Every branch ends with ShownUpdateMessage set to
         // "r", so the check runs once per install.
-        if (Globals.HasUpdateMessage() && !Globals.options.FirstLaunch && Globals.options.ShownUpdateMessage != "r")
+        if (Globals.HasUpdateMessage() && !Globals.options.FirstLaunch && Globals.options.ShownUpdateMessage != Globals.UPDATE_VERSION)
         {
             if (!Globals.HasLimitedStandardBoards() || Instance.TheUpgradeBehaviour.KjoptEnPakke())
             {
-                Globals.options.ShownUpdateMessage = "r";
+                Globals.options.ShownUpdateMessage = Globals.UPDATE_VERSION;
                 showUpdateMessage = true;
             }
             else
-                Globals.options.ShownUpdateMessage = "r";
+                Globals.options.ShownUpdateMessage = Globals.UPDATE_VERSION;
         }
         else
-            Globals.options.ShownUpdateMessage = "r";
+            Globals.options.ShownUpdateMessage = Globals.UPDATE_VERSION;
 
         // This must stay after the update-message check and the first-launch block, because both
         // read FirstLaunch.
@@ -370,7 +370,7 @@ public class SceneMain : MonoBehaviour
         if (showUpdateMessage)
         {
             showUpdateMessage = false;
-            TheMessageBoxBehaviour.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, Instance.TheUpgradeBehaviour.KjoptEnPakke() ? "^cFF0FNew in this version:^cFFFF\n\n- 25 new free boards.\n\nEnjoy!" : "^cFF0FNew in this version:^cFFFF\n\n- 25 new free boards.\n\nEnjoy!", Globals.textManager.GetText("OK"), "", "", null);
+            TheMessageBoxBehaviour.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, Instance.TheUpgradeBehaviour.KjoptEnPakke() ? Globals.UPDATE_MESSAGE : Globals.UPDATE_MESSAGE_FREE, Globals.textManager.GetText("OK"), "", "", null);
         }
     }
 
@@ -424,7 +424,7 @@ public class SceneMain : MonoBehaviour
             // offline starts keep the default.
             if (item.IsDownloadable && !item.IsFileCached())
             {
-                LoadBackground("ScBackground-01");
+                LoadBackground(Globals.OPTION_DEFAULT_BACKGROUND);
 
                 if (Application.internetReachability != NetworkReachability.NotReachable)
                     LoadBackground(Globals.options.Background);
@@ -433,7 +433,7 @@ public class SceneMain : MonoBehaviour
                 LoadBackground(Globals.options.Background);
         }
         else
-            LoadBackground("ScBackground-01");
+            LoadBackground(Globals.OPTION_DEFAULT_BACKGROUND);
     }
 
     public void CheckAppShortcutTapiOS()
@@ -663,7 +663,7 @@ public class SceneMain : MonoBehaviour
         bool isPcBuild = Globals.IsPcBuild();
         // Every metric has one value for the "4x" sprite platform and another for all other
         // platforms; the first value of each ternary is the 4x one.
-        bool is4x = tk2dSystem.CurrentPlatform == "4x";
+        bool is4x = tk2dSystem.CurrentPlatform == Globals.TK2DSYSTEM_4X;
 
         // A fresh Tileset is created on each call. An ID that matches no case keeps the Tileset's
         // own defaults for every metric.

@@ -1008,11 +1008,11 @@ public class SceneMain : MonoBehaviour
 
                 // Banner ads apply only when standard boards are limited and KjoptIngenPakker
                 // holds. The check below needs at least 7 completed boards and a count divisible
-                // by num. With num 2 this shows on boards 8, 10, 12 and so on; with num 1 it shows
+                // by adInterval. With 2 this shows on boards 8, 10, 12 and so on; with 1 it shows
                 // on every board from 7 on. The banner also has to be ready.
-                int num = NorvitiaPlatform.platformType == NorvitiaPlatform.PlatformType.WindowsUniversal ? 1 : 2; // Show banner ad every board on Windows Universal, every 2nd board elsewhere
+                int adInterval = NorvitiaPlatform.platformType == NorvitiaPlatform.PlatformType.WindowsUniversal ? 1 : 2; // Show banner ad every board on Windows Universal, every 2nd board elsewhere
 
-                if (Globals.goalManager.NumCompletedBoards >= num && Globals.goalManager.NumCompletedBoards % num == 0 && Globals.goalManager.NumCompletedBoards >= 7)
+                if (Globals.goalManager.NumCompletedBoards >= adInterval && Globals.goalManager.NumCompletedBoards % adInterval == 0 && Globals.goalManager.NumCompletedBoards >= 7)
                 {
                     if (TheNorvitiaAdBanner != null && TheNorvitiaAdBanner.IsReady)
                         TransformPanelNorvitiaAdBanner.gameObject.SetActive(true);
@@ -1235,8 +1235,8 @@ public class SceneMain : MonoBehaviour
     {
         // The window is 80% of the desktop height at a 16:10 ratio. For example, a 1080-pixel
         // desktop gives a height of 864 and a width of (int)(864 * 1.6) = 1382.
-        int num = (int)(SceneLoad.desktopResolution.height * 0.8f);
-        Screen.SetResolution((int)(num * 1.6f), num, false);
+        int height = (int)(SceneLoad.desktopResolution.height * 0.8f);
+        Screen.SetResolution((int)(height * 1.6f), height, false);
     }
 
     void InvokeResizedWindow()

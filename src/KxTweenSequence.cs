@@ -74,7 +74,7 @@ public class KxTweenSequence{
 			
 			case KxTweenItem.KXTWEENITEM_TYPE.POSITION:
 		
-				currentKxTween= KxTween.FluentSyntax.Delay<KxTween.TweenXYZ>(KxTween.TweenXYZ.Add(target,currentKxTweenItem.duration,currentKxTweenItem.vector3Target),currentKxTweenItem.delayTarget)
+				currentKxTween= KxTween.TweenXYZ.Add(target,currentKxTweenItem.duration,currentKxTweenItem.vector3Target).Delay(currentKxTweenItem.delayTarget)
 					.Then(TweenComplete);
 				
 				
@@ -92,7 +92,7 @@ public class KxTweenSequence{
 				break;
 			case KxTweenItem.KXTWEENITEM_TYPE.SCALE:
 		
-				currentKxTween= KxTween.FluentSyntax.Delay<KxTween.TweenSXYZ>(KxTween.TweenSXYZ.Add(target,currentKxTweenItem.duration,currentKxTweenItem.vector3Target),currentKxTweenItem.delayTarget)
+				currentKxTween= KxTween.TweenSXYZ.Add(target,currentKxTweenItem.duration,currentKxTweenItem.vector3Target).Delay(currentKxTweenItem.delayTarget)
 					.Then(TweenComplete);
 				
 				
@@ -107,7 +107,7 @@ public class KxTweenSequence{
 
 			case KxTweenItem.KXTWEENITEM_TYPE.SPRITECOLOR:
 			
-				currentKxTween= KxTween.FluentSyntax.Delay<KxTween.TweenTKSpriteCA>(KxTween.TweenTKSpriteCA.Add(target,currentKxTweenItem.duration,currentKxTweenItem.colorTarget),currentKxTweenItem.delayTarget)
+				currentKxTween= KxTween.TweenTKSpriteCA.Add(target,currentKxTweenItem.duration,currentKxTweenItem.colorTarget).Delay(currentKxTweenItem.delayTarget)
 					.Then(TweenComplete);
 				
 				if (currentKxTween!=null){
@@ -122,7 +122,7 @@ public class KxTweenSequence{
 
 			case KxTweenItem.KXTWEENITEM_TYPE.TEXTCOLOR:
 
-				currentKxTween= KxTween.FluentSyntax.Delay<KxTween.TweenTKTextCA>(KxTween.TweenTKTextCA.Add(target,currentKxTweenItem.duration,currentKxTweenItem.colorTarget),currentKxTweenItem.delayTarget)
+				currentKxTween= KxTween.TweenTKTextCA.Add(target,currentKxTweenItem.duration,currentKxTweenItem.colorTarget).Delay(currentKxTweenItem.delayTarget)
 				.Then(TweenComplete);
 			
 			
@@ -137,7 +137,7 @@ public class KxTweenSequence{
 			
 			case KxTweenItem.KXTWEENITEM_TYPE.ROTATION:
 		
-				currentKxTween= KxTween.FluentSyntax.Delay<KxTween.TweenRXYZ>(KxTween.TweenRXYZ.Add(target,currentKxTweenItem.duration,currentKxTweenItem.vector3Target),currentKxTweenItem.delayTarget)
+				currentKxTween= KxTween.TweenRXYZ.Add(target,currentKxTweenItem.duration,currentKxTweenItem.vector3Target).Delay(currentKxTweenItem.delayTarget)
 					.Then(TweenComplete);
 				
 				if (currentKxTween!=null){

@@ -287,8 +287,8 @@ using KxTween;
 	
 	public void FadeOutBlack(){
 		
-		KxTween.FluentSyntax.Then<KxTween.TweenTKSpriteCA>(KxTween.TweenTKSpriteCA.Add(SpriteBlackBackground.gameObject, 0.3f, new Color(0f,0f,0f,0f)),
-		 TweenFadeOutBlackCompleted);
+		KxTween.TweenTKSpriteCA.Add(SpriteBlackBackground.gameObject, 0.3f, new Color(0f,0f,0f,0f))
+		 .Then(TweenFadeOutBlackCompleted);
 		
 	}
 	

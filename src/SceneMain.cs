@@ -977,7 +977,7 @@ public class SceneMain : MonoBehaviour
             // order is unchanged.
             TransformPanelNoMoreMatches.SetWithCurrentZ(POSITION_BOTTOM_SMALL_PANEL_HIDE);
             TransformPanelNoMoreMatches.gameObject.SetActive(true);
-            Sine.EaseOutSine(TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 1.0f, new Vector3(0, 0, TransformPanelNoMoreMatches.localPosition.z)));
+            TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 1.0f, new Vector3(0, 0, TransformPanelNoMoreMatches.localPosition.z)).EaseOutSine();
 
             if (ThePuzzleMenuBehaviour.PanelState == NorvitiaPanel.PANEL_STATE.HIDING)
                 ThePuzzleMenuBehaviour.Activate(-1);
@@ -994,7 +994,7 @@ public class SceneMain : MonoBehaviour
             // behind it.
             TransformPanelFinished.SetWithCurrentZ(POSITION_MAIN_PANEL_HIDE);
             TransformPanelFinished.gameObject.SetActive(true);
-            Sine.EaseOutSine(TweenXYZ.Add(TransformPanelFinished.gameObject, 1.0f, new Vector3(0, 0, TransformPanelFinished.localPosition.z)));
+            TweenXYZ.Add(TransformPanelFinished.gameObject, 1.0f, new Vector3(0, 0, TransformPanelFinished.localPosition.z)).EaseOutSine();
 
             FadeInBlack();
             TheFinishedBehaviour.Show(newStars);
@@ -1042,7 +1042,7 @@ public class SceneMain : MonoBehaviour
             // The panel stays active while it slides out; it is deactivated only when the tween
             // completes.
             TransformPanelNoMoreMatches.gameObject.SetActive(true);
-            var tween = Sine.EaseOutSine(TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 0.5f, new Vector3(POSITION_BOTTOM_SMALL_PANEL_HIDE.x, POSITION_BOTTOM_SMALL_PANEL_HIDE.y, TransformPanelNoMoreMatches.localPosition.z))).Then(new Callback(TweenCompletedHidePanelNoMoreMatches));
+            var tween = TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 0.5f, new Vector3(POSITION_BOTTOM_SMALL_PANEL_HIDE.x, POSITION_BOTTOM_SMALL_PANEL_HIDE.y, TransformPanelNoMoreMatches.localPosition.z)).EaseOutSine().Then(new Callback(TweenCompletedHidePanelNoMoreMatches));
 
             // The undo list is hidden only when the caller asks for it.
             if (hideUndoList)

@@ -154,7 +154,7 @@ public class GuiAnchor : MonoBehaviour
 
 	private void SetupAnchors()
 	{
-		GuiAnchoriPhoneX anchoriPhoneX = base.gameObject.GetComponent<GuiAnchoriPhoneX>();
+		GuiAnchoriPhoneX anchoriPhoneX = gameObject.GetComponent<GuiAnchoriPhoneX>();
 		// The subclass never hands off to itself, and the hand-off only happens when IsiPhoneX
 		// reports true.
 		if (!(this is GuiAnchoriPhoneX) && anchoriPhoneX != null && GuiAnchoriPhoneX.IsiPhoneX())

@@ -246,18 +246,18 @@ public class SceneMain : MonoBehaviour
         // The update message is considered only when one exists, this is not the first launch, and
         // ShownUpdateMessage is not already "r". Every branch ends with ShownUpdateMessage set to
         // "r", so the check runs once per install.
-        if (Globals.HasUpdateMessage() && !Globals.options.FirstLaunch && Globals.options.ShownUpdateMessage != "r")
+        if (Globals.HasUpdateMessage() && !Globals.options.FirstLaunch && Globals.options.ShownUpdateMessage != Globals.UPDATE_VERSION)
         {
             if (!Globals.HasLimitedStandardBoards() || Instance.TheUpgradeBehaviour.KjoptEnPakke())
             {
-                Globals.options.ShownUpdateMessage = "r";
+                Globals.options.ShownUpdateMessage = Globals.UPDATE_VERSION;
                 showUpdateMessage = true;
             }
             else
-                Globals.options.ShownUpdateMessage = "r";
+                Globals.options.ShownUpdateMessage = Globals.UPDATE_VERSION;
         }
         else
-            Globals.options.ShownUpdateMessage = "r";
+            Globals.options.ShownUpdateMessage = Globals.UPDATE_VERSION;
 
         // This must stay after the update-message check and the first-launch block, because both
         // read FirstLaunch.
@@ -370,7 +370,7 @@ public class SceneMain : MonoBehaviour
         if (showUpdateMessage)
         {
             showUpdateMessage = false;
-            TheMessageBoxBehaviour.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, Instance.TheUpgradeBehaviour.KjoptEnPakke() ? "^cFF0FNew in this version:^cFFFF\n\n- 25 new free boards.\n\nEnjoy!" : "^cFF0FNew in this version:^cFFFF\n\n- 25 new free boards.\n\nEnjoy!", Globals.textManager.GetText("OK"), "", "", null);
+            TheMessageBoxBehaviour.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, Instance.TheUpgradeBehaviour.KjoptEnPakke() ? Globals.UPDATE_MESSAGE : Globals.UPDATE_MESSAGE_FREE, Globals.textManager.GetText("OK"), "", "", null);
         }
     }
 
@@ -424,7 +424,7 @@ public class SceneMain : MonoBehaviour
             // offline starts keep the default.
             if (item.IsDownloadable && !item.IsFileCached())
             {
-                LoadBackground("ScBackground-01");
+                LoadBackground(Globals.OPTION_DEFAULT_BACKGROUND);
 
                 if (Application.internetReachability != NetworkReachability.NotReachable)
                     LoadBackground(Globals.options.Background);
@@ -433,7 +433,7 @@ public class SceneMain : MonoBehaviour
                 LoadBackground(Globals.options.Background);
         }
         else
-            LoadBackground("ScBackground-01");
+            LoadBackground(Globals.OPTION_DEFAULT_BACKGROUND);
     }
 
     public void CheckAppShortcutTapiOS()
@@ -663,7 +663,7 @@ public class SceneMain : MonoBehaviour
         bool isPcBuild = Globals.IsPcBuild();
         // Every metric has one value for the "4x" sprite platform and another for all other
         // platforms; the first value of each ternary is the 4x one.
-        bool escape4x = tk2dSystem.CurrentPlatform == "4x";
+        bool is4x = tk2dSystem.CurrentPlatform == Globals.TK2DSYSTEM_4X;
 
         // A fresh Tileset is created on each call. An ID that matches no case keeps the Tileset's
         // own defaults for every metric.
@@ -676,18 +676,18 @@ public class SceneMain : MonoBehaviour
             case "classic":
             case "classic1":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.5f : 18;
-                    TheTileset.TileHeight = escape4x ? 21.5f : 27;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.5f : 18;
+                    TheTileset.TileHeight = is4x ? 21.5f : 27;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     // NumTiles varies by set: 42 for most, 35 for alphabet and 52 for cards.
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
@@ -695,253 +695,253 @@ public class SceneMain : MonoBehaviour
                         // On PC builds the collider is derived from the tile size instead of the
                         // fixed vector. For classic1 on a non-4x platform this gives (18*2+5,
                         // 27*2.2+5, 1) = (41, 64.4, 1).
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;
             case "classic2":
                 {
-                    TheTileset.TileWidth = escape4x ? 13.75f : 21;
-                    TheTileset.TileHeight = escape4x ? 17 : 26;
-                    TheTileset.TileLayerWidth = escape4x ? 0 : 0;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 6;
+                    TheTileset.TileWidth = is4x ? 13.75f : 21;
+                    TheTileset.TileHeight = is4x ? 17 : 26;
+                    TheTileset.TileLayerWidth = is4x ? 0 : 0;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 6;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.95f : 0.7f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 15;
-                    TheTileset.UndoListHeight = escape4x ? 38 : 44;
+                    TheTileset.UndoScale = is4x ? 0.95f : 0.7f;
+                    TheTileset.MatchOffset = is4x ? 13 : 15;
+                    TheTileset.UndoListHeight = is4x ? 38 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(43, 50, 1) : new Vector3(66, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(43, 50, 1) : new Vector3(66, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0.5f, 0) : new Vector3(1.5f, 1, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(1, 0.5f, 0) : new Vector3(1.5f, 1, 0);
                     }
                 }
                 break;
             case "classic3":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.25f : 18;
-                    TheTileset.TileHeight = escape4x ? 21.5f : 26;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.25f : 18;
+                    TheTileset.TileHeight = is4x ? 21.5f : 26;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
                     }
                 }
                 break;
             case "classic4":
                 {
-                    TheTileset.TileWidth = escape4x ? 10.25f : 20.5f;
-                    TheTileset.TileHeight = escape4x ? 14 : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 0 : 0;
-                    TheTileset.TileLayerHeight = escape4x ? 4.5f : 9;
+                    TheTileset.TileWidth = is4x ? 10.25f : 20.5f;
+                    TheTileset.TileHeight = is4x ? 14 : 28;
+                    TheTileset.TileLayerWidth = is4x ? 0 : 0;
+                    TheTileset.TileLayerHeight = is4x ? 4.5f : 9;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 1 : 0.68f;
-                    TheTileset.MatchOffset = escape4x ? 10.5f : 14;
-                    TheTileset.UndoListHeight = escape4x ? 35 : 45;
+                    TheTileset.UndoScale = is4x ? 1 : 0.68f;
+                    TheTileset.MatchOffset = is4x ? 10.5f : 14;
+                    TheTileset.UndoListHeight = is4x ? 35 : 45;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(32, 43, 1) : new Vector3(60, 82, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(32, 43, 1) : new Vector3(60, 82, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.1f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.15f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0.5f, 0) : new Vector3(2, 2, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.1f + 5, 1) : new Vector3(TheTileset.TileWidth * 2.15f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(1, 0.5f, 0) : new Vector3(2, 2, 0);
                     }
                 }
                 break;
             case "classic5":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.25f : 18;
-                    TheTileset.TileHeight = escape4x ? 21.5f : 26;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.25f : 18;
+                    TheTileset.TileHeight = is4x ? 21.5f : 26;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
                     }
                 }
                 break;
             case "flags":
                 {
-                    TheTileset.TileWidth = escape4x ? 13.5f : 17.5f;
-                    TheTileset.TileHeight = escape4x ? 20 : 26.5f;
-                    TheTileset.TileLayerWidth = escape4x ? 4 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 13.5f : 17.5f;
+                    TheTileset.TileHeight = is4x ? 20 : 26.5f;
+                    TheTileset.TileLayerWidth = is4x ? 4 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.9f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.9f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(45, 59, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(45, 59, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     // flags and colors darken covered tiles more strongly (0.25) than the other
                     // sets (0.5).
                     TheTileset.ColorDarken = new Color(0.25f, 0.25f, 0.25f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2.5f, 1, 0) : new Vector3(2, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2.5f, 1, 0) : new Vector3(2, 0, 0);
                     }
                 }
                 break;
             case "alphabet":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.5f : 18;
-                    TheTileset.TileHeight = escape4x ? 21 : 27;
-                    TheTileset.TileLayerWidth = escape4x ? 3.5f : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 14.5f : 18;
+                    TheTileset.TileHeight = is4x ? 21 : 27;
+                    TheTileset.TileLayerWidth = is4x ? 3.5f : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 35;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 42 : 44;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 42 : 44;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2.1f + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(2, 0.5f, 0) : new Vector3(4, 0, 0);
                     }
                 }
                 break;
             case "colors":
                 {
-                    TheTileset.TileWidth = escape4x ? 14.5f : 17.5f;
-                    TheTileset.TileHeight = escape4x ? 16 : 19;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 4 : 5;
+                    TheTileset.TileWidth = is4x ? 14.5f : 17.5f;
+                    TheTileset.TileHeight = is4x ? 16 : 19;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 4 : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 12 : 13;
-                    TheTileset.UndoListHeight = escape4x ? 32 : 34;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 12 : 13;
+                    TheTileset.UndoListHeight = is4x ? 32 : 34;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(50, 48, 1) : new Vector3(60, 58, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 1, 0) : new Vector3(1, 1, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(50, 48, 1) : new Vector3(60, 58, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 1, 0) : new Vector3(1, 1, 0);
                     TheTileset.ColorDarken = new Color(0.25f, 0.25f, 0.25f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1, 0) : new Vector3(4, 1, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1, 0) : new Vector3(4, 1, 0);
                     }
                 }
                 break;
             case "images":
                 {
-                    TheTileset.TileWidth = escape4x ? 15 : 19;
-                    TheTileset.TileHeight = escape4x ? 22 : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 15 : 19;
+                    TheTileset.TileHeight = is4x ? 22 : 28;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                     
                 }
                 break;
             case "food":
                 {
-                    TheTileset.TileWidth = escape4x ? 15 : 19;
-                    TheTileset.TileHeight = escape4x ? 22 : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 1 : 2;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 15 : 19;
+                    TheTileset.TileHeight = is4x ? 22 : 28;
+                    TheTileset.TileLayerWidth = is4x ? 1 : 2;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2 + 5, 1) : new Vector3(TheTileset.TileWidth * 2 + 5, TheTileset.TileHeight * 2.2f + 5, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;
             case "images2":
                 {
-                    TheTileset.TileWidth = escape4x ? 15f : 19;
-                    TheTileset.TileHeight = escape4x ? 22.5f : 28;
-                    TheTileset.TileLayerWidth = escape4x ? 3 : 4;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 15f : 19;
+                    TheTileset.TileHeight = is4x ? 22.5f : 28;
+                    TheTileset.TileLayerWidth = is4x ? 3 : 4;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 42;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;
             case "cards":
                 {
-                    TheTileset.TileWidth = escape4x ? 16 : 21;
-                    TheTileset.TileHeight = escape4x ? 23 : 30;
-                    TheTileset.TileLayerWidth = escape4x ? 4 : 5;
-                    TheTileset.TileLayerHeight = escape4x ? 3.5f : 5;
+                    TheTileset.TileWidth = is4x ? 16 : 21;
+                    TheTileset.TileHeight = is4x ? 23 : 30;
+                    TheTileset.TileLayerWidth = is4x ? 4 : 5;
+                    TheTileset.TileLayerHeight = is4x ? 3.5f : 5;
                     TheTileset.NumTiles = 52;
-                    TheTileset.UndoScale = escape4x ? 0.85f : 0.75f;
-                    TheTileset.MatchOffset = escape4x ? 13 : 14;
-                    TheTileset.UndoListHeight = escape4x ? 43 : 46;
+                    TheTileset.UndoScale = is4x ? 0.85f : 0.75f;
+                    TheTileset.MatchOffset = is4x ? 13 : 14;
+                    TheTileset.UndoListHeight = is4x ? 43 : 46;
 
-                    TheTileset.ColliderSize = escape4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
-                    TheTileset.ColliderCenter = escape4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
+                    TheTileset.ColliderSize = is4x ? new Vector3(48, 62, 1) : new Vector3(60, 78, 1);
+                    TheTileset.ColliderCenter = is4x ? new Vector3(1, 0, 0) : new Vector3(1, 0, 0);
                     TheTileset.ColorDarken = new Color(0.5f, 0.5f, 0.5f, 1);
 
                     if (isPcBuild) // LANGSLUT
                     {
-                        TheTileset.ColliderSize = escape4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
-                        TheTileset.ColliderCenter = escape4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
+                        TheTileset.ColliderSize = is4x ? new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2 + 4, 1) : new Vector3(TheTileset.TileWidth * 2 + 4, TheTileset.TileHeight * 2.2f + 4, 1);
+                        TheTileset.ColliderCenter = is4x ? new Vector3(3, 1.5f, 0) : new Vector3(3, 0, 0);
                     }
                 }
                 break;
@@ -977,7 +977,7 @@ public class SceneMain : MonoBehaviour
             // order is unchanged.
             TransformPanelNoMoreMatches.SetWithCurrentZ(POSITION_BOTTOM_SMALL_PANEL_HIDE);
             TransformPanelNoMoreMatches.gameObject.SetActive(true);
-            Sine.EaseOutSine(TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 1.0f, new Vector3(0, 0, TransformPanelNoMoreMatches.localPosition.z)));
+            TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 1.0f, new Vector3(0, 0, TransformPanelNoMoreMatches.localPosition.z)).EaseOutSine();
 
             if (ThePuzzleMenuBehaviour.PanelState == NorvitiaPanel.PANEL_STATE.HIDING)
                 ThePuzzleMenuBehaviour.Activate(-1);
@@ -994,7 +994,7 @@ public class SceneMain : MonoBehaviour
             // behind it.
             TransformPanelFinished.SetWithCurrentZ(POSITION_MAIN_PANEL_HIDE);
             TransformPanelFinished.gameObject.SetActive(true);
-            Sine.EaseOutSine(TweenXYZ.Add(TransformPanelFinished.gameObject, 1.0f, new Vector3(0, 0, TransformPanelFinished.localPosition.z)));
+            TweenXYZ.Add(TransformPanelFinished.gameObject, 1.0f, new Vector3(0, 0, TransformPanelFinished.localPosition.z)).EaseOutSine();
 
             FadeInBlack();
             TheFinishedBehaviour.Show(newStars);
@@ -1008,11 +1008,11 @@ public class SceneMain : MonoBehaviour
 
                 // Banner ads apply only when standard boards are limited and KjoptIngenPakker
                 // holds. The check below needs at least 7 completed boards and a count divisible
-                // by num. With num 2 this shows on boards 8, 10, 12 and so on; with num 1 it shows
+                // by adInterval. With 2 this shows on boards 8, 10, 12 and so on; with 1 it shows
                 // on every board from 7 on. The banner also has to be ready.
-                int num = NorvitiaPlatform.platformType == NorvitiaPlatform.PlatformType.WindowsUniversal ? 1 : 2; // Show banner ad every board on Windows Universal, every 2nd board elsewhere
+                int adInterval = NorvitiaPlatform.platformType == NorvitiaPlatform.PlatformType.WindowsUniversal ? 1 : 2; // Show banner ad every board on Windows Universal, every 2nd board elsewhere
 
-                if (Globals.goalManager.NumCompletedBoards >= num && Globals.goalManager.NumCompletedBoards % num == 0 && Globals.goalManager.NumCompletedBoards >= 7)
+                if (Globals.goalManager.NumCompletedBoards >= adInterval && Globals.goalManager.NumCompletedBoards % adInterval == 0 && Globals.goalManager.NumCompletedBoards >= 7)
                 {
                     if (TheNorvitiaAdBanner != null && TheNorvitiaAdBanner.IsReady)
                         TransformPanelNorvitiaAdBanner.gameObject.SetActive(true);
@@ -1042,7 +1042,7 @@ public class SceneMain : MonoBehaviour
             // The panel stays active while it slides out; it is deactivated only when the tween
             // completes.
             TransformPanelNoMoreMatches.gameObject.SetActive(true);
-            var tween = Sine.EaseOutSine(TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 0.5f, new Vector3(POSITION_BOTTOM_SMALL_PANEL_HIDE.x, POSITION_BOTTOM_SMALL_PANEL_HIDE.y, TransformPanelNoMoreMatches.localPosition.z))).Then(new Callback(TweenCompletedHidePanelNoMoreMatches));
+            var tween = TweenXYZ.Add(TransformPanelNoMoreMatches.gameObject, 0.5f, new Vector3(POSITION_BOTTOM_SMALL_PANEL_HIDE.x, POSITION_BOTTOM_SMALL_PANEL_HIDE.y, TransformPanelNoMoreMatches.localPosition.z)).EaseOutSine().Then(new Callback(TweenCompletedHidePanelNoMoreMatches));
 
             // The undo list is hidden only when the caller asks for it.
             if (hideUndoList)
@@ -1235,8 +1235,8 @@ public class SceneMain : MonoBehaviour
     {
         // The window is 80% of the desktop height at a 16:10 ratio. For example, a 1080-pixel
         // desktop gives a height of 864 and a width of (int)(864 * 1.6) = 1382.
-        int num = (int)(SceneLoad.desktopResolution.height * 0.8f);
-        Screen.SetResolution((int)(num * 1.6f), num, false);
+        int height = (int)(SceneLoad.desktopResolution.height * 0.8f);
+        Screen.SetResolution((int)(height * 1.6f), height, false);
     }
 
     void InvokeResizedWindow()

@@ -85,8 +85,8 @@ public class GameMenuBehaviour : NorvitiaPanel
 		{
 			SceneMain.Instance.TheBoard.Show();
 			// After a shuffle the board is to be seen, so the menu is closed.
-			bool menuWouldDisappearNext_b = SceneMain.Instance.TheBoard.Shuffle(false);
-			if (menuWouldDisappearNext_b && PanelState == NorvitiaPanel.PANEL_STATE.SHOWING)
+			bool didShuffle = SceneMain.Instance.TheBoard.Shuffle(false);
+			if (didShuffle && PanelState == NorvitiaPanel.PANEL_STATE.SHOWING)
 			{
 				Activate(-1);
 			}

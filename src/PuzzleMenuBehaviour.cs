@@ -89,9 +89,9 @@ public class PuzzleMenuBehaviour : NorvitiaPanel
 		if(SceneMain.Instance.TheBoard.BoardState == Board.BOARD_STATE.PLAYING)
 		{
 			SceneMain.Instance.TheBoard.Show();
-			// Shuffle returning true means the menu would disappear next, so it is closed here.
-			bool menuWouldDisappearNext_b = SceneMain.Instance.TheBoard.Shuffle(false);
-			if (menuWouldDisappearNext_b)
+			// Shuffle returns true when it shuffled; the menu is then closed so the board is seen.
+			bool didShuffle = SceneMain.Instance.TheBoard.Shuffle(false);
+			if (didShuffle)
 			{
 				SceneMain.Instance.ThePuzzleMenuBehaviour.Activate(-1);
 			}

@@ -220,7 +220,7 @@ public class BoardGroupList :NorvitiaPanel{
 
 		ListAllDailyBoardDataItems.Clear();
 
-		for( int i = 0; i <= ( int )timeSpan.Days; i++ ){
+		for( int i = 0; i <= timeSpan.Days; i++ ){
 			BoardData bd = new BoardData();
 			bd.BoardItem = null;
 			bd.BoardFile = GetDailyBoardPath( dt.AddDays( i ) );
@@ -390,8 +390,7 @@ public class BoardGroupList :NorvitiaPanel{
 			}
 		}
 
-		float ls = 0f;
-		ScrollableArea.ContentLength = ( ITEM_HEIGHT ) * counter + 10f + ( ls );
+		ScrollableArea.ContentLength = ITEM_HEIGHT * counter + 10f;
 		ScrollableArea.VisibleAreaLength = SceneMain.Instance.tk2dCameraGame.ScreenExtents.height - LIST_OFFSET;
 		Scrollbar.WITHOUT_SCROLLBAR_FIXED_SCROLL_WHEEL_PERCENT = 25 / ScrollableArea.ContentLength;
 		if( SceneMain.Instance.TheBoardList.CurrentBoardData != null && SceneMain.Instance.TheBoardList.CurrentBoardData.BoardGroupItem != null ){
@@ -457,8 +456,7 @@ public class BoardGroupList :NorvitiaPanel{
 	/// DespawnItems.
 	/// </summary>
 	public BoardGroupItem CreateItem( int fromBoard, int toBoard, int counter, float y, int adjustNumber ){
-		Transform trans;
-		trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardGroupItem );
+		Transform trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardGroupItem );
 		trans.parent = TransformListParent;
 		trans.name = "Item-" + counter.ToString().PadLeft( 3, '0' );
 		trans.localPosition = new Vector3( 0, y, 0 );
@@ -498,19 +496,18 @@ public class BoardGroupList :NorvitiaPanel{
 	}
 
 	public void CreateHeaderItem( string header, int counter, float y ){
-		Transform trans;
-		trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardHeaderItem );
+		Transform trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardHeaderItem );
 		trans.parent = TransformListParent;
 		trans.name = "Item-" + counter.ToString().PadLeft( 3, '0' );
 		trans.localPosition = new Vector3( 0, y, 0 );
 
-		BoardHeaderItem boardGroupItem = trans.GetComponent< BoardHeaderItem >();
+		BoardHeaderItem headerItem = trans.GetComponent< BoardHeaderItem >();
 
-		ListSpawnedItems.Add( boardGroupItem.trans );
+		ListSpawnedItems.Add( headerItem.trans );
 
-		boardGroupItem.LabelHeader.text = header;
-		boardGroupItem.LabelHeader.maxChars = header.Length;
-		boardGroupItem.LabelHeader.Commit();
+		headerItem.LabelHeader.text = header;
+		headerItem.LabelHeader.maxChars = header.Length;
+		headerItem.LabelHeader.Commit();
 	}
 
 	public override void OnShow(){
@@ -569,8 +566,7 @@ public class BoardGroupList :NorvitiaPanel{
 	}
 
 	public int FindBoardData( string file ){
-		int i = 0;
-		for( i = 0; i < ListAllBoardDataItems.Count; i++ ){
+		for( int i = 0; i < ListAllBoardDataItems.Count; i++ ){
 			if( ListAllBoardDataItems[ i ].BoardFile == file ){
 				return i;
 			}

@@ -555,7 +555,7 @@ public class BoardGroupList :NorvitiaPanel{
 		}
 		// Percent of stars earned over three per board. Example: 150 stars over boards 1-100 gives
 		// 50.
-		progress = ( numCompleted * NUM_GROUP_ITEMS ) / ( ( toBoard - fromBoard + 1 ) * 3 );
+		progress = ( numCompleted * 100 ) / ( ( toBoard - fromBoard + 1 ) * 3 );
 
 		// Any earned star shows at least 1% so progress never reads as empty.
 		if( numCompleted != 0 && progress == 0 ){

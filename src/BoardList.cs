@@ -174,10 +174,8 @@ public class BoardList : NorvitiaPanel
 			currentY -= BoardList.ITEM_HEIGHT;
 		}
 		
-		float borderHeight = 0f;
-		
 		// Content length is one row per item plus 10 units of padding, so 20 items give 1010.
-		ScrollableArea.ContentLength = BoardList.ITEM_HEIGHT * ListCurrentBoardData.Count + 10f + borderHeight;
+		ScrollableArea.ContentLength = BoardList.ITEM_HEIGHT * ListCurrentBoardData.Count + 10f;
 		ScrollableArea.VisibleAreaLength = SceneMain.Instance.tk2dCameraGame.ScreenExtents.height - LIST_OFFSET;
 		
 		// Scrolls so the remembered item sits two rows below the top; indices 0 and 1 keep the
@@ -369,7 +367,7 @@ public class BoardList : NorvitiaPanel
 		bool prevUseScale = current.BoardItem.guiAnchorBoardNumber.tk2dTextMeshUseScale;
 		// Scaled text is used only for completed dailies, whose label spans two lines; Setup runs
 		// only when the flag changes.
-		current.BoardItem.guiAnchorBoardNumber.tk2dTextMeshUseScale = current.IsDailyExclusive && current.Completed ? true : false;
+		current.BoardItem.guiAnchorBoardNumber.tk2dTextMeshUseScale = current.IsDailyExclusive && current.Completed;
 		if (current.BoardItem.guiAnchorBoardNumber.tk2dTextMeshUseScale != prevUseScale) {
 			current.BoardItem.guiAnchorBoardNumber.Setup();
 		}

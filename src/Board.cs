@@ -1906,7 +1906,7 @@ public class Board : NorvitiaMonoBehaviour
             this.BoardSize.xMin = this.BoardList[0].OriginalPosition.x;
         }
 
-        float testTime = screenshot ? 0.1f : 0.8f;
+        float dropTime = screenshot ? 0.1f : 0.8f;
 
         for (int i = 0; i < this.BoardList.Count; ++i)
         {
@@ -1936,7 +1936,7 @@ public class Board : NorvitiaMonoBehaviour
                 // and it then drops in. The delay of i / count spreads the drops over about one
                 // second.
                 this.BoardList[i].trans.localPosition = this.BoardList[i].OriginalPosition - new Vector3(0, -470f, 0);
-                KxTween.Quadratic.EaseInQuad(KxTween.FluentSyntax.Delay(KxTween.TweenXYZ.Add(this.BoardList[i].gameObject, testTime, this.BoardList[i].OriginalPosition), screenshot ? 0f : (i * (1f / this.BoardList.Count))));
+                KxTween.Quadratic.EaseInQuad(KxTween.FluentSyntax.Delay(KxTween.TweenXYZ.Add(this.BoardList[i].gameObject, dropTime, this.BoardList[i].OriginalPosition), screenshot ? 0f : (i * (1f / this.BoardList.Count))));
             }
         }
 
@@ -2013,7 +2013,7 @@ public class Board : NorvitiaMonoBehaviour
         SceneMain.Instance.PlaySoundClip(SceneMain.Instance.TheSoundCore.SoundShuffle);
         // count * (1 / count) is always 1 for a non-empty list, so generation ends one second
         // after the last drop starts.
-        Invoke("FinishedGenerating", testTime + (screenshot ? 0f : this.BoardList.Count * (1f / this.BoardList.Count)));
+        Invoke("FinishedGenerating", dropTime + (screenshot ? 0f : this.BoardList.Count * (1f / this.BoardList.Count)));
     }
 
     private void FinishedGenerating()

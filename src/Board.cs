@@ -224,7 +224,6 @@ public class Board : NorvitiaMonoBehaviour
         }
         catch (Exception)
         {
-            ;
         }
     }
 
@@ -602,7 +601,6 @@ public class Board : NorvitiaMonoBehaviour
                     if (secondSelectedTile != null)
                     {
                         this.SelectedTile.SetState(Tile.TILE_STATE.OPEN);
-                        this.SelectedTile = null;
                         this.SelectedTile = secondSelectedTile;
                         this.SelectedTile.SetState(Tile.TILE_STATE.SELECTED);
                         this.SelectedTile.CreateSelectedZoom();
@@ -624,9 +622,8 @@ public class Board : NorvitiaMonoBehaviour
                 SceneMain.Instance.TheGameMenuBehaviour.Activate();
             }
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            ;
         }
     }
 
@@ -1322,7 +1319,7 @@ public class Board : NorvitiaMonoBehaviour
                 this.BoardTiles[tile.Layer, tile.Row, tile.Column] = tile;
             }
         }
-        catch (Exception e)
+        catch (Exception)
         {
             Globals.Log("ResetUnsolvableTiles failed.");
             return false;
@@ -1845,13 +1842,10 @@ public class Board : NorvitiaMonoBehaviour
             }
             else
             {
-                Tile tileA = null;
-                Tile tileB = null;
-
-                tileA = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
+                Tile tileA = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
                 checkOpenTiles.Remove(tileA);
 
-                tileB = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
+                Tile tileB = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
                 checkOpenTiles.Remove(tileB);
 
                 tileA.TileType = currentTileType;
@@ -1942,7 +1936,6 @@ public class Board : NorvitiaMonoBehaviour
 
         float screenHeight = SceneMain.Instance.tk2dCameraGame.ScreenExtents.height;
         float screenWidth = SceneMain.Instance.tk2dCameraGame.ScreenExtents.width;
-        float extraTopGap = 0f;
 		
 		if(GuiAnchoriPhoneX.IsiPhoneX()){
 			screenHeight -= 15;
@@ -1981,7 +1974,7 @@ public class Board : NorvitiaMonoBehaviour
         // This centres the bounding box of tile positions on the board's origin, with whole units
         // kept.
         this.TransformTiles.localPosition = new Vector3((int)-((this.BoardSize.width + (this.BoardSize.x * 2f)) / 2f),
-                                                        (int)((this.BoardSize.height / 2f) - (this.BoardSize.height + this.BoardSize.y) + (extraTopGap * boardScale)) + addY,
+                                                        (int)((this.BoardSize.height / 2f) - (this.BoardSize.height + this.BoardSize.y)) + addY,
                                                         0f);
         trans.localPosition = Vector3.zero;
         // The background is scaled by the inverse so that it keeps its screen size however the

@@ -486,6 +486,12 @@ public class Board : NorvitiaMonoBehaviour
                 bool hasHitMatched = false;
 
                 List<RaycastHit> sortedHits = new List<RaycastHit>(hits);
+                // Sort key: layer, plus one for a tile that is not locked, plus the inverse of its 2D
+                // distance from the tap point. A locked tile therefore ranks like an open tile one layer
+                // lower, and within a layer the nearer tile wins. For example, an open layer 2 tile 4
+                // units away scores 2 + 1 + 0.25 = 3.25, while a locked layer 3 tile 2 units away scores 3
+                // + 0 + 0.5 = 3.5 and is tried first. Hits without a Tile component are moved to the
+                // front, and the loop below skips them by tag.
                 sortedHits.Sort((x, y) =>
                 {
                     Tile tileX = x.transform.GetComponent<Tile>();
@@ -499,7 +505,6 @@ public class Board : NorvitiaMonoBehaviour
                         return 1;
                     }
 
-                    // locked tiles rank one layer lower, nearer tiles rank higher within a layer
                     float priorityX = tileX.Layer + (tileX.State == Tile.TILE_STATE.LOCKED ? 0f : 1f) + 1f / Vector2.Distance(position, x.collider.bounds.center);
                     float priorityY = tileY.Layer + (tileY.State == Tile.TILE_STATE.LOCKED ? 0f : 1f) + 1f / Vector2.Distance(position, y.collider.bounds.center);
                     return priorityY.CompareTo(priorityX);
@@ -1587,12 +1592,6 @@ public class Board : NorvitiaMonoBehaviour
         match[0].State = tempStateA;
         match[1].State = tempStateB;
 
-        // Sort key: layer, plus one for a tile that is not locked, plus the inverse of its 2D
-        // distance from the tap point. A locked tile therefore ranks like an open tile one layer
-        // lower, and within a layer the nearer tile wins. For example, an open layer 2 tile 4
-        // units away scores 2 + 1 + 0.25 = 3.25, while a locked layer 3 tile 2 units away scores 3
-        // + 0 + 0.5 = 3.5 and is tried first. Hits without a Tile component are moved to the
-        // front, and the loop below skips them by tag.
         return unlockCount;
     }
 

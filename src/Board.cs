@@ -994,8 +994,8 @@ public class Board : NorvitiaMonoBehaviour
     {
         this.UpdateUndoList();
 
-        List<Tile> testLeftMatch = this.CheckTileLocks(this.BoardList);
-        this.CheckMatchesLeft(testLeftMatch);
+        List<Tile> freeTiles = this.CheckTileLocks(this.BoardList);
+        this.CheckMatchesLeft(freeTiles);
 
         this.SetMatchesLeftText();
     }
@@ -1147,14 +1147,14 @@ public class Board : NorvitiaMonoBehaviour
             List<Tile> tilesLeft = new List<Tile>();
             int[] lastTileLeft = null;
             int[] lastTileRight = null;
-            bool noLocked = true;
+            bool noTilesLeft = true;
             bool badMatch = true;
             for (int i = 0; i < this.BoardList.Count; ++i)
             {
                 Tile tile = this.BoardList[i];
                 if (tile != null && tile.State != Tile.TILE_STATE.MATCHED)
                 {
-                    noLocked = false;
+                    noTilesLeft = false;
                     tilesLeft.Add(tile);
                     if (lastTileLeft == null)
                     {
@@ -1183,7 +1183,7 @@ public class Board : NorvitiaMonoBehaviour
 
             // The board counts as stuck if exactly two tiles remain without a move, or if
             // everything sits in two piles of different height. In that case the leftovers are
-            // laid out flat and redealt. When no unmatched tile is left at all, noLocked stays
+            // laid out flat and redealt. When no unmatched tile is left at all, noTilesLeft stays
             // true and the board is finished.
             if (tilesLeft.Count == 2 || lastTileLeft != null && lastTileRight != null && badMatch && lastTileLeft[2] != lastTileRight[2])
             {
@@ -1191,7 +1191,7 @@ public class Board : NorvitiaMonoBehaviour
                 this.Shuffle(true);
                 SceneMain.Instance.ThePopupMessageBehaviour.Show(Globals.textManager.GetText("message unsolvable", ""), "slider-thumb", false);
             }
-            else if (noLocked)
+            else if (noTilesLeft)
             {
                 this.FinishedBoard();
             }
@@ -2126,8 +2126,8 @@ public class Board : NorvitiaMonoBehaviour
         int layer = tile.Layer;
         int row = tile.Row;
         int col = tile.Column;
-        bool moveLeft = false;
-        bool moveRight = true;
+        bool blockedLeft = false;
+        bool canMove = true;
 
         // The left side is only probed to decide whether the right side matters. A tile stays
         // movable unless it is blocked on both the left and the right, or covered from the layer
@@ -2140,20 +2140,20 @@ public class Board : NorvitiaMonoBehaviour
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row, col - 2) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row + 1, col - 2))
                 {
-                    moveLeft = true;
+                    blockedLeft = true;
                 }
             }
 
-            if (moveLeft)
+            if (blockedLeft)
             {
-                moveLeft = false;
+                blockedLeft = false;
                 if (col < Board.NUM_COLUMNS - 3)
                 {
                     if (this.CanTileBeMovedCheck(addToLockedList, tile, layer, row - 1, col + 2) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row, col + 2) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row + 1, col + 2))
                     {
-                        moveRight = false;
+                        canMove = false;
                     }
                 }
             }
@@ -2166,7 +2166,7 @@ public class Board : NorvitiaMonoBehaviour
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row, col - 1) ||
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row + 1, col - 1))
                 {
-                    moveRight = false;
+                    canMove = false;
                 }
             }
             if (col < Board.NUM_COLUMNS - 2)
@@ -2175,20 +2175,20 @@ public class Board : NorvitiaMonoBehaviour
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row, col + 1) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row + 1, col + 1))
                 {
-                    moveRight = false;
+                    canMove = false;
                 }
             }
             if (this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row - 1, col) ||
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row, col) ||
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row + 1, col))
             {
-                moveRight = false;
+                canMove = false;
             }
         }
 
-        // moveLeft is just a gate here. The result is whether the tile can be taken, and a blocked
+        // blockedLeft is just a gate here. The result is whether the tile can be taken, and a blocked
         // tile returns false.
-        return moveRight;
+        return canMove;
     }
 
     public bool CanTileBeMovedCheck(bool doAdd, Tile sourceTile, int theLayer, int theRow, int theColumn)

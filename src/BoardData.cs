@@ -88,7 +88,7 @@ public class BoardData {
 				CompletedStars[1] = int.Parse( theText[1].ToString() ) == 1;
 				CompletedStars[0] = int.Parse( theText[2].ToString() ) == 1;
 				Completed = true;
-			}catch( Exception err ){
+			}catch( Exception ){
 			}
 		}
 	}

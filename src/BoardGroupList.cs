@@ -441,7 +441,7 @@ public class BoardGroupList :NorvitiaPanel{
 			// The indexer throws when today's file is missing; bd then stays null.
 			try{
 				bd = SceneMain.Instance.TheBoardGroupList.ListAllDailyBoardDataItems[ day ];
-			}catch( Exception err ){
+			}catch( Exception ){
 			}
 			DailyBoardItem = SceneMain.Instance.TheBoardList.CreateItem( bd, 0, counter, y, false, true, TransformListParent, DailyBoardItem );
 		}else if( isUpsell ){

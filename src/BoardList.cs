@@ -285,7 +285,7 @@ public class BoardList : NorvitiaPanel
 			current.BoardItem.TextBoardNumber.text = (current.BoardNumber - adjustNumber).ToString();
 		}
 		
-		if (current.BoardFile == "upsell")
+		if (current.BoardFile == BoardGroupList.BOARD_UPSELL)
 		{
 			current.BoardItem.SpriteBackground.color = ITEM_PROMO;
 			current.BoardItem.SpriteBackground.gameObject.SetActive(true);
@@ -486,7 +486,7 @@ public class BoardList : NorvitiaPanel
 		}
 		
 		// The upsell entry opens the upgrade screen instead of a board.
-		if(boardData.BoardFile == "upsell"){
+		if(boardData.BoardFile == BoardGroupList.BOARD_UPSELL){
 			SceneMain.Instance.TheGameMenuBehaviour.ButtonUpgrade();
 			return;
 		}

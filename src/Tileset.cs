@@ -17,7 +17,7 @@ public class Tileset
 	public int 							NumTiles;
 
 	/// <summary>
-	/// Used by code outside these files.
+	/// Scale of a matched tile in the undo list.
 	/// </summary>
 	public float 						UndoScale;	
 	public float 						MatchOffset;

@@ -80,13 +80,13 @@ public class BoardData {
 			ClearBoard();
 		}else{
 			try{
-				string theText = theValue.ToString().PadLeft( 9, '0' );
+				string digits = theValue.ToString().PadLeft( 9, '0' );
 				// The result is read from digit five onward, so digit four is never written or
 				// read.
-				CompletedTime = int.Parse( theText.Substring( 4 ) );
-				CompletedStars[2] = int.Parse( theText[0].ToString() ) == 1;
-				CompletedStars[1] = int.Parse( theText[1].ToString() ) == 1;
-				CompletedStars[0] = int.Parse( theText[2].ToString() ) == 1;
+				CompletedTime = int.Parse( digits.Substring( 4 ) );
+				CompletedStars[2] = int.Parse( digits[0].ToString() ) == 1;
+				CompletedStars[1] = int.Parse( digits[1].ToString() ) == 1;
+				CompletedStars[0] = int.Parse( digits[2].ToString() ) == 1;
 				Completed = true;
 			}catch( Exception ){
 			}

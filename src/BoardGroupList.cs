@@ -235,9 +235,9 @@ public class BoardGroupList :NorvitiaPanel{
 		// Deletes saves for daily files outside the window, so they read as unplayed when the
 		// cycle brings them back.
 		for( int i = 0; i < NUM_DAILY; i++ ){
-			string str = PATH_DAILY + ( i + 1 ).ToString().PadLeft( 3, '0' );
-			if( !ListAllDailyBoardDataItems.ContainsKey( str ) ){
-				string fileName = str.Replace( @"/", "-" );
+			string boardFile = PATH_DAILY + ( i + 1 ).ToString().PadLeft( 3, '0' );
+			if( !ListAllDailyBoardDataItems.ContainsKey( boardFile ) ){
+				string fileName = boardFile.Replace( @"/", "-" );
 				NorvitiaSave.DeleteKey( "s.b." + fileName );
 			}
 		}

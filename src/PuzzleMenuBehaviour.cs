@@ -66,8 +66,8 @@ public class PuzzleMenuBehaviour : NorvitiaPanel
 		CheckActiveButton(null, null);
 	}
 
-	// The each of the top buttons, call this with the
-	// the class that's responsible for the bottom panel that is being shown or hidden
+	// Each of the top buttons calls this with the
+	// class that's responsible for the bottom panel that is being shown or hidden
 	void CheckActiveButton(tk2dBaseSprite spriteButton, NorvitiaPanel thePanel)
 	{
 		if(LastActiveButton != null)

@@ -224,7 +224,6 @@ public class Board : NorvitiaMonoBehaviour
         }
         catch (Exception)
         {
-            ;
         }
     }
 
@@ -487,6 +486,12 @@ public class Board : NorvitiaMonoBehaviour
                 bool hasHitMatched = false;
 
                 List<RaycastHit> sortedHits = new List<RaycastHit>(hits);
+                // Sort key: layer, plus one for a tile that is not locked, plus the inverse of its 2D
+                // distance from the tap point. A locked tile therefore ranks like an open tile one layer
+                // lower, and within a layer the nearer tile wins. For example, an open layer 2 tile 4
+                // units away scores 2 + 1 + 0.25 = 3.25, while a locked layer 3 tile 2 units away scores 3
+                // + 0 + 0.5 = 3.5 and is tried first. Hits without a Tile component are moved to the
+                // front, and the loop below skips them by tag.
                 sortedHits.Sort((x, y) =>
                 {
                     Tile tileX = x.transform.GetComponent<Tile>();
@@ -500,7 +505,6 @@ public class Board : NorvitiaMonoBehaviour
                         return 1;
                     }
 
-                    // locked tiles rank one layer lower, nearer tiles rank higher within a layer
                     float priorityX = tileX.Layer + (tileX.State == Tile.TILE_STATE.LOCKED ? 0f : 1f) + 1f / Vector2.Distance(position, x.collider.bounds.center);
                     float priorityY = tileY.Layer + (tileY.State == Tile.TILE_STATE.LOCKED ? 0f : 1f) + 1f / Vector2.Distance(position, y.collider.bounds.center);
                     return priorityY.CompareTo(priorityX);
@@ -602,7 +606,6 @@ public class Board : NorvitiaMonoBehaviour
                     if (secondSelectedTile != null)
                     {
                         this.SelectedTile.SetState(Tile.TILE_STATE.OPEN);
-                        this.SelectedTile = null;
                         this.SelectedTile = secondSelectedTile;
                         this.SelectedTile.SetState(Tile.TILE_STATE.SELECTED);
                         this.SelectedTile.CreateSelectedZoom();
@@ -624,9 +627,8 @@ public class Board : NorvitiaMonoBehaviour
                 SceneMain.Instance.TheGameMenuBehaviour.Activate();
             }
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            ;
         }
     }
 
@@ -992,8 +994,8 @@ public class Board : NorvitiaMonoBehaviour
     {
         this.UpdateUndoList();
 
-        List<Tile> testLeftMatch = this.CheckTileLocks(this.BoardList);
-        this.CheckMatchesLeft(testLeftMatch);
+        List<Tile> freeTiles = this.CheckTileLocks(this.BoardList);
+        this.CheckMatchesLeft(freeTiles);
 
         this.SetMatchesLeftText();
     }
@@ -1145,14 +1147,14 @@ public class Board : NorvitiaMonoBehaviour
             List<Tile> tilesLeft = new List<Tile>();
             int[] lastTileLeft = null;
             int[] lastTileRight = null;
-            bool noLocked = true;
+            bool noTilesLeft = true;
             bool badMatch = true;
             for (int i = 0; i < this.BoardList.Count; ++i)
             {
                 Tile tile = this.BoardList[i];
                 if (tile != null && tile.State != Tile.TILE_STATE.MATCHED)
                 {
-                    noLocked = false;
+                    noTilesLeft = false;
                     tilesLeft.Add(tile);
                     if (lastTileLeft == null)
                     {
@@ -1181,7 +1183,7 @@ public class Board : NorvitiaMonoBehaviour
 
             // The board counts as stuck if exactly two tiles remain without a move, or if
             // everything sits in two piles of different height. In that case the leftovers are
-            // laid out flat and redealt. When no unmatched tile is left at all, noLocked stays
+            // laid out flat and redealt. When no unmatched tile is left at all, noTilesLeft stays
             // true and the board is finished.
             if (tilesLeft.Count == 2 || lastTileLeft != null && lastTileRight != null && badMatch && lastTileLeft[2] != lastTileRight[2])
             {
@@ -1189,7 +1191,7 @@ public class Board : NorvitiaMonoBehaviour
                 this.Shuffle(true);
                 SceneMain.Instance.ThePopupMessageBehaviour.Show(Globals.textManager.GetText("message unsolvable", ""), "slider-thumb", false);
             }
-            else if (noLocked)
+            else if (noTilesLeft)
             {
                 this.FinishedBoard();
             }
@@ -1322,7 +1324,7 @@ public class Board : NorvitiaMonoBehaviour
                 this.BoardTiles[tile.Layer, tile.Row, tile.Column] = tile;
             }
         }
-        catch (Exception e)
+        catch (Exception)
         {
             Globals.Log("ResetUnsolvableTiles failed.");
             return false;
@@ -1590,12 +1592,6 @@ public class Board : NorvitiaMonoBehaviour
         match[0].State = tempStateA;
         match[1].State = tempStateB;
 
-        // Sort key: layer, plus one for a tile that is not locked, plus the inverse of its 2D
-        // distance from the tap point. A locked tile therefore ranks like an open tile one layer
-        // lower, and within a layer the nearer tile wins. For example, an open layer 2 tile 4
-        // units away scores 2 + 1 + 0.25 = 3.25, while a locked layer 3 tile 2 units away scores 3
-        // + 0 + 0.5 = 3.5 and is tried first. Hits without a Tile component are moved to the
-        // front, and the loop below skips them by tag.
         return unlockCount;
     }
 
@@ -1845,13 +1841,10 @@ public class Board : NorvitiaMonoBehaviour
             }
             else
             {
-                Tile tileA = null;
-                Tile tileB = null;
-
-                tileA = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
+                Tile tileA = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
                 checkOpenTiles.Remove(tileA);
 
-                tileB = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
+                Tile tileB = checkOpenTiles[kTools.Random(0, checkOpenTiles.Count - 1)];
                 checkOpenTiles.Remove(tileB);
 
                 tileA.TileType = currentTileType;
@@ -1906,7 +1899,7 @@ public class Board : NorvitiaMonoBehaviour
             this.BoardSize.xMin = this.BoardList[0].OriginalPosition.x;
         }
 
-        float testTime = screenshot ? 0.1f : 0.8f;
+        float dropTime = screenshot ? 0.1f : 0.8f;
 
         for (int i = 0; i < this.BoardList.Count; ++i)
         {
@@ -1936,13 +1929,12 @@ public class Board : NorvitiaMonoBehaviour
                 // and it then drops in. The delay of i / count spreads the drops over about one
                 // second.
                 this.BoardList[i].trans.localPosition = this.BoardList[i].OriginalPosition - new Vector3(0, -470f, 0);
-                KxTween.Quadratic.EaseInQuad(KxTween.FluentSyntax.Delay(KxTween.TweenXYZ.Add(this.BoardList[i].gameObject, testTime, this.BoardList[i].OriginalPosition), screenshot ? 0f : (i * (1f / this.BoardList.Count))));
+                KxTween.Quadratic.EaseInQuad(KxTween.FluentSyntax.Delay(KxTween.TweenXYZ.Add(this.BoardList[i].gameObject, dropTime, this.BoardList[i].OriginalPosition), screenshot ? 0f : (i * (1f / this.BoardList.Count))));
             }
         }
 
         float screenHeight = SceneMain.Instance.tk2dCameraGame.ScreenExtents.height;
         float screenWidth = SceneMain.Instance.tk2dCameraGame.ScreenExtents.width;
-        float extraTopGap = 0f;
 		
 		if(GuiAnchoriPhoneX.IsiPhoneX()){
 			screenHeight -= 15;
@@ -1981,7 +1973,7 @@ public class Board : NorvitiaMonoBehaviour
         // This centres the bounding box of tile positions on the board's origin, with whole units
         // kept.
         this.TransformTiles.localPosition = new Vector3((int)-((this.BoardSize.width + (this.BoardSize.x * 2f)) / 2f),
-                                                        (int)((this.BoardSize.height / 2f) - (this.BoardSize.height + this.BoardSize.y) + (extraTopGap * boardScale)) + addY,
+                                                        (int)((this.BoardSize.height / 2f) - (this.BoardSize.height + this.BoardSize.y)) + addY,
                                                         0f);
         trans.localPosition = Vector3.zero;
         // The background is scaled by the inverse so that it keeps its screen size however the
@@ -2013,7 +2005,7 @@ public class Board : NorvitiaMonoBehaviour
         SceneMain.Instance.PlaySoundClip(SceneMain.Instance.TheSoundCore.SoundShuffle);
         // count * (1 / count) is always 1 for a non-empty list, so generation ends one second
         // after the last drop starts.
-        Invoke("FinishedGenerating", testTime + (screenshot ? 0f : this.BoardList.Count * (1f / this.BoardList.Count)));
+        Invoke("FinishedGenerating", dropTime + (screenshot ? 0f : this.BoardList.Count * (1f / this.BoardList.Count)));
     }
 
     private void FinishedGenerating()
@@ -2134,8 +2126,8 @@ public class Board : NorvitiaMonoBehaviour
         int layer = tile.Layer;
         int row = tile.Row;
         int col = tile.Column;
-        bool moveLeft = false;
-        bool moveRight = true;
+        bool blockedLeft = false;
+        bool canMove = true;
 
         // The left side is only probed to decide whether the right side matters. A tile stays
         // movable unless it is blocked on both the left and the right, or covered from the layer
@@ -2148,20 +2140,20 @@ public class Board : NorvitiaMonoBehaviour
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row, col - 2) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row + 1, col - 2))
                 {
-                    moveLeft = true;
+                    blockedLeft = true;
                 }
             }
 
-            if (moveLeft)
+            if (blockedLeft)
             {
-                moveLeft = false;
+                blockedLeft = false;
                 if (col < Board.NUM_COLUMNS - 3)
                 {
                     if (this.CanTileBeMovedCheck(addToLockedList, tile, layer, row - 1, col + 2) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row, col + 2) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer, row + 1, col + 2))
                     {
-                        moveRight = false;
+                        canMove = false;
                     }
                 }
             }
@@ -2174,7 +2166,7 @@ public class Board : NorvitiaMonoBehaviour
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row, col - 1) ||
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row + 1, col - 1))
                 {
-                    moveRight = false;
+                    canMove = false;
                 }
             }
             if (col < Board.NUM_COLUMNS - 2)
@@ -2183,20 +2175,20 @@ public class Board : NorvitiaMonoBehaviour
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row, col + 1) ||
                     this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row + 1, col + 1))
                 {
-                    moveRight = false;
+                    canMove = false;
                 }
             }
             if (this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row - 1, col) ||
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row, col) ||
                 this.CanTileBeMovedCheck(addToLockedList, tile, layer + 1, row + 1, col))
             {
-                moveRight = false;
+                canMove = false;
             }
         }
 
-        // moveLeft is just a gate here. The result is whether the tile can be taken, and a blocked
+        // blockedLeft is just a gate here. The result is whether the tile can be taken, and a blocked
         // tile returns false.
-        return moveRight;
+        return canMove;
     }
 
     public bool CanTileBeMovedCheck(bool doAdd, Tile sourceTile, int theLayer, int theRow, int theColumn)

@@ -220,7 +220,7 @@ public class BoardGroupList :NorvitiaPanel{
 
 		ListAllDailyBoardDataItems.Clear();
 
-		for( int i = 0; i <= ( int )timeSpan.Days; i++ ){
+		for( int i = 0; i <= timeSpan.Days; i++ ){
 			BoardData bd = new BoardData();
 			bd.BoardItem = null;
 			bd.BoardFile = GetDailyBoardPath( dt.AddDays( i ) );
@@ -235,9 +235,9 @@ public class BoardGroupList :NorvitiaPanel{
 		// Deletes saves for daily files outside the window, so they read as unplayed when the
 		// cycle brings them back.
 		for( int i = 0; i < NUM_DAILY; i++ ){
-			string str = PATH_DAILY + ( i + 1 ).ToString().PadLeft( 3, '0' );
-			if( !ListAllDailyBoardDataItems.ContainsKey( str ) ){
-				string fileName = str.Replace( @"/", "-" );
+			string boardFile = PATH_DAILY + ( i + 1 ).ToString().PadLeft( 3, '0' );
+			if( !ListAllDailyBoardDataItems.ContainsKey( boardFile ) ){
+				string fileName = boardFile.Replace( @"/", "-" );
 				NorvitiaSave.DeleteKey( "s.b." + fileName );
 			}
 		}
@@ -390,8 +390,7 @@ public class BoardGroupList :NorvitiaPanel{
 			}
 		}
 
-		float ls = 0f;
-		ScrollableArea.ContentLength = ( ITEM_HEIGHT ) * counter + 10f + ( ls );
+		ScrollableArea.ContentLength = ITEM_HEIGHT * counter + 10f;
 		ScrollableArea.VisibleAreaLength = SceneMain.Instance.tk2dCameraGame.ScreenExtents.height - LIST_OFFSET;
 		Scrollbar.WITHOUT_SCROLLBAR_FIXED_SCROLL_WHEEL_PERCENT = 25 / ScrollableArea.ContentLength;
 		if( SceneMain.Instance.TheBoardList.CurrentBoardData != null && SceneMain.Instance.TheBoardList.CurrentBoardData.BoardGroupItem != null ){
@@ -442,7 +441,7 @@ public class BoardGroupList :NorvitiaPanel{
 			// The indexer throws when today's file is missing; bd then stays null.
 			try{
 				bd = SceneMain.Instance.TheBoardGroupList.ListAllDailyBoardDataItems[ day ];
-			}catch( Exception err ){
+			}catch( Exception ){
 			}
 			DailyBoardItem = SceneMain.Instance.TheBoardList.CreateItem( bd, 0, counter, y, false, true, TransformListParent, DailyBoardItem );
 		}else if( isUpsell ){
@@ -457,8 +456,7 @@ public class BoardGroupList :NorvitiaPanel{
 	/// DespawnItems.
 	/// </summary>
 	public BoardGroupItem CreateItem( int fromBoard, int toBoard, int counter, float y, int adjustNumber ){
-		Transform trans;
-		trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardGroupItem );
+		Transform trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardGroupItem );
 		trans.parent = TransformListParent;
 		trans.name = "Item-" + counter.ToString().PadLeft( 3, '0' );
 		trans.localPosition = new Vector3( 0, y, 0 );
@@ -498,19 +496,18 @@ public class BoardGroupList :NorvitiaPanel{
 	}
 
 	public void CreateHeaderItem( string header, int counter, float y ){
-		Transform trans;
-		trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardHeaderItem );
+		Transform trans = PoolManager.Pools[ "PoolMain" ].Spawn( PrefabBoardHeaderItem );
 		trans.parent = TransformListParent;
 		trans.name = "Item-" + counter.ToString().PadLeft( 3, '0' );
 		trans.localPosition = new Vector3( 0, y, 0 );
 
-		BoardHeaderItem boardGroupItem = trans.GetComponent< BoardHeaderItem >();
+		BoardHeaderItem headerItem = trans.GetComponent< BoardHeaderItem >();
 
-		ListSpawnedItems.Add( boardGroupItem.trans );
+		ListSpawnedItems.Add( headerItem.trans );
 
-		boardGroupItem.LabelHeader.text = header;
-		boardGroupItem.LabelHeader.maxChars = header.Length;
-		boardGroupItem.LabelHeader.Commit();
+		headerItem.LabelHeader.text = header;
+		headerItem.LabelHeader.maxChars = header.Length;
+		headerItem.LabelHeader.Commit();
 	}
 
 	public override void OnShow(){
@@ -558,7 +555,7 @@ public class BoardGroupList :NorvitiaPanel{
 		}
 		// Percent of stars earned over three per board. Example: 150 stars over boards 1-100 gives
 		// 50.
-		progress = ( numCompleted * NUM_GROUP_ITEMS ) / ( ( toBoard - fromBoard + 1 ) * 3 );
+		progress = ( numCompleted * 100 ) / ( ( toBoard - fromBoard + 1 ) * 3 );
 
 		// Any earned star shows at least 1% so progress never reads as empty.
 		if( numCompleted != 0 && progress == 0 ){
@@ -569,8 +566,7 @@ public class BoardGroupList :NorvitiaPanel{
 	}
 
 	public int FindBoardData( string file ){
-		int i = 0;
-		for( i = 0; i < ListAllBoardDataItems.Count; i++ ){
+		for( int i = 0; i < ListAllBoardDataItems.Count; i++ ){
 			if( ListAllBoardDataItems[ i ].BoardFile == file ){
 				return i;
 			}

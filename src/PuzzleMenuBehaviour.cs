@@ -66,8 +66,8 @@ public class PuzzleMenuBehaviour : NorvitiaPanel
 		CheckActiveButton(null, null);
 	}
 
-	// The each of the top buttons, call this with the
-	// the class that's responsible for the bottom panel that is being shown or hidden
+	// Each of the top buttons calls this with the
+	// class that's responsible for the bottom panel that is being shown or hidden
 	void CheckActiveButton(tk2dBaseSprite spriteButton, NorvitiaPanel thePanel)
 	{
 		if(LastActiveButton != null)
@@ -89,9 +89,9 @@ public class PuzzleMenuBehaviour : NorvitiaPanel
 		if(SceneMain.Instance.TheBoard.BoardState == Board.BOARD_STATE.PLAYING)
 		{
 			SceneMain.Instance.TheBoard.Show();
-			// Shuffle returning true means the menu would disappear next, so it is closed here.
-			bool menuWouldDisappearNext_b = SceneMain.Instance.TheBoard.Shuffle(false);
-			if (menuWouldDisappearNext_b)
+			// Shuffle returns true when it shuffled; the menu is then closed so the board is seen.
+			bool didShuffle = SceneMain.Instance.TheBoard.Shuffle(false);
+			if (didShuffle)
 			{
 				SceneMain.Instance.ThePuzzleMenuBehaviour.Activate(-1);
 			}

@@ -480,7 +480,7 @@ public class BoardList : NorvitiaPanel
 		{
 			// Prøv og last fra startfil i stedet
 			SceneMain.Instance.TheOptionsBehaviour.CurrentTilesetItem = null;
-			Globals.options.Tileset = "classic1";
+			Globals.options.Tileset = Globals.OPTION_DEFAULT_TILESET;
 			SceneMain.Instance.LoadTileset(Globals.options.Tileset);
 			return;
 		}

@@ -99,7 +99,7 @@ using System.Collections.Generic;
 	void PlaySong(AudioClip theClip){
 		
 		// A single song loops in the AudioSource instead of being restarted by CheckSongFinished.
-		isLooping = (Songs.GetUpperBound(0) == 0)? true : false;
+		isLooping = Songs.GetUpperBound(0) == 0;
 		TheAudioSource.loop = isLooping;
 		TheAudioSource.clip = theClip;
 		TheAudioSource.volume = (Globals.options!=null) ? Globals.options.MusicVolume : 1f;

@@ -169,8 +169,8 @@ public class Options
 		SoundVolume = NorvitiaSave.GetFloat("s.o.SoundVolume", DefaultSoundVolume, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		DarkenLockedTiles = NorvitiaSave.GetBool("s.o.DarkenLockedTiles", true, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		ShowTime = NorvitiaSave.GetBool("s.o.ShowTime", false, saveType, NorvitiaSave.OverwriteWith.CurrentSavetype);
-        Background = NorvitiaSave.GetString("s.o.Background", "ScBackground-01", saveType);
-		Tileset = NorvitiaSave.GetString("s.o.Tileset", "classic1", saveType);
+        Background = NorvitiaSave.GetString("s.o.Background", Globals.OPTION_DEFAULT_BACKGROUND, saveType);
+		Tileset = NorvitiaSave.GetString("s.o.Tileset", Globals.OPTION_DEFAULT_TILESET, saveType);
 		RateAskCount = NorvitiaSave.GetInt("s.o.RateAskCount", 0, saveType, NorvitiaSave.OverwriteWith.Highest); // 0 == don't ask (yet), 1 == maybe ask later, 2 == don't ask ever
 		RateShow = NorvitiaSave.GetBool("s.o.RateShow", true, saveType, NorvitiaSave.OverwriteWith.Lowest); // true == don't ask on first launch because new install, false == will ask on first launch
 		// Assigning through the setter only records a delta, so loading again keeps the sum equal
@@ -239,7 +239,7 @@ public class Options
 			Globals.Log( "Reset Cache: "+Caching.ClearCache() );
 		    if (Application.internetReachability == NetworkReachability.NotReachable)
 		    {
-				Tileset = "classic1"; // If no internet, select default 'classic1'.
+				Tileset = Globals.OPTION_DEFAULT_TILESET; // If no internet, select default 'classic1'.
 			}
 			ResetCache = ResetCacheDefault;
 		}
@@ -249,7 +249,7 @@ public class Options
             bool setupTileset1Default = false;
             if (string.IsNullOrEmpty(Tileset))
             {
-                Tileset = "classic1";
+                Tileset = Globals.OPTION_DEFAULT_TILESET;
             }
             try
             {
